@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ScorebarAnimation : MonoBehaviour
+{
+    public Animator gamertagAnimator;
+    public Animator barAnimator;
+}

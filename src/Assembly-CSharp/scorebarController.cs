@@ -1,0 +1,109 @@
+using UnityEngine;
+
+public class scorebarController : MonoBehaviour {
+    public GameObject gameController;
+    public GameObject[] starPosition;
+    public int[] starScore = { 2000, 4000, 6000, 8000, 10000 };
+
+    string playerIdLeaderScore = "";
+
+    private int hasStar = 0;
+
+    [SerializeField] private StarStyle currentStarStyle;
+
+    void Start() {
+        GameEvents.current.onPlayerScore += ScorePoints;
+        DG.Tweening.DOTween.Init();
+    }
+
+    private void OnDestroy() {
+        GameEvents.current.onPlayerScore -= ScorePoints;
+    }
+
+    public int GetStar() {
+        return hasStar;
+    }
+    public void RestartStars() {
+        Debug.Log("RESTARTING STARBAR");
+
+        string selectedStarStyleName = DataPersistanceManager.instance.GetCurrentGameData().starStyle;
+        StarStyle temp = Resources.Load<StarStyle>("Customization/StarStyles/" + selectedStarStyleName);
+        if (temp != null) {
+            currentStarStyle = temp;
+        }
+        else {
+            currentStarStyle = Resources.Load<StarStyle>("Customization/StarStyles/jdnext");
+        }
+
+        StateDataController.maxCurrentSongScore = 0;
+        playerIdLeaderScore = "";
+
+        hasStar = 0;
+        foreach (GameObject starPos in starPosition) {
+            if (starPos.transform.childCount > 0) {
+                Destroy(starPos.transform.GetChild(0).gameObject);
+            }
+        }
+        GameObject g = Instantiate(currentStarStyle.empty, starPosition[0].transform);
+        g.transform.SetParent(starPosition[0].transform, false);
+    }
+    void ScorePoints(string playerId,int playerScore) {        
+        int maxScore = StateDataController.maxCurrentSongScore;
+        if ((playerScore - maxScore) > 1) {
+            StateDataController.maxCurrentSongScore = playerScore;
+            if (playerId != playerIdLeaderScore) {
+                playerIdLeaderScore = playerId;
+                GameEvents.current.DoSetLeaderScore(playerId);
+            }
+        }
+
+        if (hasStar < 5) {
+            if (playerScore >= starScore[hasStar]) {
+                Destroy(starPosition[hasStar].transform.GetChild(0).gameObject);
+                GameObject y = Instantiate(currentStarStyle.star, starPosition[hasStar].transform);
+                y.transform.SetParent(starPosition[hasStar].transform, false);
+                if(hasStar < 4) {
+                    GameObject g = Instantiate(currentStarStyle.empty, starPosition[hasStar+1].transform);
+                    g.transform.SetParent(starPosition[hasStar+1].transform, false);                    
+                }
+                hasStar++;
+            }
+        }
+        else {
+            if (hasStar == 5) {
+                if (playerScore >= 11000) {
+                    for (int i = 0; i < 5; i++) {
+                        Destroy(starPosition[i].transform.GetChild(0).gameObject);
+                        GameObject y = Instantiate(currentStarStyle.superstar, starPosition[i].transform);
+                        y.transform.SetParent(starPosition[i].transform, false);                        
+                    }                    
+                    hasStar = 6;
+                }
+            }
+            else {
+                if (hasStar == 6) {
+                    if (playerScore >= 12000) {
+                        for (int i = 0; i < 5; i++) {
+                            Destroy(starPosition[i].transform.GetChild(0).gameObject);
+                            GameObject y = Instantiate(currentStarStyle.megastar, starPosition[i].transform);
+                            y.transform.SetParent(starPosition[i].transform, false);
+                        }
+                        hasStar = 7;
+                    }
+                }
+                else {
+                    if (hasStar == 7) {
+                        if (playerScore >= 13000) {
+                            for (int i = 0; i < 5; i++) {
+                                Destroy(starPosition[i].transform.GetChild(0).gameObject);
+                                GameObject y = Instantiate(currentStarStyle.ultrastar, starPosition[i].transform);
+                                y.transform.SetParent(starPosition[i].transform, false);
+                            }
+                            hasStar = 8;
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

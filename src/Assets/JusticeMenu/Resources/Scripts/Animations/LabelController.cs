@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class LabelController : MonoBehaviour
+{
+    public void DestroyObject()
+    {
+        Destroy(this.gameObject);
+    }
+}

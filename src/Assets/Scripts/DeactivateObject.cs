@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DeactivateObject : MonoBehaviour
+{
+    public void DisableObject()
+    {
+        this.gameObject.SetActive(false);
+    }
+}

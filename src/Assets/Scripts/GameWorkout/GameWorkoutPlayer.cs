@@ -1,0 +1,99 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using DG.Tweening;
+
+public class GameWorkoutPlayer : MonoBehaviour
+{
+    [SerializeField]
+    private string playerId;
+    [SerializeField]
+    private TMP_Text textPlayerName;
+    [SerializeField]
+    private TMP_Text textCalories;
+    [SerializeField]
+    private Image imageColor;
+
+    [SerializeField]
+    private float showTimeDelay;
+
+    [SerializeField]
+    private double lastTime;
+
+    private float caloriesCounter = 0;
+
+    // Start is called before the first frame update
+    private void Start()
+    {
+        GameEvents.current.onMotionSend += ReceiveMotion;
+        lastTime = 0;
+        caloriesCounter = 0;
+    }
+
+    private void OnDestroy()
+    {
+        GameEvents.current.onMotionSend -= ReceiveMotion;
+    }
+
+    private void OnEnable()
+    {
+        // Subscribe to events
+        GameEvents.current.onChoreoStart += StartAnimation;
+
+        // Set scale to 0
+        transform.DOScale(0, 0);
+    }
+
+    private void OnDisable()
+    {
+        GameEvents.current.onChoreoStart -= StartAnimation;
+    }
+
+    private void StartAnimation()
+    {
+        // Show each player panel one by one
+        var sc = DOTween.Sequence();
+
+        sc.AppendInterval(transform.GetSiblingIndex() * showTimeDelay);
+        sc.Append(transform.DOScale(1, 0.25f).SetEase(Ease.OutBack));
+    }
+
+    public void SetPlayerData(string id)
+    {
+        playerId = id;
+
+        // Set player data
+        GameData data;
+        DataPersistanceManager.instance.GetAllProfilesGameData().TryGetValue(playerId, out data);
+
+        textPlayerName.text = data.playerName;
+
+        string colorName = data.color;
+        Sprite colorSprite = Resources.Load<Sprite>("Sprites/Gradients/" + colorName);
+        if (colorSprite != null)
+            imageColor.sprite = colorSprite;
+        else
+            imageColor.sprite = Resources.Load<Sprite>("Sprites/Gradients/golden");
+    }
+
+    private void ReceiveMotion(float motion, string id)
+    {
+        if (id == playerId)
+        {
+            // Animate
+            float p = motion.Remap(0f, 30f, 0f, 1f);
+            imageColor.DOFillAmount(p, 0.1f);
+
+            // Update calories
+            if (lastTime != 0)
+            {
+                double diff = Time.time - lastTime;
+                caloriesCounter += (float)(diff * 0.16666f * p);
+                Debug.Log("DIFFERENCE=" + diff);
+                textCalories.text = caloriesCounter.ToString("F1") + " kCal";
+            }
+
+            lastTime = Time.time;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CommandShake : MonoBehaviour
+{
+    public void ShakeScreen()
+    {
+        GameEvents.current.DoScreenShake();
+    }
+
+
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class EnumIds
+{
+    public enum Gamemode
+    {
+        JustDance,
+        ChallengeForTheTop
+    }
+
+    public enum Activity
+    {
+        Normal,
+        NonStopShuffle
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class PlaySongAfterLoad : MonoBehaviour
+{
+
+    public void StartSong()
+    {
+        GameEvents.current.DoSongStart();
+    }
+}

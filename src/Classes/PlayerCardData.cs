@@ -1,0 +1,6 @@
+using UnityEngine;
+public class PlayerCardData
+{
+    public int coachId { get; set; }
+    public string controllerType { get; set; }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CursorFollow : MonoBehaviour
+{
+    void Update()
+    {
+        this.transform.position = Input.mousePosition;
+    }
+}
