@@ -11,7 +11,7 @@ namespace Servers
 {
     public class GameHttpServer : IDisposable
     {
-        private static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true };
+        private static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         private readonly HttpListener _listener = new HttpListener();
         private readonly int _requestedPort;

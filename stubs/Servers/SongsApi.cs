@@ -172,8 +172,10 @@ namespace Servers
 
         public class Highscore
         {
-            public int rank, score, stars;
-            public string username, updated_at;
+            public int rank;
+            public string username;
+            public int score, stars;
+            public string updated_at;
         }
 
         /// <summary>Each user's best score on the song, best first (an earlier score wins a tie).</summary>
