@@ -40,7 +40,8 @@ namespace UnityEngine
             if (JsonNode.Parse(json) is JsonObject o) Fill(objectToOverwrite, o);
         }
 
-        internal static IEnumerable<FieldInfo> Fields(Type t)
+        /// <summary>The fields Unity serializes on a type (public or [SerializeField], of serializable types).</summary>
+        public static IEnumerable<FieldInfo> Fields(Type t)
         {
             var chain = new List<Type>();
             for (var cur = t; cur != null && cur != typeof(object) && cur != typeof(Object) && cur != typeof(ScriptableObject) && cur != typeof(MonoBehaviour) && cur != typeof(Behaviour) && cur != typeof(Component); cur = cur.BaseType) chain.Insert(0, cur);

@@ -299,3 +299,38 @@ namespace UnityEngine
         public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
     }
 }
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        /// <summary>Parses "#RGB", "#RRGGBB", "#RRGGBBAA" and the colour names Unity knows.</summary>
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(1, 1, 1, 1);
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            if (htmlString[0] != '#')
+            {
+                switch (htmlString.ToLowerInvariant())
+                {
+                    case "red": color = Color.red; return true;
+                    case "green": color = Color.green; return true;
+                    case "blue": color = Color.blue; return true;
+                    case "white": color = Color.white; return true;
+                    case "black": color = Color.black; return true;
+                    case "yellow": color = Color.yellow; return true;
+                    case "gray": case "grey": color = Color.gray; return true;
+                    default: return false;
+                }
+            }
+            string hex = htmlString.Substring(1);
+            if (hex.Length == 3 || hex.Length == 4) hex = string.Concat(System.Linq.Enumerable.Select(hex, c => new string(c, 2)));
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
+            if (hex.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+        public static string ToHtmlStringRGB(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}"; }
+        public static string ToHtmlStringRGBA(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}{k.a:X2}"; }
+    }
+}

@@ -10,6 +10,7 @@ public class EnumIds
 
     public enum Activity
     {
+        None,
         Normal,
         NonStopShuffle
     }

@@ -1,0 +1,82 @@
+// The host's side of the player: starts the engine over the game's scenes, and carries out the typed commands
+// (screen, click, hover, type, key, wait, pick, quit, …) that a person or a test gives.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public sealed class GameHost
+    {
+        public bool Quit { get; private set; }
+        readonly Dictionary<string, Action<string[], TextWriter>> commands = new Dictionary<string, Action<string[], TextWriter>>();
+
+        /// <summary>The folder holding src/, stubs/ and host/ (found upwards from the program).</summary>
+        public static string RepoRoot
+        {
+            get
+            {
+                for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+                    if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) return d.FullName;
+                return Directory.GetCurrentDirectory();
+            }
+        }
+
+        /// <summary>Builds the scenes and loads the first (the boot scene unless another scene is named).</summary>
+        public static GameHost Start(string scene = null)
+        {
+            EngineLoop.Init();
+            Resources.Roots = Directory.GetDirectories(Path.Combine(RepoRoot, "src"), "Resources", SearchOption.AllDirectories).ToList();
+            SceneManager.ClearRegistrations();
+            Scenes.Register();
+            var host = new GameHost();
+            SceneManager.LoadNow(scene ?? SceneManager.GetSceneByBuildIndex(0).name);
+            return host;
+        }
+
+        GameHost()
+        {
+            commands["screen"] = (a, o) => ScreenText.Print(o);
+            commands["wait"] = (a, o) => EngineLoop.Run(float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture));
+            commands["click"] = (a, o) => UnityEngine.EventSystems.PointerInput.Click(Find(a[0]));
+            commands["hover"] = (a, o) => UnityEngine.EventSystems.PointerInput.Hover(Find(a[0]));
+            commands["type"] = (a, o) => UnityEngine.EventSystems.PointerInput.TypeText(Find(a[0]), a.Length > 1 ? string.Join(" ", a.Skip(1)) : "");
+            commands["key"] = (a, o) => PressKey(a[0]);
+            commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
+            commands["quit"] = (a, o) => Quit = true;
+        }
+
+        /// <summary>Carries out one typed command line; a step of the loop follows input commands so they take effect.</summary>
+        public void Execute(string line, TextWriter output)
+        {
+            var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+            if (!commands.TryGetValue(parts[0], out var command)) { output.WriteLine("unknown command: " + parts[0]); return; }
+            command(parts.Skip(1).ToArray(), output);
+            if (parts[0] != "screen" && parts[0] != "wait" && parts[0] != "quit") EngineLoop.Step();
+        }
+
+        public void Shutdown()
+        {
+            EngineLoop.Quit();
+        }
+
+        /// <summary>The first active object of that name or path (path: names joined by '/', matched at the end).</summary>
+        public static GameObject Find(string nameOrPath)
+        {
+            foreach (var go in EngineLoop.AllObjects(false))
+                if (go.name == nameOrPath || ScreenText.PathOf(go).EndsWith("/" + nameOrPath) || ScreenText.PathOf(go) == nameOrPath) return go;
+            throw new ArgumentException("no active object named " + nameOrPath);
+        }
+
+        static void PressKey(string name)
+        {
+            UnityEngine.InputSystem.InputAction.Trigger(name);
+            if (Enum.TryParse<KeyCode>(name, true, out var key)) Input.SimulateKeyPress(key);
+            else if (name.Equals("Enter", StringComparison.OrdinalIgnoreCase)) Input.SimulateKeyPress(KeyCode.Return);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using DarkRift;
+
+namespace MultiplayerGameModels
+{
+    public class PlayerIdSend : IDarkRiftSerializable
+    {
+        public string playerId;
+
+        public void Serialize(SerializeEvent e)
+        {
+            e.Writer.Write(playerId);
+        }
+
+        public void Deserialize(DeserializeEvent e)
+        {
+            playerId = e.Reader.ReadString();
+        }
+    }
+}

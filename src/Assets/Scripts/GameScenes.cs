@@ -1,0 +1,6 @@
+// The scenes of the build, in build-index order.
+public enum GameScenes
+{
+    Boot,
+    GameMenu
+}

@@ -1,0 +1,6 @@
+public interface IDataPersistance
+{
+    void LoadData(GameData data);
+
+    void SaveData(ref GameData data);
+}

@@ -1,0 +1,7 @@
+public enum OrderType
+{
+    ReleaseDateLast,
+    ReleaseDateFirst,
+    AlphabeticalAZ,
+    AlphabeticalZA
+}

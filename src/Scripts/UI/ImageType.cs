@@ -1,0 +1,5 @@
+public enum ImageType
+{
+    PNG,
+    JPG
+}
