@@ -60,6 +60,9 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(done.Task);
         }
 
+        /// <summary>Runs work on the thread pool; the awaiting code continues on the main thread.</summary>
+        public static UniTask<T> RunOnThreadPool<T>(Func<T> func) => new UniTask<T>(Task.Run(func));
+
         public static async UniTask<(T1, T2)> WhenAll<T1, T2>(UniTask<T1> task1, UniTask<T2> task2) => (await task1, await task2);
         public static async UniTask<(T1, T2, T3, T4)> WhenAll<T1, T2, T3, T4>(UniTask<T1> task1, UniTask<T2> task2, UniTask<T3> task3, UniTask<T4> task4) =>
             (await task1, await task2, await task3, await task4);
