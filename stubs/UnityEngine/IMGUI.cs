@@ -1,0 +1,57 @@
+// Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIStyle, GUISkin, Event. A renderer:
+// the draw calls do nothing, buttons are never pressed, and the loop does not call OnGUI.
+namespace UnityEngine
+{
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
+
+    public class Event
+    {
+        static readonly Event repaint = new Event { type = EventType.Repaint };
+        public EventType type { get; set; }
+        public static Event current => repaint;
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor = Color.black;
+        public Texture2D background;
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            if (other == null) return;
+            fontSize = other.fontSize; fontStyle = other.fontStyle; richText = other.richText; wordWrap = other.wordWrap;
+            normal.textColor = other.normal.textColor; normal.background = other.normal.background;
+        }
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public bool richText { get; set; }
+        public bool wordWrap { get; set; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public float lineHeight => fontSize > 0 ? fontSize * 1.15f : 13f;
+    }
+
+    public class GUISkin
+    {
+        public GUIStyle label { get; set; } = new GUIStyle { richText = true };
+        public GUIStyle button { get; set; } = new GUIStyle();
+        public GUIStyle box { get; set; } = new GUIStyle();
+    }
+
+    public static class GUI
+    {
+        static readonly GUISkin defaultSkin = new GUISkin();
+        public static Color color { get; set; } = Color.white;
+        public static GUISkin skin { get => defaultSkin; set { } }
+        public static void DrawTexture(Rect position, Texture image) { }
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static bool Button(Rect position, string text) => false;
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
+        public static void EndScrollView() { }
+    }
+}
