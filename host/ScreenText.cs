@@ -44,8 +44,6 @@ namespace Host
             if (input != null) yield return $"[input \"{input.text}\"]";
             var text = go.GetComponent<TMP_Text>();
             if (text != null && input == null && !string.IsNullOrEmpty(text.text) && go.GetComponentInParent<TMP_InputField>() == null) yield return $"\"{text.text}\"";
-            var legacy = go.GetComponent<Text>();
-            if (legacy != null && !string.IsNullOrEmpty(legacy.text)) yield return $"\"{legacy.text}\"";
             var dropdown = go.GetComponent<TMP_Dropdown>();
             if (dropdown != null && dropdown.options.Count > 0) yield return $"[dropdown \"{dropdown.options[Mathf.Clamp(dropdown.value, 0, dropdown.options.Count - 1)].text}\"]";
             var toggle = go.GetComponent<Toggle>();

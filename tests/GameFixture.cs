@@ -20,6 +20,7 @@ namespace Tests
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
             EngineLoop.Reset();
+            DG.Tweening.DOTween.Clear();
             Debug.Sink = (type, message) => { };
         }
 
@@ -36,6 +37,7 @@ namespace Tests
         public void Dispose()
         {
             EngineLoop.Reset();
+            DG.Tweening.DOTween.Clear();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }
     }

@@ -39,6 +39,7 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7, DefaultHDR = 9 }
+    public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
     public class Texture : Object
     {
@@ -160,6 +161,7 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
         public static RenderTexture GetTemporary(int width, int height, int depth) => new RenderTexture(width, height, depth);
         public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format) => new RenderTexture(width, height, depth);
+        public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depth);
         public static void ReleaseTemporary(RenderTexture rt) { }
         public bool Create() => true;
         public void Release() { }

@@ -93,7 +93,7 @@ namespace UnityEngine
             get => parentRef != null ? parentRef.TransformPoint(localPos) : localPos;
             set => localPosition = parentRef != null ? parentRef.InverseTransformPoint(value) : value;
         }
-        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
