@@ -876,9 +876,9 @@ public class JdMakerTimingData : MonoBehaviour
 
             // add picto buttons to grid
             GameObject pictoButton = Instantiate(prefabPictogram, pictoGrid.transform);
-            pictoButton.GetComponent<ButtonPicto>().SetPictogramName(Path.GetFileNameWithoutExtension(tstring));
+            pictoButton.GetComponent<ButtonPictogram>().SetPictogramName(Path.GetFileNameWithoutExtension(tstring));
             Sprite pictoSprite = Sprite.Create(texTmp, new Rect(0.0f, 0.0f, texTmp.width, texTmp.height), new Vector2(texTmp.width / 2, texTmp.height / 2));
-            pictoButton.GetComponent<ButtonPicto>().SetPictogramImage(pictoSprite);
+            pictoButton.GetComponent<ButtonPictogram>().SetPictogramImage(pictoSprite);
 
             count++;
         }
@@ -948,11 +948,11 @@ public class JdMakerTimingData : MonoBehaviour
     public void FilterObjectsByName(string nameToFind)
     {   
         // Get all children of the transform
-        ButtonPicto[] pictoButtons = pictoGrid.GetComponentsInChildren<ButtonPicto>(true);
+        ButtonPictogram[] pictoButtons = pictoGrid.GetComponentsInChildren<ButtonPictogram>(true);
 
         // Filter activable objects based on the name
-        IEnumerable<ButtonPicto> objectsToActivate = pictoButtons.Where(pb => pb.pictogramName.Contains(nameToFind));
-        IEnumerable<ButtonPicto> objectsToDeactivate = pictoButtons.Where(pb => pb.pictogramName.Contains(nameToFind) == false);
+        IEnumerable<ButtonPictogram> objectsToActivate = pictoButtons.Where(pb => pb.pictogramName.Contains(nameToFind));
+        IEnumerable<ButtonPictogram> objectsToDeactivate = pictoButtons.Where(pb => pb.pictogramName.Contains(nameToFind) == false);
 
         // Activate those that contain the name
         foreach (var obj in objectsToActivate)

@@ -5,7 +5,7 @@ using TMPro;
 public class ButtonPictogram : MonoBehaviour
 {
     [SerializeField]
-    string pictogramName;
+    public string pictogramName;
 
     [SerializeField]
     Image pictoSprite;
