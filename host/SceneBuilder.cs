@@ -69,6 +69,27 @@ namespace Host
             throw new MissingFieldException(c.GetType().Name, field);
         }
 
+        /// <summary>Objects the scene shares by field name (as one Inspector reference used by many components):
+        /// the filler uses them for empty fields of that name before making anything new.</summary>
+        public static readonly Dictionary<string, UnityEngine.Object> Shared = new Dictionary<string, UnityEngine.Object>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Registers an object under one or more field names.</summary>
+        public static T Share<T>(T value, params string[] names) where T : UnityEngine.Object
+        {
+            foreach (var n in names) Shared[n] = value;
+            return value;
+        }
+
+        static UnityEngine.Object FromShared(Type type, string name)
+        {
+            if (!Shared.TryGetValue(name, out var value) || !value) return null;
+            var go = value as GameObject ?? (value as Component)?.gameObject;
+            if (type.IsInstanceOfType(value)) return value;
+            if (type == typeof(GameObject)) return go;
+            if (typeof(Component).IsAssignableFrom(type) && go != null) return go.GetComponent(type);
+            return null;
+        }
+
         static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>
         {
             [typeof(TMP_Text)] = typeof(TextMeshProUGUI),
@@ -98,7 +119,7 @@ namespace Host
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(type)) continue;
                 var current = f.GetValue(c) as UnityEngine.Object;
                 if (current) continue;
-                var value = Make(type, f.Name, c.transform, depth);
+                var value = FromShared(type, f.Name) ?? Make(type, f.Name, c.transform, depth);
                 if (value != null) f.SetValue(c, value);
             }
         }

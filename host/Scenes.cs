@@ -19,6 +19,7 @@ namespace Host
         /// <summary>The boot scene: the safety and save notices, then the fade into the menu scene.</summary>
         static void Boot()
         {
+            Shared.Clear();
             var events = Add<TransitionEvents>("TransitionEvents", null);
             var transition = Add<SceneTransition>("SceneTransition", null);
             var fade = Add<Image>("ImageSceneTransition", transition.transform);
@@ -40,9 +41,6 @@ namespace Host
         }
 
         /// <summary>The menu scene: the event buses and the menus.</summary>
-        static void GameMenu()
-        {
-            Add<TransitionEvents>("TransitionEvents", null);
-        }
+        static void GameMenu() => GameMenuScene.Build();
     }
 }

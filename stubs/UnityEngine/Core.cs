@@ -44,7 +44,7 @@ namespace UnityEngine
         public static Action<LogType, string> Sink = (type, msg) => Console.Error.WriteLine($"[{type}] {msg}");
         static void Emit(LogType type, string msg, string trace = "")
         {
-            Sink?.Invoke(type, msg);
+            Sink?.Invoke(type, type == LogType.Exception && trace.Length > 0 ? msg + "\n" + trace : msg);
             Application.RaiseLog(msg, trace, type);
         }
         public static void Log(object message) => Emit(LogType.Log, message?.ToString() ?? "Null");

@@ -1,0 +1,159 @@
+// The GameMenu scene: the event buses and managers, the menu shell (MenuHandler with its screens, MenusController
+// with the sidebar menus, pop-ups, dialogs, notifications), gameplay and results. Each area of the game adds its
+// own part in a file of its own beside this one; the generic filler completes the remaining references.
+using System;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using static Host.SceneBuilder;
+
+namespace Host
+{
+    public static partial class GameMenuScene
+    {
+        static Transform canvas, menus, mainMenu, menuOptions, popups, fullscreenPopups, notifications;
+
+        public static void Build()
+        {
+            Shared.Clear();
+            Events();
+            Managers();
+            Shell();
+            FillAll(canvas.gameObject);
+            FillAll(Prefabs.gameObject);
+            foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
+                if (root.transform != canvas && root.transform != Prefabs) FillAll(root);
+        }
+
+        /// <summary>The event buses come first, so their Awake sets `current` before any menu wakes.</summary>
+        static void Events()
+        {
+            var events = Obj("Events", null, typeof(MenuEvents), typeof(GameEvents), typeof(CreationEvents), typeof(GameDevicesEvents), typeof(NetworkEvents), typeof(TransitionEvents));
+            var colors = events.AddComponent<GameColors>();
+            var menuColors = new[] { ("home", "#FF8A00"), ("songs", "#00B4FF"), ("song-packs", "#B400FF"), ("download", "#00D26A"), ("dancer-cards", "#FF3C78"), ("jd-maker", "#FFD200"), ("settings", "#9A9A9A") }
+                .Select(c => { ColorUtility.TryParseHtmlString(c.Item2, out var color); return new GameColors.MenuColor { menuId = c.Item1, color = color }; }).ToList();
+            Set(colors, "menuColors", menuColors);
+            Obj("EventSystem", null, typeof(EventSystem));
+        }
+
+        static void Managers()
+        {
+            Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
+                typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager), typeof(CustomizationDataReader));
+            Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
+        }
+
+        static void Shell()
+        {
+            canvas = Obj("Canvas", null, typeof(Canvas)).transform;
+            menus = Share(Obj("Menus", canvas), "menus", "menuObject").transform;
+            var handler = canvas.gameObject.AddComponent<MenuHandler>();
+            Share(Obj("MenuMusic", canvas, typeof(AudioSource)).GetComponent<AudioSource>(), "menuMusic", "musicMenu");
+
+            Set(handler, "splashScreen", Screen<SplashScreenController>("SplashScreen"));
+            Set(handler, "welcomeScreen", Screen<WelcomeScreenMenu>("WelcomeScreen"));
+            Set(handler, "connectionInfo", Screen<ConnectionInfoMenu>("ConnectionInfo"));
+            mainMenu = Screen<MenusController>("MainMenu").transform;
+            Set(handler, "mainMenu", mainMenu.gameObject);
+            Share(mainMenu.gameObject, "menuController");
+
+            menuOptions = Share(Obj("MenuOptions", mainMenu), "menuOptions").transform;
+            var sidebarComplete = Share(Obj("SidebarComplete", menuOptions), "sidebarComplete");
+            var sidebarCompact = Share(Obj("SidebarCompact", menuOptions), "sidebarCompact");
+            sidebarCompact.SetActive(false);
+            foreach (var (id, label) in new[] { ("home", "Home"), ("songs", "Songs"), ("song-packs", "Song Packs"), ("download", "Download"), ("dancer-cards", "Dancer Cards"), ("jd-maker", "JD Maker"), ("settings", "Settings") })
+            {
+                SidebarItem<ButtonMenuOption>(sidebarComplete.transform, id, label);
+                SidebarItem<ButtonSidebarComponent>(sidebarCompact.transform, id, label);
+            }
+
+            Panel<MenuHome>("MenuHome", "menuHome");
+            Panel<MenuSongsController>("MenuSongs", "menuSongs");
+            Panel<MenuSongPacks>("MenuSongPacks", "menuSongPacks");
+            Panel<MenuSongDownloaderController>("MenuDownloader", "menuDownloader");
+            Panel<DancerCardsMenu>("MenuDancerCards", "menuDancerCards");
+            Panel<MenuSettings>("MenuSettings", "menuSettings");
+            Panel<MenuJDMaker>("MenuJDMaker", "menuJdMaker");
+            Overlay<SearchbarController>("MenuSearch", mainMenu, "menuSearch");
+            Overlay<PreviewPlayerController>("PreviewPlayer", mainMenu, "previewPlayer");
+            Overlay<MenuTransitionToInfo>("TransitionToInfo", menus, "transitionToInfo");
+            Overlay<MenuTransitionActivity>("TransitionActivity", menus, "transitionActivity");
+            Overlay<MenuSongInfo>("MenuSongInfo", menus, "menuSongInfo");
+            Overlay<MenuModeChallengeForTheTop>("MenuChallengeForTheTop", menus, "challengeFTTMenu");
+            Overlay<CoachSelectionController>("MenuCoachSelection", menus, "coachSelectionMenu", "menuCoachSelection", "coachSelection");
+
+            var gameplay = Share(Obj("Gameplay", canvas, typeof(GameController), typeof(PauseMenu)), "gameplayObject", "gameUi", "GameController", "gameController");
+            gameplay.tag = "GameController";
+            gameplay.SetActive(false);
+            Overlay<SongRecapController>("Recap", canvas, "recapScreen");
+
+            popups = Obj("PopUps", canvas).transform;
+            Overlay<MenuUserLogin>("LoginWindow", popups, "loginWindow", "windowLogin");
+            Overlay<MenuUserWelcome>("UserWelcomeWindow", popups, "userWelcomeWindow");
+            Overlay<ConnectionInfoPopup>("ConnectionPanel", popups, "connectionPanel");
+            Overlay<DownloadingWindow>("DownloadingWindow", popups, "downloadSongsWindow");
+            fullscreenPopups = Share(Obj("FullscreenPopups", canvas), "fullscreenPopupsPanel", "popupsHolder").transform;
+            notifications = Share(Obj("Notifications", canvas), "notificationPanel").transform;
+            Dialogs();
+        }
+
+        /// <summary>A top-level screen that MenuHandler switches on and off: inactive until opened.</summary>
+        static GameObject Screen<T>(string name) where T : Component
+        {
+            var go = Obj(name, menus, typeof(T));
+            go.SetActive(false);
+            return go;
+        }
+
+        /// <summary>A menu panel under the main menu's options, with its class, inactive until opened.</summary>
+        static GameObject Panel<T>(string name, params string[] sharedNames) where T : Component
+        {
+            var go = Obj(name, menuOptions, typeof(T), typeof(MenuPanelAnimations));
+            go.SetActive(false);
+            Share(go, sharedNames);
+            return go;
+        }
+
+        /// <summary>A window or menu outside the sidebar panels, inactive until opened.</summary>
+        static GameObject Overlay<T>(string name, Transform parent, params string[] sharedNames) where T : Component
+        {
+            var go = Obj(name, parent, typeof(T));
+            go.SetActive(false);
+            Share(go, sharedNames);
+            return go;
+        }
+
+        static void SidebarItem<T>(Transform parent, string id, string label) where T : Component
+        {
+            var item = Obj("sidebar-" + id, parent, typeof(Button), typeof(AudioSource), typeof(T));
+            var component = item.GetComponent<T>();
+            Set(component, "buttonId", id);
+            Set(component, "textModeName", Label("Text", item.transform, label));
+            Set(component, "background", Add<Image>("Background", item.transform));
+        }
+
+        /// <summary>The dialog prefabs the game instantiates (info, confirm, error, wait, delete, VIP).</summary>
+        static void Dialogs()
+        {
+            Share(Dialog("DialogInfo", false), "dialogWindowsInfo", "dialogWindowInfo", "dialogWindowsVip");
+            Share(Dialog("DialogConfirm", true), "dialogWindowsConfirm", "dialogWindowsDelete", "dialogWindowDelete");
+            Share(Dialog("DialogError", false), "dialogWindowsError");
+            Share(Dialog("DialogWait", false), "dialogWindowsWait");
+        }
+
+        static GameObject Dialog(string name, bool withCancel)
+        {
+            var dialog = Prefab(name, typeof(DialogWindowComponent), typeof(AudioSource));
+            var component = dialog.GetComponent<DialogWindowComponent>();
+            component.textMessage = Label("Message", dialog.transform);
+            component.buttonConfirm = Add<Button>("ButtonConfirm", dialog.transform);
+            component.textButtonConfirm = Label("Text", component.buttonConfirm.transform, "OK");
+            component.buttonCancel = Add<Button>("ButtonCancel", dialog.transform);
+            component.textButtonCancel = Label("Text", component.buttonCancel.transform, "Cancel");
+            component.buttonCancel.gameObject.SetActive(withCancel);
+            return dialog;
+        }
+    }
+}
