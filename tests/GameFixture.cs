@@ -1,6 +1,9 @@
-// Test helpers: every test starts the game through the host's own scene code, on a fresh engine and data folder.
+// Test helpers: every test starts the game through the host's own scene code, on a fresh engine, a fresh data
+// folder and fresh game statics; tests that need the servers start the stand-ins in-process on free ports.
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -13,15 +16,47 @@ namespace Tests
     {
         protected readonly string DataPath;
         protected GameHost Host;
+        protected Servers.MongoServer Mongo;
+        protected Servers.GameHttpServer Http;
 
         protected GameTest()
         {
             DataPath = Path.Combine(Path.GetTempPath(), "jdexe-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", null);
+            Environment.SetEnvironmentVariable("GAME_MONGODB_URI", null);
+            Environment.SetEnvironmentVariable("GAME_DARKRIFT_PORT", "0");
             EngineLoop.Reset();
             DG.Tweening.DOTween.Clear();
+            ResetGameStatics();
             Debug.Sink = (type, message) => { };
+        }
+
+        /// <summary>Every static of the game's code back to its initial value, as in a fresh process.</summary>
+        static void ResetGameStatics()
+        {
+            foreach (var type in typeof(StateDataController).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                if (type.TypeInitializer == null) continue;
+                // Reflection will not run a type initializer twice; a call from emitted code does.
+                var rerun = new System.Reflection.Emit.DynamicMethod("Rerun", null, Type.EmptyTypes, type.Module, true);
+                var il = rerun.GetILGenerator();
+                il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                ((Action)rerun.CreateDelegate(typeof(Action)))();
+            }
+        }
+
+        /// <summary>Starts the MongoDB and HTTP stand-ins on free ports and points the game at them.</summary>
+        protected void StartServers()
+        {
+            Mongo = new Servers.MongoServer(0).Start();
+            Http = new Servers.GameHttpServer(Path.Combine(DataPath, "server"), Mongo.Users, 0).Start();
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", Http.UrlMap);
+            Environment.SetEnvironmentVariable("GAME_MONGODB_URI", Mongo.ConnectionString);
         }
 
         /// <summary>Starts the game at a scene (the boot scene by default).</summary>
@@ -34,10 +69,12 @@ namespace Tests
             return output.ToString();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             EngineLoop.Reset();
             DG.Tweening.DOTween.Clear();
+            Http?.Dispose();
+            Mongo?.Dispose();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }
     }

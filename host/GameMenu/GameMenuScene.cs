@@ -41,7 +41,7 @@ namespace Host
         static void Managers()
         {
             Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
-                typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager), typeof(CustomizationDataReader));
+                typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager));
             Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
         }
 
