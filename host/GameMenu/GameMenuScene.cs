@@ -13,7 +13,9 @@ namespace Host
 {
     public static partial class GameMenuScene
     {
+        /// <summary>The places each area's part of the scene hangs from.</summary>
         static Transform canvas, menus, mainMenu, menuOptions, popups, fullscreenPopups, notifications;
+        static GameObject managers, songsReader;
 
         public static void Build()
         {
@@ -21,6 +23,7 @@ namespace Host
             Events();
             Managers();
             Shell();
+            // Each area of the game adds its part here, in a file of its own.
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
@@ -40,9 +43,9 @@ namespace Host
 
         static void Managers()
         {
-            Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
+            managers = Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
                 typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager));
-            Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
+            songsReader = Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
         }
 
         static void Shell()
