@@ -47,7 +47,12 @@ namespace Host
             commands["key"] = (a, o) => PressKey(a[0]);
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
             commands["quit"] = (a, o) => Quit = true;
+            // Stand-in devices (host/Phone.cs): phone controller apps over DarkRift, Joy-Cons.
+            commands["phone"] = devices.PhoneCommand;
+            commands["joycon"] = devices.JoyconCommand;
         }
+
+        readonly Devices devices = new Devices();
 
         /// <summary>Carries out one typed command line; a step of the loop follows input commands so they take effect.</summary>
         public void Execute(string line, TextWriter output)
@@ -55,6 +60,7 @@ namespace Host
             var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0 || parts[0].StartsWith("#")) return;
             if (!commands.TryGetValue(parts[0], out var command)) { output.WriteLine("unknown command: " + parts[0]); return; }
+            devices.Output = output;
             command(parts.Skip(1).ToArray(), output);
             if (parts[0] != "screen" && parts[0] != "wait" && parts[0] != "quit") EngineLoop.Step();
         }

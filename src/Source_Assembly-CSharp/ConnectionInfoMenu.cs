@@ -32,8 +32,9 @@ public class ConnectionInfoMenu : MonoBehaviour
         {
             this.GetComponent<AudioSource>().Play();
         });
-        ipText.text = IPAddress.Parse(GetLocalIPAddress()).GetAddressBytes()[3].ToString();
-        textLocalIp.text = GetLocalIPAddress();
+        string localIp = GetLocalIPAddress();
+        ipText.text = localIp != null ? IPAddress.Parse(localIp).GetAddressBytes()[3].ToString() : "";
+        textLocalIp.text = localIp ?? "";
         Debug.Log("Contected players: " + StateDataController.connectedPlayers.Count);
         MenuEvents.current.CheckConnectedJoycons();
         MenuEvents.current.ConnectJoycons();
@@ -55,7 +56,8 @@ public class ConnectionInfoMenu : MonoBehaviour
             }
         }
     }
-    throw new Exception("No network adapters with an IPv4 address in the system!");
+    Debug.LogWarning("No network adapters with an IPv4 address in the system!");
+    return null;
     }
 
 

@@ -36,8 +36,9 @@ public class ConnectionInfoPopup : MonoBehaviour
         {
             this.GetComponent<AudioSource>().Play();
         });
-        ipText.text = IPAddress.Parse(GetLocalIPAddress()).GetAddressBytes()[3].ToString();
-        textLocalIp.text = GetLocalIPAddress();
+        string localIp = GetLocalIPAddress();
+        ipText.text = localIp != null ? IPAddress.Parse(localIp).GetAddressBytes()[3].ToString() : "";
+        textLocalIp.text = localIp ?? "";
         panelPlayers.AddComponent<Canvas>();
         panelPlayers.GetComponent<Canvas>().overrideSorting = true;
         panelPlayers.GetComponent<Canvas>().sortingOrder = 50;
@@ -62,7 +63,8 @@ public class ConnectionInfoPopup : MonoBehaviour
             }
         }
     }
-    throw new Exception("No network adapters with an IPv4 address in the system!");
+    Debug.LogWarning("No network adapters with an IPv4 address in the system!");
+    return null;
     }
 
 

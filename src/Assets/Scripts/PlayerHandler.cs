@@ -60,6 +60,8 @@ public class PlayerHandler : MonoBehaviour, IDataPersistance
         NetworkEvents.current.onPlayerJoin += Callback_OnJoinSuccessful;
         GlobalCallbacks.Callback_OnJoyconConnected += new GlobalCallbacks.OnJoyconConnected(ConnectedJoycon);
         MenuEvents.current.onCheckConnectedJoycons += CheckConnectedJoycons;
+        MenuEvents.current.onConnectJoycons += ConnectJoycons;
+        MenuEvents.current.onTryToConnect += ConnectJoycons;
        
     }
 
@@ -70,12 +72,27 @@ public class PlayerHandler : MonoBehaviour, IDataPersistance
         NetworkEvents.current.onPlayerJoin -= Callback_OnJoinSuccessful;
         GlobalCallbacks.Callback_OnLogout -= new GlobalCallbacks.OnLogout(this.Callback_OnLogout);
         MenuEvents.current.onCheckConnectedJoycons -= CheckConnectedJoycons;
+        MenuEvents.current.onConnectJoycons -= ConnectJoycons;
+        MenuEvents.current.onTryToConnect -= ConnectJoycons;
     }
 
 
     private void ConnectedJoycon(ushort joyconId)
     {
         Debug.Log("Connected a joycon with ID: " + joyconId);
+    }
+
+
+    //Gives every newly paired Joy-Con a slot, then maps the free slots to players
+    private void ConnectJoycons()
+    {
+        int connectedCount = StateDataController.joyconConnectedPlayers != null ? StateDataController.joyconConnectedPlayers.Length : 0;
+        System.Array.Resize(ref StateDataController.joyconConnectedPlayers, JoyconManager.Instance.j.Count);
+        for (int i = connectedCount; i < StateDataController.joyconConnectedPlayers.Length; i++)
+        {
+            GlobalCallbacks.Callback_OnJoyconConnected?.Invoke((ushort)i);
+        }
+        CheckConnectedJoycons();
     }
 
 
@@ -89,7 +106,7 @@ public class PlayerHandler : MonoBehaviour, IDataPersistance
             
             for (int i = 0; i < StateDataController.joyconConnectedPlayers.Length; i++)
             {
-                if (StateDataController.connectedPlayers.Count < 16)
+                if (StateDataController.connectedPlayers.Count < 16 && StateDataController.joyconConnectedPlayers[i] == null)
                 {
                     bool playerFound = false;
 

@@ -75,6 +75,9 @@ public class ServerManager : MonoBehaviour
         {
             MultiplayerGameModels.UserLogout user = new MultiplayerGameModels.UserLogout();
             user.id = clientIDtoPlayer[(int)e.Client.ID].userId;
+            clientIDtoPlayer.Remove((int)e.Client.ID);
+            if (user.id == null) return;
+            playerIdToClient.Remove(user.id);
             GlobalCallbacks.Callback_OnLogout.Invoke(user);
         
             if(StateDataController.activePlayers.Contains(user.id))

@@ -5,16 +5,16 @@ public class ButtonContinue : MonoBehaviour
 {
     private void OnEnable() {
         MenuEvents.current.SendMenuToDevice("continue", "");
+        MenuEvents.current.onGoMenu += GoMenu;
+    }
+    private void OnDisable() {
+        MenuEvents.current.onGoMenu -= GoMenu;
     }
     private void Start()
     {
-        MenuEvents.current.onGoMenu += GoMenu;
         GetComponent<Button>().onClick.AddListener(DisableButton);
     }
 
-    private void OnDestroy() {
-        MenuEvents.current.onGoMenu -= GoMenu;
-    }
 
 
     private void GoMenu(string menuName, string info)
