@@ -46,6 +46,7 @@ namespace Host
             commands["type"] = (a, o) => UnityEngine.EventSystems.PointerInput.TypeText(Find(a[0]), a.Length > 1 ? string.Join(" ", a.Skip(1)) : "");
             commands["key"] = (a, o) => PressKey(a[0]);
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
+            commands["chat"] = (a, o) => Chat.Send(a);
             commands["quit"] = (a, o) => Quit = true;
         }
 

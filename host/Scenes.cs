@@ -14,6 +14,7 @@ namespace Host
         {
             SceneManager.Register(nameof(GameScenes.Boot), Boot);
             SceneManager.Register(nameof(GameScenes.GameMenu), GameMenu);
+            SceneManager.Register("overlay", OverlayScene.Build);
         }
 
         /// <summary>The boot scene: the safety and save notices, then the fade into the menu scene.</summary>

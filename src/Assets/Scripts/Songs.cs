@@ -61,6 +61,8 @@ public class Songs : MonoBehaviour
 
     private void UpdateSongs()
     {
+        Array.Resize(ref songNames, Math.Max(songNames.Length, currentSong + 2));
+        Array.Resize(ref userNames, Math.Max(userNames.Length, currentSong + 2));
         currentSongName.GetComponent<TextMeshProUGUI>().SetText(songNames[currentSong]);
         currentSongUser.GetComponent<TextMeshProUGUI>().SetText(userNames[currentSong]);
         nextSongName.GetComponent<TextMeshProUGUI>().SetText(songNames[currentSong + 1]);

@@ -111,6 +111,7 @@ public class Users : MonoBehaviour
     public void LoadUsers()
     {
         UsersData data = SaveController.LoadUsers();
+        if (data == null) return;
 
         usersCount = data.usersCount;
 

@@ -2,6 +2,7 @@ using Coffee.UIEffects;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -364,7 +365,7 @@ public class ObjectController : MonoBehaviour
                         {
                             if (usersData.GetUserPoints(userDataIndex) >= 100)
                             {
-                                if (usersData.GetUserAvatarCount(userDataIndex) != usersData.avatars.Length)
+                                if (usersData.GetUserAvatarCount(userDataIndex) != usersData.avatars.Length && (rawMessage.Contains("subscriber=1") || rawMessage.Contains("vip=1") || rawMessage.Contains("mod=1") || Enumerable.Range(0, usersData.avatars.Length).Any(a => !usersData.isAvatarPremium[a] && !Enumerable.Range(0, usersData.GetUserAvatarCount(userDataIndex)).Any(i => usersData.GetUserAvatarFullCollection()[userDataIndex, i] == a))))
                                 {
                                     int avatarIdRand = 0;
 
