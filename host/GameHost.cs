@@ -45,6 +45,8 @@ namespace Host
             commands["hover"] = (a, o) => UnityEngine.EventSystems.PointerInput.Hover(Find(a[0]));
             commands["type"] = (a, o) => UnityEngine.EventSystems.PointerInput.TypeText(Find(a[0]), a.Length > 1 ? string.Join(" ", a.Skip(1)) : "");
             commands["key"] = (a, o) => PressKey(a[0]);
+            commands["choose"] = (a, o) => UnityEngine.EventSystems.PointerInput.Choose(Find(a[0]), string.Join(" ", a.Skip(1)));
+            commands["slide"] = (a, o) => Find(a[0]).GetComponent<UnityEngine.UI.Slider>().value = float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture);
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
             commands["quit"] = (a, o) => Quit = true;
         }
@@ -64,11 +66,15 @@ namespace Host
             EngineLoop.Quit();
         }
 
-        /// <summary>The first active object of that name or path (path: names joined by '/', matched at the end).</summary>
+        /// <summary>The first active object of that name or path (path: names joined by '/', matched at the end);
+        /// "NAME#N" is the Nth of them (clones share their name).</summary>
         public static GameObject Find(string nameOrPath)
         {
+            int hash = nameOrPath.LastIndexOf('#'), nth = 1;
+            if (hash > 0 && int.TryParse(nameOrPath.Substring(hash + 1), out nth)) nameOrPath = nameOrPath.Substring(0, hash);
+            else nth = 1;
             foreach (var go in EngineLoop.AllObjects(false))
-                if (go.name == nameOrPath || ScreenText.PathOf(go).EndsWith("/" + nameOrPath) || ScreenText.PathOf(go) == nameOrPath) return go;
+                if ((go.name == nameOrPath || ScreenText.PathOf(go).EndsWith("/" + nameOrPath) || ScreenText.PathOf(go) == nameOrPath) && --nth == 0) return go;
             throw new ArgumentException("no active object named " + nameOrPath);
         }
 

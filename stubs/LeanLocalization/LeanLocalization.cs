@@ -16,6 +16,7 @@ namespace Lean.Localization
         static List<string> languages;
         static Dictionary<string, string[]> entries;
         static string current;
+        static string loadedFor;
 
         /// <summary>Raised when translations change (a language set, a token value set, UpdateTranslations).</summary>
         public static event Action OnLocalizationChanged;
@@ -51,7 +52,9 @@ namespace Lean.Localization
 
         static void Load()
         {
-            if (entries != null) return;
+            // Loaded once per data folder, as once per run of the game (tests run many in one process).
+            if (entries != null && loadedFor == Application.persistentDataPath) return;
+            loadedFor = Application.persistentDataPath;
             languages = new List<string>();
             entries = new Dictionary<string, string[]>();
             var file = Resources.Load<TextAsset>("Localization/translations");

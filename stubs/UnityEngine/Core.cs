@@ -193,19 +193,20 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
     }
 
-    /// <summary>The screen keeps what the game sets (there is no window here).</summary>
+    /// <summary>The screen keeps what the game sets (there is no window here); like Unity's player it keeps the
+    /// resolution and window mode for the next run, in PlayerPrefs under Unity's own keys.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
+        public static int width { get => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920); private set => PlayerPrefs.SetInt("Screenmanager Resolution Width", value); }
+        public static int height { get => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080); private set => PlayerPrefs.SetInt("Screenmanager Resolution Height", value); }
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set { if (value != fullScreen) fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
+        public static FullScreenMode fullScreenMode { get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", 1); set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value); }
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { (1280, 720), (1600, 900), (1920, 1080), (2560, 1440) }
             .SelectMany(r => new[] { 60, 144 }.Select(hz => new Resolution { width = r.Item1, height = r.Item2, refreshRate = hz })).ToArray();
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
+        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
         public static int sleepTimeout { get; set; }
     }

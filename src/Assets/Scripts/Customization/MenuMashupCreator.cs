@@ -316,7 +316,7 @@ public class MenuMashupCreator : MonoBehaviour
 
                 videoPlayer.clip = selectedVideo;
 
-                float playbackSpeed = (float)songBpm / (float)m_Move.bpm;
+                float playbackSpeed = m_Move != null ? (float)songBpm / (float)m_Move.bpm : 1f;
                 videoPlayer.playbackSpeed = playbackSpeed;
                 videoPlayer.Play();
             }
@@ -365,7 +365,7 @@ public class MenuMashupCreator : MonoBehaviour
 
             videoPlayer.clip = selectedVideo;
 
-            float playbackSpeed = (float)songBpm / (float)m_Move.bpm;
+            float playbackSpeed = m_Move != null ? (float)songBpm / (float)m_Move.bpm : 1f;
             videoPlayer.playbackSpeed = playbackSpeed;
             videoPlayer.Play();
             videoPlayer.time = 0;
@@ -548,6 +548,7 @@ public class MenuMashupCreator : MonoBehaviour
         songName = inputSongName.text;
         artist = inputArtist.text;
         songBpm = int.Parse(inputBpm.text);
+        UpdateTimeline();
 
         Debug.Log("SAVING METADATA");
 
@@ -567,6 +568,24 @@ public class MenuMashupCreator : MonoBehaviour
         CopyAndRenameFile(originMusicFilePath, folderPath, newMusicFileName);
 
         ShowDialogWindow("Metadata saved");
+    }
+
+    private void UpdateTimeline()
+    {
+        timePerMove = (60f / songBpm) * 16;
+        totalMoves = Mathf.CeilToInt(songLength / timePerMove);
+
+        MashupTimelineSection[] sections = containerTimelineButtons.GetComponentsInChildren<MashupTimelineSection>(true);
+        for (int i = sections.Length; i <= totalMoves; i++)
+        {
+            Instantiate(timelineButtonPrefab, containerTimelineButtons).GetComponent<MashupTimelineSection>().SetMoveIndex(i + 1);
+        }
+        for (int i = totalMoves + 1; i < sections.Length; i++)
+        {
+            selectedMoves.Remove(i + 1);
+            Destroy(sections[i].gameObject);
+        }
+        timelineMarker.transform.SetAsLastSibling();
     }
 
     private void EnableButtons()
@@ -698,7 +717,7 @@ public class MenuMashupCreator : MonoBehaviour
         var songData = new SongData
         {
             creatorUsername = DBManager.username,
-            songName = "SONG NAME",
+            songName = songName,
             bpm = songBpm,
             mashupCodeName = mashupCodeName,
             selectedMoves = selectedMovesList

@@ -155,21 +155,21 @@ public class MenuOptionsAudioLanguage : MonoBehaviour
     private void ApplyMasterVolume(float value)
     {
         textMasterVolume.text = ((int) (value*100f)).ToString() + "%";
-        audioMixer.SetFloat("master", Mathf.Log10(value) * 20f);
+        audioMixer.SetFloat("master", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20f);
         PlayerPrefs.SetFloat("masterVolume", value);
     }
 
     private void ApplyMusicVolume(float value)
     {
         textMusicVolume.text = ((int)(value * 100f)).ToString() + "%";
-        audioMixer.SetFloat("music", Mathf.Log10(value) * 20f);
+        audioMixer.SetFloat("music", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20f);
         PlayerPrefs.SetFloat("musicVolume", value);
     }
 
     private void ApplySoundEffectsVolume(float value)
     {
         textSoundEffectsVolume.text = ((int)(value * 100f)).ToString() + "%";
-        audioMixer.SetFloat("sfx", Mathf.Log10(value) * 20f);
+        audioMixer.SetFloat("sfx", Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20f);
         PlayerPrefs.SetFloat("sfxVolume", value);
     }
 }
