@@ -25,6 +25,7 @@ namespace Host
             Shell();
             // Each area of the game adds its part here, in a file of its own.
             Players();
+            Settings();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
