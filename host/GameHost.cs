@@ -11,7 +11,9 @@ namespace Host
 {
     public sealed class GameHost
     {
-        public bool Quit { get; private set; }
+        bool quit;
+        /// <summary>Set by the quit command or when the game calls Application.Quit().</summary>
+        public bool Quit => quit || Application.QuitRequested;
         readonly Dictionary<string, Action<string[], TextWriter>> commands = new Dictionary<string, Action<string[], TextWriter>>();
 
         /// <summary>The folder holding src/, stubs/ and host/ (found upwards from the program).</summary>
@@ -46,7 +48,7 @@ namespace Host
             commands["type"] = (a, o) => UnityEngine.EventSystems.PointerInput.TypeText(Find(a[0]), a.Length > 1 ? string.Join(" ", a.Skip(1)) : "");
             commands["key"] = (a, o) => PressKey(a[0]);
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
-            commands["quit"] = (a, o) => Quit = true;
+            commands["quit"] = (a, o) => quit = true;
         }
 
         /// <summary>Carries out one typed command line; a step of the loop follows input commands so they take effect.</summary>

@@ -44,8 +44,9 @@ namespace Host
         static void Managers()
         {
             managers = Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
-                typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager));
+                typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager), typeof(AudioSource));
             songsReader = Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
+            Set(songsReader.GetComponent<BundleSongsReader>(), "songPath", new System.Collections.Generic.List<string>());
         }
 
         static void Shell()
@@ -53,32 +54,63 @@ namespace Host
             canvas = Obj("Canvas", null, typeof(Canvas)).transform;
             menus = Share(Obj("Menus", canvas), "menus", "menuObject").transform;
             var handler = canvas.gameObject.AddComponent<MenuHandler>();
-            Share(Obj("MenuMusic", canvas, typeof(AudioSource)).GetComponent<AudioSource>(), "menuMusic", "musicMenu");
+            var music = Obj("MenuMusic", canvas, typeof(AudioSource), typeof(BeatSenderComponent));
+            var menuMusic = Share(music.GetComponent<AudioSource>(), "menuMusic", "musicMenu");
+            Share(music.GetComponent<BeatSenderComponent>(), "beatSender");
+            menuMusic.clip = Resources.Load<AudioClip>("Music/MenuSongs/" + new GameData().menuSong);
+            menuMusic.loop = true;
+            var topBar = Obj("TopBar", canvas).transform;
+            Set(handler, "buttonLogin", Button("ButtonLogin", topBar, "Login"));
+            Set(handler, "buttonUser", Share(UserButton(topBar, false), "iconProfile"));
+            Set(handler, "buttonExit", Button("ButtonExit", topBar, "Exit"));
 
-            Set(handler, "splashScreen", Screen<SplashScreenController>("SplashScreen"));
+            var splash = Screen<SplashScreenController>("SplashScreen");
+            Title(splash.GetComponent<SplashScreenController>());
+            Set(handler, "splashScreen", splash);
             Set(handler, "welcomeScreen", Screen<WelcomeScreenMenu>("WelcomeScreen"));
-            Set(handler, "connectionInfo", Screen<ConnectionInfoMenu>("ConnectionInfo"));
+            var connection = Screen<ConnectionInfoMenu>("ConnectionInfo");
+            Set(handler, "connectionInfo", connection);
+            Set(Button("ButtonContinue", connection.transform, "Continue", typeof(ButtonMenu)).GetComponent<ButtonMenu>(), "actionName", "main-menu");
             mainMenu = Screen<MenusController>("MainMenu").transform;
             Set(handler, "mainMenu", mainMenu.gameObject);
+            Set(handler, "activeMenu", splash);
             Share(mainMenu.gameObject, "menuController");
 
             menuOptions = Share(Obj("MenuOptions", mainMenu), "menuOptions").transform;
-            var sidebarComplete = Share(Obj("SidebarComplete", menuOptions), "sidebarComplete");
-            var sidebarCompact = Share(Obj("SidebarCompact", menuOptions), "sidebarCompact");
+            var sidebarComplete = Share(Obj("SidebarComplete", mainMenu), "sidebarComplete");
+            var sidebarCompact = Share(Obj("SidebarCompact", mainMenu), "sidebarCompact");
             sidebarCompact.SetActive(false);
             foreach (var (id, label) in new[] { ("home", "Home"), ("songs", "Songs"), ("song-packs", "Song Packs"), ("download", "Download"), ("dancer-cards", "Dancer Cards"), ("jd-maker", "JD Maker"), ("settings", "Settings") })
             {
                 SidebarItem<ButtonMenuOption>(sidebarComplete.transform, id, label);
                 SidebarItem<ButtonSidebarComponent>(sidebarCompact.transform, id, label);
             }
+            var controller = mainMenu.GetComponent<MenusController>();
+            var back = Button("ButtonBack", mainMenu, "Back", typeof(AudioSource), typeof(ButtonCornerAnimations));
+            Set(back.GetComponent<ButtonCornerAnimations>(), "buttonType", "back");
+            Set(back.GetComponent<ButtonCornerAnimations>(), "text", back.GetComponentInChildren<TMP_Text>(true));
+            Set(controller, "buttonBack", back);
+            Set(controller, "buttonReloadData", Button("ButtonReloadData", mainMenu, "Reload data"));
 
-            Panel<MenuHome>("MenuHome", "menuHome");
-            Panel<MenuSongsController>("MenuSongs", "menuSongs");
-            Panel<MenuSongPacks>("MenuSongPacks", "menuSongPacks");
-            Panel<MenuSongDownloaderController>("MenuDownloader", "menuDownloader");
-            Panel<DancerCardsMenu>("MenuDancerCards", "menuDancerCards");
-            Panel<MenuSettings>("MenuSettings", "menuSettings");
-            Panel<MenuJDMaker>("MenuJDMaker", "menuJdMaker");
+            var home = Panel<MenuHome>("MenuHome", "Home", "menuHome");
+            home.SetActive(true);
+            Set(controller, "currentMenu", home);
+            Set(controller, "lastMenu", home);
+            Set(controller, "currentMenuId", 1);
+            Set(controller, "lastMenuId", 1);
+            var songs = Panel<MenuSongsController>("MenuSongs", "Songs", "menuSongs");
+            // the song list the reader fills: with no songs installed, only the "add songs" tile (to the download menu)
+            var reader = songsReader.GetComponent<BundleSongsReader>();
+            Set(reader, "songsHolder", Obj("SongList", songs.transform));
+            var addSongs = Prefab("ButtonAddSongs", typeof(Button), typeof(ButtonAddSongs));
+            Set(addSongs.GetComponent<ButtonAddSongs>(), "buttonId", "download");
+            Label("Text", addSongs.transform, "Add songs");
+            Set(reader, "addSongsButtonPrefab", addSongs);
+            Panel<MenuSongPacks>("MenuSongPacks", "Song Packs", "menuSongPacks");
+            Panel<MenuSongDownloaderController>("MenuDownloader", "Download", "menuDownloader");
+            Panel<DancerCardsMenu>("MenuDancerCards", "Dancer Cards", "menuDancerCards");
+            Panel<MenuSettings>("MenuSettings", "Settings", "menuSettings");
+            Panel<MenuJDMaker>("MenuJDMaker", "JD Maker", "menuJdMaker");
             Overlay<SearchbarController>("MenuSearch", mainMenu, "menuSearch");
             Overlay<PreviewPlayerController>("PreviewPlayer", mainMenu, "previewPlayer");
             Overlay<MenuTransitionToInfo>("TransitionToInfo", menus, "transitionToInfo");
@@ -100,6 +132,7 @@ namespace Host
             fullscreenPopups = Share(Obj("FullscreenPopups", canvas), "fullscreenPopupsPanel", "popupsHolder").transform;
             notifications = Share(Obj("Notifications", canvas), "notificationPanel").transform;
             Dialogs();
+            Messages();
         }
 
         /// <summary>A top-level screen that MenuHandler switches on and off: inactive until opened.</summary>
@@ -110,10 +143,11 @@ namespace Host
             return go;
         }
 
-        /// <summary>A menu panel under the main menu's options, with its class, inactive until opened.</summary>
-        static GameObject Panel<T>(string name, params string[] sharedNames) where T : Component
+        /// <summary>A menu panel under the main menu's options, with its class and title, inactive until opened.</summary>
+        static GameObject Panel<T>(string name, string title, params string[] sharedNames) where T : Component
         {
             var go = Obj(name, menuOptions, typeof(T), typeof(MenuPanelAnimations));
+            Label("Title", go.transform, title);
             go.SetActive(false);
             Share(go, sharedNames);
             return go;

@@ -109,8 +109,8 @@ namespace UnityEngine
             }
         }
 
-        void OnEnable() { if (playOnAwake && clip != null && !isPlaying) Play(); }
-        void OnDisable() { if (isPlaying) { Stop(); } }
+        internal void OnEnable() { if (playOnAwake && clip != null && !isPlaying) Play(); }
+        internal void OnDisable() { if (isPlaying) { Stop(); } }
     }
 
     public class AudioListener : Behaviour

@@ -112,8 +112,8 @@ namespace UnityEngine
                 if (b.destroyed) return;
             }
             bool shouldLive = active && b.enabledFlag && b.awoken && !b.destroyed;
-            if (shouldLive && !b.live) { b.live = true; if (b is MonoBehaviour mb) Call(mb, "OnEnable"); }
-            else if (!shouldLive && b.live) { b.live = false; if (b is MonoBehaviour mb) Call(mb, "OnDisable"); }
+            if (shouldLive && !b.live) { b.live = true; if (b is MonoBehaviour mb) Call(mb, "OnEnable"); else (b as AudioSource)?.OnEnable(); }
+            else if (!shouldLive && b.live) { b.live = false; if (b is MonoBehaviour mb) Call(mb, "OnDisable"); else (b as AudioSource)?.OnDisable(); }
         }
 
         static MethodInfo Method(Type t, string name)
@@ -341,6 +341,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             ScriptableObject.Live.Clear();
             Time.ResetTime();
+            Application.ResetQuit();
         }
     }
 

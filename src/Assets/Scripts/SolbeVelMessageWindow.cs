@@ -26,6 +26,7 @@ public class SolbeVelMessageWindow : MonoBehaviour
         transform.DOScale(0, 0.5f).SetEase(Ease.InBack).OnComplete(() =>
         {
             gameObject.SetActive(false);
+            transform.localScale = Vector3.one;
         });
     }
 }

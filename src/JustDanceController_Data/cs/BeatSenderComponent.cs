@@ -29,6 +29,8 @@ public class BeatSenderComponent : MonoBehaviour
 			{
 				this.nextTimeAction += this.period;
 				MenuEvents.current.DoMenuBeat(this.iBeat);
+				MenuEvents.current.DoBeat(this.iBeat);
+				BeatSenderComponent.onBeat?.Invoke(this.iBeat);
 				this.iBeat++;
 				if (this.iBeat >= 4)
 				{

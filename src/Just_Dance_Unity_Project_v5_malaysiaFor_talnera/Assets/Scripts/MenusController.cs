@@ -47,6 +47,7 @@ public class MenusController : MonoBehaviour
         MenuEvents.current.OnActivityStart += StartActivity;
         MenuEvents.current.onEnableSidebar += EnableSidebar;
         MenuEvents.current.OnOpenSearch += OpenSearchMenu;
+        MenuEvents.current.onBackPressed += GoBack;
         
         buttonBack.onClick.AddListener(GoBack);
         
@@ -58,6 +59,7 @@ public class MenusController : MonoBehaviour
     void OnDestroy()
     {
         MenuEvents.current.OnOpenSearch -= OpenSearchMenu;
+        MenuEvents.current.onBackPressed -= GoBack;
         MenuEvents.current.onSidebarButtonClick -= OpenMenu;
         MenuEvents.current.onSetSongToPlay -= OpenSongInfo;
         MenuEvents.current.onEnableSidebar -= EnableSidebar;

@@ -234,7 +234,7 @@ public class MenuHandler : MonoBehaviour
 
     private void ChangePlayerColor(string playerId)
     {
-        lastTrack = StateDataController.GetProfileGameData(playerId).menuSong;
+        ChangeMenuSong("menu-track", StateDataController.GetProfileGameData(playerId).menuSong);
         SetColor();
     }
 
@@ -308,6 +308,9 @@ public class MenuHandler : MonoBehaviour
                 MenuEvents.current.DoPauseGameplay();
                 break;
             case "next":
+                break;
+            case "back":
+                MenuEvents.current.GoBack();
                 break;
             default:
                 SelectMenu(actionName);

@@ -88,12 +88,12 @@ public class SplashScreenController : MonoBehaviour
         MenuEvents.current.DoOpenPopUp("login");
     }
 
-    private void UpdateUserData()
+    private async void UpdateUserData()
     {
-        if (!DBManager.LoggedIn)
+        if (!DBManager.LoggedIn || !await CheckForVipStatus())
         {
-            buttonLogin.gameObject.SetActive(true);
-            buttonUser.gameObject.SetActive(false);
+            buttonLogin.gameObject.SetActive(!DBManager.LoggedIn);
+            buttonUser.gameObject.SetActive(DBManager.LoggedIn);
 
             diagonalLeft.color = new Color(0.6588f, 1f, 0.1098f);
             diagonalRight.color = new Color(0.6588f, 1f, 0.1098f);
