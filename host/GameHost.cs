@@ -11,7 +11,9 @@ namespace Host
 {
     public sealed class GameHost
     {
-        public bool Quit { get; private set; }
+        bool quit;
+        /// <summary>Set by the quit command or when the game calls Application.Quit().</summary>
+        public bool Quit => quit || Application.QuitRequested;
         readonly Dictionary<string, Action<string[], TextWriter>> commands = new Dictionary<string, Action<string[], TextWriter>>();
 
         /// <summary>The folder holding src/, stubs/ and host/ (found upwards from the program).</summary>
@@ -53,6 +55,7 @@ namespace Host
             // Stand-in devices (host/Phone.cs): phone controller apps over DarkRift, Joy-Cons.
             commands["phone"] = devices.PhoneCommand;
             commands["joycon"] = devices.JoyconCommand;
+            commands["quit"] = (a, o) => quit = true;
         }
 
         readonly Devices devices = new Devices();
