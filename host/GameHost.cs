@@ -51,7 +51,6 @@ namespace Host
             commands["slide"] = (a, o) => Find(a[0]).GetComponent<UnityEngine.UI.Slider>().value = float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture);
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
             commands["chat"] = (a, o) => Chat.Send(a);
-            commands["quit"] = (a, o) => Quit = true;
             // Stand-in devices (host/Phone.cs): phone controller apps over DarkRift, Joy-Cons.
             commands["phone"] = devices.PhoneCommand;
             commands["joycon"] = devices.JoyconCommand;

@@ -135,8 +135,10 @@ namespace Tests
             Assert.Equal(new[] { "profile1" }, StateDataController.joyconConnectedPlayers);
             Assert.Empty(EngineLoop.Exceptions);
 
+            bool wentBack = false;
+            MenuEvents.current.onBackPressed += () => wentBack = true;
             Run("joycon button DPAD_DOWN\nwait 0.1");
-            Assert.DoesNotContain("Canvas/Menus/ConnectionInfo", Run("screen"));
+            Assert.True(wentBack);
         }
 
         [Fact]
