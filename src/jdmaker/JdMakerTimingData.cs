@@ -783,7 +783,7 @@ public class JdMakerTimingData : MonoBehaviour
     {
         float newValue = (float)(timeValue / (videoPlayer.length - StateDataController.jdMakerVideoStartTime));
         SliderMultiKnob goldMoves = sliderGoldMoves.GetComponent<SliderMultiKnob>();
-        goldMoves.AddKnob(newValue, 1.0f, "prepare");
+        goldMoves.AddKnob(newValue, 1.0f, type);
     }
 
     private void FormatGoldMoves()

@@ -216,6 +216,7 @@ public class MenuJDMaker : MonoBehaviour
         panelWindows.SetActive(false);
         windowSongCodename.SetActive(false);
         EnableMenus();
+        menuFilesAndAssets.CheckFiles();
     }
     
     private void EnableMenus()
@@ -274,7 +275,8 @@ public class MenuJDMaker : MonoBehaviour
                 menuFilesAndAssets.CheckFiles();
                 
                 // can open dancers and create jd info, because data exists already and no file modifications are needed until new video is loaded
-                JDMakerMovements.current.dataCreated = false;
+                if (JDMakerMovements.current != null)
+                    JDMakerMovements.current.dataCreated = false;
                 
                 // discord details and state
                 StateDataController.activity = "Creating something new!";

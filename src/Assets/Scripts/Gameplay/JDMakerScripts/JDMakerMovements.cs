@@ -634,7 +634,7 @@ public class JDMakerMovements : MonoBehaviour
 
         if(delay > 0)
         {
-            delay -= Time.fixedDeltaTime;
+            delay -= Time.deltaTime;
 
             if(delay <= 0)
             {

@@ -252,11 +252,11 @@ public class JdMakerFilesAndAssets : MonoBehaviour
             Sprite coachimage = await LoadImage("coach_" + i);
             if (coachimage != null)
             {
-                holderCoachImages.GetChild(0).GetComponent<Image>().sprite = coachimage;
+                holderCoachImages.GetChild(i).GetComponent<Image>().sprite = coachimage;
             }
             else
             {
-                holderCoachImages.GetChild(0).GetComponent<Image>().sprite = Resources.Load<Sprite>("Maps/default/default_coach_0");
+                holderCoachImages.GetChild(i).GetComponent<Image>().sprite = Resources.Load<Sprite>("Maps/default/default_coach_0");
             }
         }
         
@@ -280,6 +280,7 @@ public class JdMakerFilesAndAssets : MonoBehaviour
             Sprite generatedSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             return generatedSprite;
         }
+        catch (UnityWebRequestException) { return null; }
         finally
         {
             imageReq.Dispose();

@@ -62,23 +62,23 @@ public class ImportFilesMenu : MonoBehaviour
         });
         coachButtons[1].GetComponent<MultiTargetButton>().onClick.AddListener(delegate
         {
-            ImportImageFile("Coach 1", "image-transparent", ".png", "_coach_1", new Vector2(1024, 1024));
+            ImportImageFile("Coach 2", "image-transparent", ".png", "_coach_1", new Vector2(1024, 1024));
         });
         coachButtons[2].GetComponent<MultiTargetButton>().onClick.AddListener(delegate
         {
-            ImportImageFile("Coach 1", "image-transparent", ".png", "_coach_2", new Vector2(1024, 1024));
+            ImportImageFile("Coach 3", "image-transparent", ".png", "_coach_2", new Vector2(1024, 1024));
         });
         coachButtons[3].GetComponent<MultiTargetButton>().onClick.AddListener(delegate
         {
-            ImportImageFile("Coach 1", "image-transparent", ".png", "_coach_3", new Vector2(1024, 1024));
+            ImportImageFile("Coach 4", "image-transparent", ".png", "_coach_3", new Vector2(1024, 1024));
         });
         coachButtons[4].GetComponent<MultiTargetButton>().onClick.AddListener(delegate
         {
-            ImportImageFile("Coach 1", "image-transparent", ".png", "_coach_4", new Vector2(1024, 1024));
+            ImportImageFile("Coach 5", "image-transparent", ".png", "_coach_4", new Vector2(1024, 1024));
         });
         coachButtons[5].GetComponent<MultiTargetButton>().onClick.AddListener(delegate
         {
-            ImportImageFile("Coach 1", "image-transparent", ".png", "_coach_5", new Vector2(1024, 1024));
+            ImportImageFile("Coach 6", "image-transparent", ".png", "_coach_5", new Vector2(1024, 1024));
         });
 
         buttonMusic.GetComponent<MultiTargetButton>().onClick.AddListener(delegate

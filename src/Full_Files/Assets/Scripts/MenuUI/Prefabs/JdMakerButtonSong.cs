@@ -27,6 +27,7 @@ public class JdMakerButtonSong : MonoBehaviour
     // Song info file
     public SongDataWrapper songDataFile = new SongDataWrapper();
     public Dictionary<string, string> filePaths = new Dictionary<string, string>();
+    private bool songDataLoaded;
 
     // Song Covers
     [SerializeField] private Image coverImage, blurImage, coachImage, gradientColor;
@@ -46,6 +47,7 @@ public class JdMakerButtonSong : MonoBehaviour
         filePaths.TryGetValue("songdata", out dataFile);
 
         // Data from the Json File
+        songDataLoaded = false;
         StartCoroutine(LoadJsonFile(dataFile));
 
         // load data
@@ -86,8 +88,12 @@ public class JdMakerButtonSong : MonoBehaviour
             coachImage.sprite = Resources.Load<Sprite>("Maps/default/default_covercoach");
         }
 
-        SetSongTitle(sprite1);
-        SetSongColor();
+        await UniTask.WaitUntil(() => songDataLoaded);
+        if (songDataFile.songdata != null)
+        {
+            SetSongTitle(sprite1);
+            SetSongColor();
+        }
         MenuEvents.current.DoLoadNextSong();
     }
 
@@ -108,6 +114,7 @@ public class JdMakerButtonSong : MonoBehaviour
         {
             songDataFile = JsonUtility.FromJson<SongDataWrapper>(www.downloadHandler.text);
         }
+        songDataLoaded = true;
     }
 
     /// <summary>
@@ -118,7 +125,7 @@ public class JdMakerButtonSong : MonoBehaviour
         string filePath = "";
         filePaths.TryGetValue(fileString, out filePath);
         using UnityWebRequest www = UnityWebRequestTexture.GetTexture(filePath);
-        await www.SendWebRequest();
+        try { await www.SendWebRequest(); } catch (UnityWebRequestException) { }
 
         if (www.result != UnityWebRequest.Result.Success)
         {
