@@ -26,6 +26,7 @@ namespace Host
             // Each area of the game adds its part here, in a file of its own.
             Players();
             Settings();
+            JdMaker();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
