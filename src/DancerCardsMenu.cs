@@ -299,6 +299,11 @@ public class DancerCardsMenu : MonoBehaviour
 
         sequence.AppendCallback(() =>
         {
+            GlobalCallbacks.SetOnProfileChange(cardId);
+        });
+
+        sequence.AppendCallback(() =>
+        {
             ChangePlayerData(cardId);
         });
     }
@@ -481,7 +486,7 @@ public class DancerCardsMenu : MonoBehaviour
 
     public void CloseMenuWithNewCards()
     {
-        var firstPair = DataPersistanceManager.instance.GetAllProfilesGameData().First();
+        var firstPair = DataPersistanceManager.instance.GetAllProfilesGameData().FirstOrDefault();
         string firstKey = firstPair.Key;
         DataPersistanceManager.instance.ChangeSelectedProfileId(firstKey);
         RestartMenu();

@@ -339,6 +339,7 @@ namespace UnityEngine
             roots.Clear(); behaviours.Clear(); running.Clear(); timers.Clear(); destroyQueue.Clear(); Exceptions.Clear();
             Context?.Clear();
             SceneManagement.SceneManager.ResetState();
+            foreach (var asset in ScriptableObject.Live) asset.destroyed = true;
             ScriptableObject.Live.Clear();
             Time.ResetTime();
         }

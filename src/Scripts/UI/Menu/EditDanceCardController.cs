@@ -474,6 +474,10 @@ public class EditDanceCardController : MonoBehaviour, IDataPersistance
         
         // reset
         dancerCardsMenu.GetComponent<DancerCardsMenu>().RestartMenu();
+        if (StateDataController.selectedProfileId != null)
+        {
+            GlobalCallbacks.SetOnProfileChange(StateDataController.selectedProfileId);
+        }
         
         GetComponent<RectTransform>().DOAnchorPosY(-1100, 1).SetEase(Ease.OutQuad).OnComplete(() =>
         {

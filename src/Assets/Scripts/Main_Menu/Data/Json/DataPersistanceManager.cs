@@ -136,8 +136,8 @@ public class DataPersistanceManager : MonoBehaviour
     public void ChangeSelectedProfileId(string newProfileId)
     {
         selectedProfileId = newProfileId;
-        PlayerPrefs.SetString(selectedProfileKey, newProfileId);
-        profiles.TryGetValue(newProfileId, out gameData);
+        PlayerPrefs.SetString(selectedProfileKey, newProfileId ?? "");
+        profiles.TryGetValue(newProfileId ?? "", out gameData);
         UpdateState();
     }
 

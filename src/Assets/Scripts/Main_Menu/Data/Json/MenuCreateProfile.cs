@@ -97,6 +97,8 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
 
         GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -1100);
 
+        RestartCard();
+
         ChangeAvatar("manedwulf");
 
         ChangeBackground("wulfgdl");
@@ -105,8 +107,6 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
         SetPlayerData();
 
         inputName.text = "";
-
-        RestartCard();
 
         StartCoroutine(WaitOneFrameThenRebuild());
     }
@@ -339,8 +339,8 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
             newDancerCard.feedbackStyleName = "legacy";
             newDancerCard.musicName = "sommarjobb";
             newDancerCard.playerAlias = "alias_000";
-            newDancerCard.starStyleName = "justdancenext";
-            newDancerCard.backgroundName = "wulfgdl";
+            newDancerCard.starStyleName = "jdnext";
+            newDancerCard.backgroundName = backgroundSelected;
 
             playerCardName = inputName.text;
             cardReference = newDancerCard;
