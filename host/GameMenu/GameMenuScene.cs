@@ -27,6 +27,7 @@ namespace Host
             Players();
             Settings();
             JdMaker();
+            Profiles();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
