@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -30,17 +31,38 @@ namespace Tests
         }
 
         /// <summary>A song .zip: every entry under a folder, as players pack them.</summary>
-        public static string Zip(string folder, string code, Dictionary<string, byte[]> entries)
+        public static string Zip(string folder, string code, Dictionary<string, byte[]> entries, string entryFolder = null)
         {
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, code + ".zip");
             using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
             foreach (var entry in entries)
             {
-                using var stream = zip.CreateEntry(code + "/" + entry.Key).Open();
+                using var stream = zip.CreateEntry((entryFolder ?? code + "/") + entry.Key).Open();
                 stream.Write(entry.Value);
             }
             return path;
+        }
+
+        /// <summary>A song .bundle: the stand-in AssetBundle reads it as a zip of named assets.</summary>
+        public static string Bundle(string folder, string code, Dictionary<string, byte[]> entries)
+        {
+            string path = Zip(folder, code, entries, "");
+            File.Move(path, Path.ChangeExtension(path, ".bundle"), true);
+            return Path.ChangeExtension(path, ".bundle");
+        }
+
+        /// <summary>A silent WAV (1 kHz, 8-bit mono).</summary>
+        public static byte[] Wav(int seconds = 10)
+        {
+            var data = new MemoryStream();
+            using (var w = new BinaryWriter(data))
+            {
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + seconds * 1000); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(seconds * 1000); w.Write(Enumerable.Repeat((byte)128, seconds * 1000).ToArray());
+            }
+            return data.ToArray();
         }
 
         public static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);

@@ -130,10 +130,10 @@ public class MenuHome : MonoBehaviour
             EnableSections(true);
             menuTabs.SelectButton(0);
             GetStarPlayersData();
-            GetSonglistData();
             GetTopSongs();
             GetLegacySongs();
             GetRandomSongs();
+            GetSonglistData();
         }
         else
         {
@@ -197,6 +197,7 @@ public class MenuHome : MonoBehaviour
             entries =>
             {
                 topSongCodeNames = entries.Select(e => e.songcodename).Take(8).ToList();
+                ProcessData("top-songs");
             },
             error =>
             {
@@ -256,6 +257,7 @@ public class MenuHome : MonoBehaviour
     void OnComplete(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
+        localSongsCovers = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetSongData());
     }
 
@@ -400,23 +402,27 @@ public class MenuHome : MonoBehaviour
     void OnCompleteNew(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
+        newSongsCovers = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetSongsInfo("new"));
     }
 
     void OnCompleteTop(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
+        topSongsCovers = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetSongsInfo("top"));
     }
     void OnCompleteLegacy(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
+        legacySongsCovers = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetSongsInfo("legacy"));
     }
 
     void OnCompleteRecommended(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
+        randomSongsCovers = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetSongsInfo("recommended"));
     }
 

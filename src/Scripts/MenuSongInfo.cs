@@ -365,6 +365,10 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         {
             TryPlayPreview(videoPreviewSource);
         };
+        if (!hasVideoPreview)
+        {
+            TryPlayPreview(videoPreviewSource);
+        }
 	}
     async UniTask<string> CheckPathVideo(string songName, string resourceTypeName)
     {

@@ -60,8 +60,25 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(done.Task);
         }
 
-        /// <summary>Runs work on the thread pool; the awaiting code continues on the main thread.</summary>
-        public static UniTask<T> RunOnThreadPool<T>(Func<T> func) => new UniTask<T>(Task.Run(func));
+        /// <summary>Runs work on the thread pool; the awaiting code continues on the main thread. Like a web request,
+        /// the work is outside work that game time waits for, and its result arrives on the loop.</summary>
+        public static UniTask<T> RunOnThreadPool<T>(Func<T> func)
+        {
+            var context = EngineLoop.Context;
+            var result = new TaskCompletionSource<T>();
+            EngineLoop.BeginOutside();
+            Task.Run(() =>
+            {
+                try
+                {
+                    T value = func();
+                    context.Post(_ => result.SetResult(value), null);
+                }
+                catch (Exception ex) { context.Post(_ => result.SetException(ex), null); }
+                finally { EngineLoop.EndOutside(); }
+            });
+            return new UniTask<T>(result.Task);
+        }
 
         public static async UniTask<(T1, T2)> WhenAll<T1, T2>(UniTask<T1> task1, UniTask<T2> task2) => (await task1, await task2);
         public static async UniTask<(T1, T2, T3, T4)> WhenAll<T1, T2, T3, T4>(UniTask<T1> task1, UniTask<T2> task2, UniTask<T3> task3, UniTask<T4> task4) =>

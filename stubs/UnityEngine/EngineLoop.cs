@@ -21,6 +21,7 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static int suspended;
+        static float fixedClock;
         static int pendingOutside;
 
         /// <summary>Length of one frame of game time.</summary>
@@ -276,6 +277,10 @@ namespace UnityEngine
             Context.Pump();
             foreach (var mb in behaviours.ToArray())
                 if (mb.live && !mb.started && !mb.destroyed) { mb.started = true; Call(mb, "Start"); }
+            // FixedUpdate as often as fixed steps fit in the game time that passed.
+            for (; fixedClock + Time.fixedDeltaTime <= Time.time; fixedClock += Time.fixedDeltaTime)
+                foreach (var mb in behaviours.ToArray())
+                    if (mb.live && mb.started && !mb.destroyed) Call(mb, "FixedUpdate");
             foreach (var mb in behaviours.ToArray())
                 if (mb.live && mb.started && !mb.destroyed) Call(mb, "Update");
             RunTimers();
@@ -341,6 +346,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             ScriptableObject.Live.Clear();
             Time.ResetTime();
+            fixedClock = 0;
         }
     }
 

@@ -149,12 +149,14 @@ public class BundleSongsReader : MonoBehaviour
     private void OnComplete(AsyncOperation a)
     {
         Debug.Log("All objects Instantiated! ");
+        coverObjects = ((AsyncInstantiateOperation<GameObject>)a).Result;
         StartCoroutine(SetParents());
     }
 
     private void OnCompleteSearch(AsyncOperation a)
     {
         Debug.Log("All objects Instantiated! ");
+        StateDataController.searchSongs = ((AsyncInstantiateOperation<GameObject>)a).Result;
         StartCoroutine(SetDataSearch());
     }
 

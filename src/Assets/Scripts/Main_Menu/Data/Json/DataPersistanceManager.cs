@@ -79,6 +79,11 @@ public class DataPersistanceManager : MonoBehaviour
         StateDataController.profilesCount = profiles.Count;
         StateDataController.selectedProfileId = selectedProfileId;
         StateDataController.currentGameData = gameData;
+        StateDataController.justDanceStars = gameData != null ? gameData.justdance_songStars : new Dictionary<string, int>();
+        if (MenuEvents.current != null)
+        {
+            MenuEvents.current.DoInGameLoaded();
+        }
     }
 
     private IEnumerable<IDataPersistance> FindAllDataPersistanceObjects()

@@ -258,6 +258,10 @@ public class PreviewPlayerController : MonoBehaviour, IPointerEnterHandler, IPoi
         videoPreviewSource.Prepare();
         videoPreviewSource.prepareCompleted -= TryPlayPreview;
         videoPreviewSource.prepareCompleted += TryPlayPreview;
+        if (!hasVideoPreview)
+        {
+            TryPlayPreview(videoPreviewSource);
+        }
 
     }
     private IEnumerator LoadAudioWithCallback()
