@@ -28,6 +28,7 @@ namespace Host
             Settings();
             JdMaker();
             Profiles();
+            Songs();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
