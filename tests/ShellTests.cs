@@ -95,7 +95,7 @@ namespace Tests
             }
 
             // with no songs installed the song list offers the "add songs" tile, which leads to the download menu
-            Assert.Contains("MenuSongs/SongList/ButtonAddSongs(Clone)/Text  \"Add songs\"", Run("click SidebarComplete/sidebar-songs\nwait 1.5\nscreen"));
+            Assert.Contains("MenuSongs/SongList/Songs/ButtonAddSongs(Clone)/Text  \"Add songs\"", Run("click SidebarComplete/sidebar-songs\nwait 1.5\nscreen"));
             Assert.Contains("MenuOptions/MenuDownloader/Title", Run("click ButtonAddSongs(Clone)\nwait 1.5\nscreen"));
 
             MenuEvents.current.DoEnableSidebar("compact");

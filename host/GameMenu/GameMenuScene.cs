@@ -103,14 +103,7 @@ namespace Host
             Set(controller, "lastMenu", home);
             Set(controller, "currentMenuId", 1);
             Set(controller, "lastMenuId", 1);
-            var songs = Panel<MenuSongsController>("MenuSongs", "Songs", "menuSongs");
-            // the song list the reader fills: with no songs installed, only the "add songs" tile (to the download menu)
-            var reader = songsReader.GetComponent<BundleSongsReader>();
-            Set(reader, "songsHolder", Obj("SongList", songs.transform));
-            var addSongs = Prefab("ButtonAddSongs", typeof(Button), typeof(ButtonAddSongs));
-            Set(addSongs.GetComponent<ButtonAddSongs>(), "buttonId", "download");
-            Label("Text", addSongs.transform, "Add songs");
-            Set(reader, "addSongsButtonPrefab", addSongs);
+            Panel<MenuSongsController>("MenuSongs", "Songs", "menuSongs");
             Panel<MenuSongPacks>("MenuSongPacks", "Song Packs", "menuSongPacks");
             Panel<MenuSongDownloaderController>("MenuDownloader", "Download", "menuDownloader");
             Panel<DancerCardsMenu>("MenuDancerCards", "Dancer Cards", "menuDancerCards");

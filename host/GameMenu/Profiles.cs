@@ -135,22 +135,9 @@ namespace Host
             return editor;
         }
 
-        static Button TextButton(string name, Transform parent, string text)
-        {
-            var button = Add<Button>(name, parent);
-            Label("Text", button.transform, text);
-            return button;
-        }
-
         static void CardBackgrounds(Component c, Transform card, params string[] fields)
         {
             foreach (var f in fields) Set(c, f, Add<Image>(char.ToUpper(f[0]) + f.Substring(1), card));
-        }
-
-        static GameObject Hidden(GameObject go)
-        {
-            go.SetActive(false);
-            return go;
         }
 
         /// <summary>A ButtonReward tile of the card editor: name, image, lock with price, VIP lock, selected mark.</summary>

@@ -63,7 +63,6 @@ namespace Host
 
             // Options › Storage reloads the songs: the reader's serialized list (empty in a scene) must be there.
             var reader = songsReader.GetComponent<BundleSongsReader>();
-            if (Get(reader, "songPath") == null) Set(reader, "songPath", new List<string>());
             MashupCreator();
         }
 

@@ -60,7 +60,6 @@ namespace Host
             var addSongs = Prefab("ButtonAddSongs", typeof(Button), typeof(ButtonAddSongs));
             Set(addSongs.GetComponent<ButtonAddSongs>(), "buttonId", "download");
             Label("Text", addSongs.transform, "Add songs");
-            Set(reader, "songPath", new List<string>());
             Set(reader, "songCoverPrefab", cover);
             Set(reader, "songCoverFastPrefab", fastCover);
             Set(reader, "addSongsButtonPrefab", addSongs);
