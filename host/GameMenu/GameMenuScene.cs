@@ -24,6 +24,7 @@ namespace Host
             Managers();
             Shell();
             // Each area of the game adds its part here, in a file of its own.
+            Accounts();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())

@@ -82,7 +82,7 @@ public class MenuUserWelcome : MonoBehaviour
         string imageURL = StateDataController.onlineProfilePicturesUrl + "uploaded_images/" + DBManager.profileImageName;
         Sprite mainSprite;
 
-        if (imageURL != null && imageURL.Length > 0)
+        if (!string.IsNullOrEmpty(DBManager.profileImageName))
         {
             mainSprite = await GameUtilities.GetRemoteSprite(imageURL);
 
@@ -159,7 +159,7 @@ public class MenuUserWelcome : MonoBehaviour
     private bool IsImagePath(string path)
     {
         var extension = System.IO.Path.GetExtension(path).ToLower();
-        return extension == ".png" || extension == ".jpg";
+        return extension == ".png" || extension == ".jpg" || extension == ".jpeg";
     }
 
     private Texture2D ResizeTexture(Texture2D originalTexture, int maxWidth, int maxHeight)
@@ -210,7 +210,7 @@ public class MenuUserWelcome : MonoBehaviour
             yield break;
         }
 
-        
+        imageType = System.IO.Path.GetExtension(path).ToLower() == ".png" ? ImageType.PNG : ImageType.JPG;
         
         Debug.Log("STARTING UPLOAD TO: " + StateDataController.onlineProfilePicturesUrl + "image_uploader.php");
         var form = new WWWForm();

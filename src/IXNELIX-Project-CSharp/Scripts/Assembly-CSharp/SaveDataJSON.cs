@@ -7,7 +7,6 @@ public static class SaveDataJSON
     public static bool SavePlayerData()
     {
         string text = Application.persistentDataPath + SaveDataJSON.directory;
-        GUIUtility.systemCopyBuffer = text;
         if (!Directory.Exists(text))
         {
             Directory.CreateDirectory(text);

@@ -28,7 +28,7 @@ public class UserDataHandler : MonoBehaviour
         {
             DBManager.username = playerData.username;
         }
-        this.CheckUserData();
+        base.StartCoroutine(this.RefreshAndCheckUserData());
         base.StartCoroutine(this.UpdateUserData());
         base.StartCoroutine(this.TokenRefreshScheduler());
     }
@@ -38,6 +38,15 @@ public class UserDataHandler : MonoBehaviour
         yield return new Unity.VisualScripting.WaitForNextFrameUnit();
         MenuEvents.current.DoLoadUserData();
         yield break;
+    }
+
+    private IEnumerator RefreshAndCheckUserData()
+    {
+        if (DBManager.LoggedIn && JDAuthManager.IsTokenExpiringSoon())
+        {
+            yield return base.StartCoroutine(JDAuthManager.RefreshCoroutine(delegate (bool success) { }));
+        }
+        this.CheckUserData();
     }
 
     private IEnumerator TokenRefreshScheduler()
@@ -141,7 +150,7 @@ public class UserDataHandler : MonoBehaviour
             {
                 this.LogOut();
                 this.solbeVelMessageWindow.SetActive(true);
-                this.solbeVelMessageWindow.GetComponent<SolbeVelMessageWindow>().SetText("Account access denied: \r\n You have been banned for disruptive behaviour.");
+                this.solbeVelMessageWindow.GetComponent<SolbeVelMessageWindow>().SetText(vr.status == "banned" ? "Account access denied: \r\n You have been banned for disruptive behaviour." : "Account access denied: \r\n Your account is inactive.");
                 giveAccess = false;
                 done = true;
                 return;

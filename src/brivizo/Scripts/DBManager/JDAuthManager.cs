@@ -69,8 +69,8 @@ public static class JDAuthManager
     public static double EvaluateEquation(string equation)
     {
         // Strip any trailing " = something"
-        int eqIdx = equation.IndexOf('=');
-        if (eqIdx >= 0) equation = equation.Substring(0, eqIdx).Trim();
+        var eqMatch = System.Text.RegularExpressions.Regex.Match(equation, "(?<![=!<>])=(?!=)");
+        if (eqMatch.Success) equation = equation.Substring(0, eqMatch.Index).Trim();
 
         // Simple recursive descent parser that respects all operators
         var parser = new ExpressionParser(equation);

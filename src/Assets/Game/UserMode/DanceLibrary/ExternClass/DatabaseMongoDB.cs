@@ -14,6 +14,8 @@ public class DatabaseMongoDB : MonoBehaviour
         {
             current = this;
             DontDestroyOnLoad(this);
+            database = new MongoClient(System.Environment.GetEnvironmentVariable("GAME_MONGODB_URI") ?? "mongodb://127.0.0.1:27017").GetDatabase("jdexe");
+            usersCollection = database.GetCollection<BsonDocument>("Users");
         }
         else
         {

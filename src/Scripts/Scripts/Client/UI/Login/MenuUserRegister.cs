@@ -105,7 +105,7 @@ public class MenuUserRegister : MonoBehaviour
                     textRegister.SetActive(true);
                     iconLoading.SetActive(false);
                     buttonRegister.interactable = true;
-                    OnRegistration(inputUsername.text);
+                    StartCoroutine(SignInCoroutine(inputUsername.text, inputPassword.text));
                 }
                 catch (System.Exception e)
                 {
@@ -117,6 +117,20 @@ public class MenuUserRegister : MonoBehaviour
         {
             Debug.Log(ex);
         }
+    }
+
+    private System.Collections.IEnumerator SignInCoroutine(string username, string password)
+    {
+        JDAuthManager.ChallengeResponse challenge = null;
+        yield return StartCoroutine(JDAuthManager.GetChallengeCoroutine(cr => challenge = cr, err => { }));
+        if (challenge != null)
+        {
+            int secret = JDAuthManager.ComputeSecret(JDAuthManager.EvaluateEquation(challenge.equation));
+            yield return StartCoroutine(JDAuthManager.LoginCoroutine(username, password, challenge.challenge_id, secret,
+                lr => JDAuthManager.SaveTokens(lr.session_token, lr.refresh_token, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + lr.expires_in),
+                err => { }));
+        }
+        OnRegistration(username);
     }
 
     void OnRegistration(string username)

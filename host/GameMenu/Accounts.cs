@@ -1,0 +1,47 @@
+// The accounts part of the GameMenu scene: the login and register pop-ups, the user pop-up (MenuUserWelcome), the
+// top bar's profile button, the account message window, UserDataHandler's references and the star-player panels
+// (home star players, the song page's top scorer, the top-player rows). The filler completes their plain parts.
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.SceneBuilder;
+
+namespace Host
+{
+    public static partial class GameMenuScene
+    {
+        static void Accounts()
+        {
+            var login = Object.FindObjectOfType<MenuUserLogin>(true);
+            var register = Overlay<MenuUserRegister>("RegisterWindow", popups, "registerWindow");
+            Set(login, "menuRegister", register);
+            Set(register.GetComponent<MenuUserRegister>(), "menuLogin", login.gameObject);
+
+            var welcome = Object.FindObjectOfType<MenuUserWelcome>(true);
+            welcome.gameObject.AddComponent<AudioSource>();
+            foreach (var tag in new[] { "tagVip", "tagHelper", "tagCrew" }) Set(welcome, tag, Art(tag));
+            Share(Shared["dialogWindowsWait"], "dialogWindowsUpload");
+            Share(Art("profile_default"), "profileDefault");
+
+            // The top bar's user button (MenuHandler shows it when logged in) is the profile button UserDataHandler refreshes.
+            var handler = canvas.GetComponent<MenuHandler>();
+            var user = (Get(handler, "buttonUser") as Button) ?? Add<Button>("buttonUser", canvas);
+            Set(handler, "buttonUser", user);
+            user.gameObject.AddComponent<ButtonMyProfile>();
+            user.gameObject.SetActive(false);
+            Share(user.gameObject, "iconProfile");
+            if (managers.GetComponent<AudioSource>() == null) managers.AddComponent<AudioSource>();
+            Overlay<SolbeVelMessageWindow>("SolbeVelMessageWindow", fullscreenPopups, "solbeVelMessageWindow");
+
+            Share(Prefab("StarPlayer", typeof(PanelStarPlayer)), "starPlayerPrefab");
+            var top = Prefab("TopPlayer", typeof(MenuTopPlayer)).GetComponent<MenuTopPlayer>();
+            Set(top, "squareTop", Art("square_top"));
+            Set(top, "squareSelf", Art("square_self"));
+            Share(top.gameObject, "topPlayerPrefab");
+            var songInfo = Object.FindObjectOfType<MenuSongInfo>(true);
+            if (songInfo != null) Share(Obj("PanelPlayerOfTheWeek", songInfo.transform, typeof(PanelDancerOfTheWeek)), "panelPlayerOfTheWeek");
+        }
+
+        /// <summary>A blank placeholder sprite for missing art, named after it.</summary>
+        static Sprite Art(string name) => Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), Vector2.zero);
+    }
+}
