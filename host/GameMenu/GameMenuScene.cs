@@ -29,6 +29,7 @@ namespace Host
             JdMaker();
             Profiles();
             Songs();
+            Accounts();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
