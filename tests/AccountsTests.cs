@@ -88,7 +88,7 @@ namespace Tests
             Assert.Equal(StateDataController.HashPassword(Password), Mongo.Users.All().Single()["password"].AsString);
 
             Restart();
-            Assert.True(Shows("Canvas/buttonUser/textUsername  \"dancer1\""));
+            Assert.True(Shows("Canvas/TopBar/ButtonUser/Text  \"dancer1\""));
             Assert.True(Until(() => DBManager.playerType == "normal"));
             Assert.DoesNotContain("Canvas/buttonLogin", Run("screen"));
             Assert.Empty(EngineLoop.Exceptions);
@@ -223,7 +223,7 @@ namespace Tests
             LogIn("dancer7");
             Assert.True(Until(() => DBManager.playerType == role));
             Assert.Equal(badge != null, StateDataController.CheckForVipStatus());
-            Run("click buttonContinue\nwait 1\nclick Canvas/buttonUser\nwait 1");
+            Run("click buttonContinue\nwait 1\nclick TopBar/ButtonUser\nwait 1");
             Assert.Equal(badge != null, Run("screen").Contains("UserWelcomeWindow/imageTag  " + badge));
         }
 

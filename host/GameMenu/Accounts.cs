@@ -22,15 +22,6 @@ namespace Host
             Share(Shared["dialogWindowsWait"], "dialogWindowsUpload");
             Share(Art("profile_default"), "profileDefault");
 
-            // The top bar's user button (MenuHandler shows it when logged in) is the profile button UserDataHandler refreshes.
-            var handler = canvas.GetComponent<MenuHandler>();
-            var user = (Get(handler, "buttonUser") as Button) ?? Add<Button>("buttonUser", canvas);
-            Set(handler, "buttonUser", user);
-            user.gameObject.AddComponent<ButtonMyProfile>();
-            user.gameObject.SetActive(false);
-            Share(user.gameObject, "iconProfile");
-            if (managers.GetComponent<AudioSource>() == null) managers.AddComponent<AudioSource>();
-            Overlay<SolbeVelMessageWindow>("SolbeVelMessageWindow", fullscreenPopups, "solbeVelMessageWindow");
 
             Share(Prefab("StarPlayer", typeof(PanelStarPlayer)), "starPlayerPrefab");
             var top = Prefab("TopPlayer", typeof(MenuTopPlayer)).GetComponent<MenuTopPlayer>();
