@@ -29,7 +29,7 @@ namespace Host
             users.points = new int[0];
             users.selectedAvatarIds = new int[0];
             users.unlockedAvatars = new int[0];
-            users.avatars = Enumerable.Range(0, AvatarCount).Select(i => Placeholder($"avatar_{i:00}")).ToArray();
+            users.avatars = Enumerable.Range(0, AvatarCount).Select(i => Blank($"avatar_{i:00}")).ToArray();
             users.isAvatarPremium = Enumerable.Range(0, AvatarCount).Select(i => i >= AvatarCount - PremiumAvatars).ToArray();
 
             // Song requests: current and next cards
@@ -54,9 +54,9 @@ namespace Host
 
             // Coins: a mojo coin (Simon Says, Freestyle, played song requests) and the channel-points coin
             var mojoCoin = Prefab("MojoCoin", typeof(Image), typeof(IxsatoToMojoController));
-            mojoCoin.GetComponent<Image>().sprite = Placeholder("mojo_coin");
+            mojoCoin.GetComponent<Image>().sprite = Blank("mojo_coin");
             var ixsatoCoin = Prefab("IxsatoCoin", typeof(Image), typeof(IxsatoToMojoController));
-            ixsatoCoin.GetComponent<Image>().sprite = Placeholder("ixsato_coin");
+            ixsatoCoin.GetComponent<Image>().sprite = Blank("ixsato_coin");
             var spawner = Add<MojoSpawner>("MojoSpawner", root);
             Set(spawner, "coinPrefab", mojoCoin);
             Set(spawner, "songData", songs);
@@ -152,13 +152,6 @@ namespace Host
             var e = new UnityEvent();
             e.AddPersistentListener(target, method);
             return e;
-        }
-
-        /// <summary>A blank 4×4 sprite standing in for an art asset the Inspector references.</summary>
-        static Sprite Placeholder(string name)
-        {
-            var texture = new Texture2D(4, 4) { name = name };
-            return Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
         }
     }
 }

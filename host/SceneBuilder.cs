@@ -48,6 +48,14 @@ namespace Host
             return t;
         }
 
+        /// <summary>A blank 4×4 sprite standing in for art that is not in the repository, named after it.</summary>
+        public static Sprite Blank(string name)
+        {
+            var sprite = Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
+        }
+
         /// <summary>Sets a serialized field by name (as the Inspector does).</summary>
         public static void Set(Component c, string field, object value)
         {

@@ -18,21 +18,18 @@ namespace Host
 
             var welcome = Object.FindObjectOfType<MenuUserWelcome>(true);
             welcome.gameObject.AddComponent<AudioSource>();
-            foreach (var tag in new[] { "tagVip", "tagHelper", "tagCrew" }) Set(welcome, tag, Art(tag));
+            foreach (var tag in new[] { "tagVip", "tagHelper", "tagCrew" }) Set(welcome, tag, Blank(tag));
             Share(Shared["dialogWindowsWait"], "dialogWindowsUpload");
-            Share(Art("profile_default"), "profileDefault");
+            Share(Blank("profile_default"), "profileDefault");
 
 
             Share(Prefab("StarPlayer", typeof(PanelStarPlayer)), "starPlayerPrefab");
             var top = Prefab("TopPlayer", typeof(MenuTopPlayer)).GetComponent<MenuTopPlayer>();
-            Set(top, "squareTop", Art("square_top"));
-            Set(top, "squareSelf", Art("square_self"));
+            Set(top, "squareTop", Blank("square_top"));
+            Set(top, "squareSelf", Blank("square_self"));
             Share(top.gameObject, "topPlayerPrefab");
             var songInfo = Object.FindObjectOfType<MenuSongInfo>(true);
             if (songInfo != null) Share(Obj("PanelPlayerOfTheWeek", songInfo.transform, typeof(PanelDancerOfTheWeek)), "panelPlayerOfTheWeek");
         }
-
-        /// <summary>A blank placeholder sprite for missing art, named after it.</summary>
-        static Sprite Art(string name) => Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), Vector2.zero);
     }
 }

@@ -251,14 +251,6 @@ namespace Host
             return button;
         }
 
-        /// <summary>A blank placeholder for art that is not in the repository.</summary>
-        static Sprite Blank(string name)
-        {
-            var sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
-        }
-
         /// <summary>What an animation clip does in the scene: its events, called at their times from when the object is shown.</summary>
         public class ClipEvents : MonoBehaviour
         {
