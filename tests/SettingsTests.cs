@@ -102,8 +102,7 @@ namespace Tests
 
         string OpenCreator()
         {
-            DBManager.playerType = "vip";
-            OpenMenu("jd-maker");
+            OpenMenu("home");
             return Run("click ButtonMashupCreator\nwait 1\nscreen");
         }
 

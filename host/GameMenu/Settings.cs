@@ -1,5 +1,5 @@
 // The Settings panel (sidebar "settings": MenuSettings with its option tabs) and the mashup creator, which the
-// scene reaches from the JD Maker panel (its "Mashup Creator" button; "Close" goes back).
+// main menu's top bar opens for every player (its "Mashup Creator" button; "Close" goes back).
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -96,14 +96,14 @@ namespace Host
             return input;
         }
 
-        /// <summary>The mashup creator, drawn over the JD Maker panel: player, metadata/moves/settings sections, timeline.</summary>
+        /// <summary>The mashup creator, drawn over the main menu: player, metadata/moves/settings sections, timeline.
+        /// Nothing in the game's code opens it: the main menu's top bar has its button, as it has Login and Exit.</summary>
         static void MashupCreator()
         {
-            var jdMaker = ((GameObject)Shared["menuJdMaker"]).transform;
-            var go = Obj("MenuMashupCreator", jdMaker, typeof(MenuMashupCreator), typeof(AudioSource));
+            var go = Obj("MenuMashupCreator", mainMenu, typeof(MenuMashupCreator), typeof(AudioSource));
             go.SetActive(false);
             var creator = go.GetComponent<MenuMashupCreator>();
-            SettingsButton("ButtonMashupCreator", jdMaker, "Mashup Creator").onClick.AddListener(() => go.SetActive(true));
+            SettingsButton("ButtonMashupCreator", canvas.Find("TopBar"), "Mashup Creator").onClick.AddListener(() => go.SetActive(true));
             SettingsButton("ButtonClose", go.transform, "Close").onClick.AddListener(() => go.SetActive(false));
 
             Set(creator, "song", AudioClip.Create("mashup_song", 44100 * 64, 2, 44100, false));
