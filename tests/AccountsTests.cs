@@ -242,9 +242,13 @@ namespace Tests
             Directory.CreateDirectory(Path.GetDirectoryName(Uploaded("star1.png")));
             File.Copy(Picture("star.png", 8, 8), Uploaded("star1.png"));
             StartMenu();
+            Assert.True(StateDataController.hasServerConnection);
+            DataPersistanceManager.instance.NewGame();
+            DataPersistanceManager.instance.SaveGame();
+            MenuEvents.current.DoGoMenu("main-menu", "");
+            Run("wait 1");
 
             var home = UnityEngine.Object.FindObjectOfType<MenuHome>(true);
-            home.GetStarPlayersData();
             var holder = (Transform)SceneBuilder.Get(home, "starPlayersHolder");
             Assert.True(Until(() => holder.GetComponentsInChildren<Image>(true).Any(i => i.sprite?.name == "star1")));
             Assert.Equal("star1|DANCER OF THE WEEK", string.Join("|", holder.GetComponentsInChildren<TMP_Text>(true).Select(t => t.text)));
