@@ -64,13 +64,13 @@ public class DownloadingWindow : MonoBehaviour
         notificationDownload.SetNotificationText(songDownloadTitle + " has been downloaded successfully!");
         notificationDownload.SetNotificationType(NotificationDownloadComponent.NotificationType.Completed);
         MenuEvents.current.SongDownloaded(songDownloadCodeName);
-        MenuEvents.current.DoNextSongToDownload();
 
         var sequence = DOTween.Sequence();
         sequence.Append(transform.DOScale(0f, 0.3f).SetEase(Ease.InBack));
         sequence.AppendCallback(() =>
         {
             this.gameObject.SetActive(false);
+            MenuEvents.current.DoNextSongToDownload();
         });
     }
 
@@ -88,14 +88,6 @@ public class DownloadingWindow : MonoBehaviour
         string saveFile = Path.Combine(StateDataController.dataPath, "Songs");
         saveFile = Path.Combine(saveFile, songCodeName + ".bundle");
 
-        // If file already exists, delete it before downloading the updated file
-        if (File.Exists(saveFile))
-        {
-            Debug.Log("File exists at: " + saveFile + ". Deleting...");
-            File.Delete(saveFile);
-            Debug.Log("File deleted successfully.");
-        }
-
         string response = GlobalFunctions.authenticate();
 
         try
@@ -106,7 +98,8 @@ public class DownloadingWindow : MonoBehaviour
                 webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
                 webClient.DownloadFileCompleted += DownloadFileCompleted;
 
-                webClient.DownloadFileAsync(new Uri(fileUrl), saveFile);
+                // Downloaded beside the installed file, which is only replaced once the download succeeds
+                webClient.DownloadFileAsync(new Uri(fileUrl), saveFile + ".part");
             }
         }
         catch (WebException ex)
@@ -135,11 +128,20 @@ public class DownloadingWindow : MonoBehaviour
 
     void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
     {
+        string saveFile = Path.Combine(StateDataController.dataPath, "Songs", songDownloadCodeName + ".bundle");
         
         // Only notify when the download finished without errors
         if (e.Error == null)
         {
+            File.Move(saveFile + ".part", saveFile, true);
             ShowNotificationCompleted();
+        }
+        else
+        {
+            File.Delete(saveFile + ".part");
+            PopupsHandler.current.ShowErrorWindow("Download failed: " + songDownloadTitle + "\n" + e.Error.Message, "OK", CloseWindow);
+            this.gameObject.SetActive(false);
+            MenuEvents.current.DoNextSongToDownload();
         }
     }
 }

@@ -50,6 +50,7 @@ public class ButtonSongStatic : MonoBehaviour
         this.songName = songName;
         this.isVipSong = isVip;
         this.isDownloading = false;
+        buttonCheck.SetActive(false);
         SetCoverImage().Forget();
         SetCoverDifficulty();
         SetStars();
@@ -144,6 +145,7 @@ public class ButtonSongStatic : MonoBehaviour
         if (StateDataController.songs.ContainsKey(songCodeName))
         {
             buttonDownload.SetActive(false);
+            difficultyBar.transform.parent.gameObject.SetActive(true);
 
             float songDifficulty = StateDataController.songs[songCodeName].difficulty;
 

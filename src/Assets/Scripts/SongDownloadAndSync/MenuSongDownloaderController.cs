@@ -587,7 +587,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 	private void Download(string songCodeName, string songTitle)
 	{
-		if (isCurrentVipSong)
+		if (SongDataManager.instance.GetSongByCodename(songCodeName)?.type == "vip")
 		{
 			if (GameUtilities.CheckForVipStatus())
 			{
@@ -619,6 +619,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 		string auth = GlobalFunctions.authenticate();
 		var request = UnityWebRequest.Head(url);
 		request.SetRequestHeader("AUTHORIZATION", auth);
+		yield return request.SendWebRequest();
 
 		if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError || !string.IsNullOrWhiteSpace(request.error))
 		{
@@ -627,8 +628,6 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 			yield break;
 		}
-
-		yield return request.SendWebRequest();
 
 		if (request.result == UnityWebRequest.Result.Success)
 		{
@@ -653,6 +652,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 		var request = UnityWebRequest.Head(url);
 		request.SetRequestHeader("AUTHORIZATION", auth);
+		yield return request.SendWebRequest();
 
 		if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError || !string.IsNullOrWhiteSpace(request.error))
 		{
@@ -661,8 +661,6 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 			yield break;
 		}
-
-		yield return request.SendWebRequest();
 
 		if (request.result == UnityWebRequest.Result.Success)
 		{

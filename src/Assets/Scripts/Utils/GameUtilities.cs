@@ -1,3 +1,4 @@
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -13,7 +14,22 @@ public static class GameUtilities
 
     public static string GetSongUrlFile(string songCodeName)
     {
-        return songFilesUrl + songCodeName;
+        return MapUrl(songFilesUrl + songCodeName);
+    }
+
+    // The GAME_URL_MAP setting (`prefix=replacement;...`, longest prefix first), for addresses fetched by .NET's own WebClient
+    private static string MapUrl(string url)
+    {
+        string[] pairs = (System.Environment.GetEnvironmentVariable("GAME_URL_MAP") ?? "").Split(';');
+        foreach (string pair in pairs.Where(p => p.IndexOf('=') > 0).OrderByDescending(p => p.Trim().IndexOf('=')))
+        {
+            string prefix = pair.Substring(0, pair.IndexOf('=')).Trim();
+            if (url.StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase))
+            {
+                return pair.Substring(pair.IndexOf('=') + 1).Trim() + url.Substring(prefix.Length);
+            }
+        }
+        return url;
     }
 
     public static async UniTask<Sprite> GetRemoteSprite(string url)

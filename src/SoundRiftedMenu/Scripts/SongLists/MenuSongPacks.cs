@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System;
+using System.Linq;
 
 public class MenuSongPacks : MonoBehaviour
 {
@@ -64,13 +65,24 @@ public class MenuSongPacks : MonoBehaviour
                     StateDataController.onlineSongPacks.Add(newSongPack.songPackCodeName, newSongPack);
                 }
 
-                ProcessData();
+                StartCoroutine(GetSongCodesThenProcessData());
             },
             error =>
             {
                 Debug.LogException(new Exception(error));
             }
         ));
+    }
+    // The packs list has no songs: each pack's detail gives its song codes
+    IEnumerator GetSongCodesThenProcessData()
+    {
+        foreach (var songPack in StateDataController.onlineSongPacks.Values.ToList())
+        {
+            yield return SongDataManager.instance.GetPackByCodenameCoroutine(songPack.songPackCodeName,
+                pack => songPack.songCodes.AddRange(pack.songs.Select(song => song.codename)),
+                error => Debug.Log(error));
+        }
+        ProcessData();
     }
     private void ProcessData()
     {
