@@ -54,6 +54,7 @@ namespace Host
             // Stand-in devices (host/Phone.cs): phone controller apps over DarkRift, Joy-Cons.
             commands["phone"] = devices.PhoneCommand;
             commands["joycon"] = devices.JoyconCommand;
+            commands["mouse"] = (a, o) => MoveMouse(a.Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).Append(0).ToArray());
             commands["quit"] = (a, o) => quit = true;
         }
 
@@ -85,6 +86,17 @@ namespace Host
             foreach (var go in EngineLoop.AllObjects(false))
                 if ((go.name == nameOrPath || ScreenText.PathOf(go).EndsWith("/" + nameOrPath) || ScreenText.PathOf(go) == nameOrPath) && --nth == 0) return go;
             throw new ArgumentException("no active object named " + nameOrPath);
+        }
+
+        /// <summary>mouse DX DY [SECONDS]: moves the mouse by that many pixels, back and forth each frame for that long (a player
+        /// dancing with the mouse in hand), once if no time is given.</summary>
+        static void MoveMouse(float[] n)
+        {
+            for (int i = 0; i == 0 || i * EngineLoop.FixedStep < n[2]; i++)
+            {
+                Input.SimulateMouseMove(new Vector2(n[0], n[1]) * (i % 2 == 0 ? 1 : -1));
+                EngineLoop.Step();
+            }
         }
 
         static void PressKey(string name)

@@ -65,6 +65,27 @@ namespace Tests
             return data.ToArray();
         }
 
+        /// <summary>A video file as far as players read it: an MP4 with ftyp and moov/mvhd (timescale 1000, the duration).</summary>
+        public static byte[] Mp4(double seconds)
+        {
+            var mvhd = new byte[100];
+            BE(mvhd, 12, 1000);
+            BE(mvhd, 16, (int)(seconds * 1000));
+            BE(mvhd, 20, 0x10000);
+            return Box("ftyp", Encoding.ASCII.GetBytes("isom\0\0\x02\0isom")).Concat(Box("moov", Box("mvhd", mvhd))).ToArray();
+        }
+
+        static byte[] Box(string type, byte[] body)
+        {
+            var box = new byte[8 + body.Length];
+            BE(box, 0, box.Length);
+            Encoding.ASCII.GetBytes(type).CopyTo(box, 4);
+            body.CopyTo(box, 8);
+            return box;
+        }
+
+        static void BE(byte[] b, int at, int v) { for (int i = 0; i < 4; i++) b[at + i] = (byte)(v >> (24 - 8 * i)); }
+
         public static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);
     }
 }

@@ -30,6 +30,7 @@ namespace Host
             Profiles();
             Songs();
             Accounts();
+            Dancing();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())

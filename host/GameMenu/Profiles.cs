@@ -205,7 +205,7 @@ namespace Host
                     return go;
                 });
             foreach (var kind in new[] { "empty", "star", "superstar", "megastar", "ultrastar" })
-                Resources.Register("Stars/jdnext/" + kind, () => Obj(kind, ResourcesContainer(), typeof(Image)));
+                Resources.Register("Stars/jdnext/" + kind, () => { var star = Add<Image>(kind, ResourcesContainer()); star.sprite = Blank(kind); return star.gameObject; });
         }
 
         static Transform ResourcesContainer()

@@ -64,9 +64,9 @@ public class MobileMovementDetector : MonoBehaviour
 
     private void SetMotionData(float motion, string playId)
     {
-        GameEvents.current.DoMotionSend(motion, playerId);
         if(playId == playerId)
         {
+            GameEvents.current.DoMotionSend(motion, playerId);
             totalInput += motion;
             if (motion > biggestInput)
             {

@@ -15,6 +15,8 @@ public class GameController : MonoBehaviour
     [Header("Song")]
     [SerializeField] private VideoPlayer videoPlayer;
     [SerializeField] private AudioSource musicPlayer;
+    [SerializeField] private GameObject videoImage;
+    [SerializeField] private GameObject pictobarLeft;
     [SerializeField] private LyricsDataReader lyricsDataReader;
     [SerializeField] private scorebarController scorebar;
 
@@ -112,6 +114,7 @@ public class GameController : MonoBehaviour
     {
         GameEvents.current.paused -= PauseSong;
         GameEvents.current.resumed -= ResumeSong;
+        StateDataController.isPlayingSong = false;
     }
 
     private void StartSong()
@@ -125,6 +128,8 @@ public class GameController : MonoBehaviour
         playerCardIdById.Clear();
         sortedScoresIds = new string[0];
 
+        videoImage.SetActive(true);
+        pictobarLeft.SetActive(StateDataController.songs[songName].tags.Contains("double pictobar"));
         scorebar.RestartStars();
         foreach (string playerId in StateDataController.selectedCoachByPlayerId.Keys.ToList())
         {
@@ -164,6 +169,7 @@ public class GameController : MonoBehaviour
                 break;
             case "joycon":
                 card.GetComponent<JoyconMovementDetector>().SetPlayerId(playerId);
+                card.GetComponent<JoyconMovementDetector>().SetJoyconNumber(System.Array.IndexOf(StateDataController.joyconConnectedPlayers, playerId));
                 break;
             default:
                 card.GetComponent<MouseMovementDetector>().SetPlayerId(playerId);

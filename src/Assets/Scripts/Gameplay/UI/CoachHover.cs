@@ -44,7 +44,7 @@ public class CoachHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         audioSource = GetComponent<AudioSource>();
         originalColor = shineBackImage.color;
 
-        for (int i = 0; i < StateDataController.joyconConnectedPlayers.Length; i++)
+        for (int i = 0; StateDataController.joyconConnectedPlayers != null && i < StateDataController.joyconConnectedPlayers.Length; i++)
         {
             SelectCoach("0", StateDataController.joyconConnectedPlayers[i], "joycon");
         }

@@ -431,6 +431,9 @@ public class PlayerCardController : MonoBehaviour
                     case "joycon":
                             GetComponent<JoyconMovementDetector>().CompareMovementData(movementAverageToSend, punchTimeToSend-movementTimeToSend,nextMove.movementType, moveDuration);    
                     break;
+                    case "pc":
+                        GetComponent<MouseMovementDetector>().CompareMovementData(movementAverageToSend, nextMove.movementType);
+                    break;
                 }
                 switch(nextMove.movementType){
                     case "shake":
@@ -448,7 +451,7 @@ public class PlayerCardController : MonoBehaviour
                 }
             
             if(!previousTimeSet){
-                previousTimeMovement = movementTimeToSend- StateDataController.currentSongBpm/2;
+                previousTimeMovement = movementTimeToSend- 60d/StateDataController.currentSongBpm/2;
                 if(elapsedSongTime>previousTimeMovement){
                     if(controllerType == "pc"){
                         GetComponent<MouseMovementDetector>().ResetMovement();
