@@ -31,6 +31,7 @@ namespace Host
             Songs();
             Accounts();
             Downloads();
+            Dancing();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())
