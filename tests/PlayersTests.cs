@@ -43,6 +43,7 @@ namespace Tests
             Assert.Contains("phone p1 < LoginSuccessful id=profile2", phone);
             string screen = Run("wait 0.1\nscreen");
             Assert.Contains("PlayersPanel/PlayerChip(Clone)/textPlayer  \"Bo\"", screen);
+            Assert.Single(screen.Split('\n'), l => l.EndsWith("ConnectionInfo/ButtonContinue  [button]"));
             Assert.Contains("PlayersPanel/PlayerChip(Clone)/Outline/Crown  \"leader\"", screen);
             Assert.Contains("Notifications/PlayerNotification(Clone)/textNotification  \"Bo has joined the game\"", screen);
             Assert.Equal("profile2", DataPersistanceManager.instance.GetSelectedProfileId());
