@@ -190,7 +190,12 @@ namespace Tests
         public void AnInstalledPackOpensWithItsCoverAndItsInstalledSongs()
         {
             Server();
-            Bundle(SongsFolder, "alpha");
+            SongFiles.Zip(SongsFolder, "alpha", new Dictionary<string, byte[]>
+            {
+                ["songdata.json"] = SongFiles.Text(SongFiles.SongData("alpha")),
+                ["alpha_motiondata_0.json"] = SongFiles.Text(SongFiles.MotionData("normal")),
+                ["alpha_cover.png"] = SongFiles.Png(4, 4),
+            });
             string pack = SongFiles.Zip(Path.Combine(DataPath, "JDEXE Files", "SongPacks"), "mine", new Dictionary<string, byte[]>
             {
                 ["songpackdata.json"] = SongFiles.Text("{\"songpackdata\":[{\"songPackCodeName\":\"mine\",\"songPackName\":\"My Pack\",\"songPackDescription\":\"Mine\",\"menuColor\":\"00FF00\",\"tagsMadeBy\":\"Me\",\"songCodes\":[\"alpha\",\"beta\"]}]}"),
@@ -202,7 +207,7 @@ namespace Tests
             Assert.Contains("InstalledPacks/SongPackTile(Clone)/SongCount  \"1 Songs\"", packs);
 
             string popup = Run("click SongPackTile(Clone)\nwait 2\nscreen");
-            foreach (var text in new[] { "Name  \"My Pack\"", "Description  \"Mine\"", "MadeBy  \"By Me\"", "Cover  (shown)  <mine_cover>", "Pages  \"PAGE 1 OF 1\"", "Songs/SongTile/Title  \"alpha song\"" })
+            foreach (var text in new[] { "Name  \"My Pack\"", "Description  \"Mine\"", "MadeBy  \"By Me\"", "Cover  (shown)  <mine_cover>", "Pages  \"PAGE 1 OF 1\"", "Songs/SongTile/Title  \"alpha song\"", "Songs/SongTile/Cover  (shown)  <alpha_cover>" })
                 Assert.Contains("MenuSongPacks/SongPackPopup/" + text, popup);
             Assert.DoesNotContain("beta song", popup);
 

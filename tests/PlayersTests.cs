@@ -122,6 +122,7 @@ namespace Tests
             if (lan != null) Assert.Contains($"ConnectionInfo/Code  \"{lan[3]}\"", screen);
             else Assert.DoesNotContain("ConnectionInfo/Code", screen);
             Assert.Contains("ConnectionInfo/ControllerMenu/ModePhoneOpen/Text", screen);
+            Assert.Single(screen.Split('\n'), l => l.EndsWith("ConnectionInfo/ButtonContinue  [button]"));
             Assert.Contains("https://download.studio.example/jdexe-controllerapp", Application.OpenedUrls);
             screen = Run("click ButtonAddPlayer\nwait 0.5\nscreen");
             Assert.Contains("PopUps/ConnectionPanel  (shown)", screen);

@@ -110,7 +110,9 @@ namespace Tests
 
             Click("gamma", "Songs");
             var video = (VideoPlayer)SceneBuilder.Get(GameHost.Find("PreviewPlayer").GetComponent<PreviewPlayerController>(), "videoPreviewSource");
-            Assert.Contains("PreviewPlayer/Title  \"gamma song\"", Run("wait 1\nscreen"));
+            string gamma = Run("wait 1\nscreen");
+            Assert.Contains("PreviewPlayer/Title  \"gamma song\"", gamma);
+            Assert.Contains("PreviewPlayer/Cover  <default_cover>", gamma);
             Assert.True(video.isPlaying && Music("PreviewPlayer").isPlaying);
             Assert.Equal("gamma_videopreview", video.clip.name);
 
@@ -139,8 +141,7 @@ namespace Tests
         {
             InstallSongs();
             Menu();
-            MenuEvents.current.DoOpenSearch();
-            Assert.Equal(3, Covers(Run("wait 0.5\ntype SearchInput pop\nwait 0.5\nscreen")));
+            Assert.Equal(3, Covers(Run("click ButtonSearch\nwait 0.5\ntype SearchInput pop\nwait 0.5\nscreen")));
             string found = Run("wait 0.6\nscreen");
             Assert.Equal(2, Covers(found));
             Assert.Contains("Results/SongCoverFast(Clone)/Title/Text  \"gamma song\"", found);

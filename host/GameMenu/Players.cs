@@ -33,10 +33,9 @@ namespace Host
             Label("Title", screen.transform, "Connect your controllers");
             ConnectionInfo(screen.GetComponent<ConnectionInfoMenu>(), screen.transform);
             ControllerModes(Add<ControllerMenu>("ControllerMenu", screen.transform));
-            var next = Obj("ButtonContinue", screen.transform, typeof(Button), typeof(ButtonMenu), typeof(ButtonContinue));
-            Set(next.GetComponent<ButtonMenu>(), "actionName", "main-menu");
+            var next = screen.transform.Find("ButtonContinue").gameObject;
+            next.AddComponent<ButtonContinue>();
             Set(next.GetComponent<ButtonMenu>(), "actionMenuId", "");
-            Label("Text", next.transform, "Continue");
 
             var popup = popups.Find("ConnectionPanel").gameObject;
             popup.AddComponent<AudioSource>();

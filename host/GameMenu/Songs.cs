@@ -49,6 +49,7 @@ namespace Host
             count.gameObject.AddComponent<LocalizedText>().translation = "{SearchResults} songs found";
             Set(bar, "textResult", count);
             Set(bar, "closeMenu", TextButton("ButtonClose", search.transform, "Close"));
+            TextButton("ButtonSearch", mainMenu, "Search").onClick.AddListener(bar.OpenMenu);
             var searchPreview = Obj("SearchPreviewPlayer", search.transform, typeof(PreviewPlayerController));
             searchPreview.SetActive(false);
             Set(bar, "previewPlayer", searchPreview);

@@ -107,6 +107,10 @@ public class ButtonSongStatic : MonoBehaviour
         if (StateDataController.songCodeNameToAssetBundle.ContainsKey(songCodeName))
         {
             AssetBundle assetBundle = StateDataController.songCodeNameToAssetBundle[songCodeName];
+            if (assetBundle == null)
+            {
+                return StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songCodeName], path);
+            }
             return await assetBundle.LoadAssetAsync<Sprite>(path) as Sprite;
         }
         else

@@ -334,6 +334,10 @@ public class PreviewPlayerController : MonoBehaviour, IPointerEnterHandler, IPoi
             {
                 coverImage.sprite = sprite;
             }
+            else
+            {
+                coverImage.sprite = Resources.Load<Sprite>("Maps/default/default_cover");
+            }
 
 
         }
