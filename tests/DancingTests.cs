@@ -150,6 +150,15 @@ namespace Tests
         }
 
         [Fact]
+        public void PictogramsStayOffWhenTheInterfaceSettingSaysNo()
+        {
+            PlayerPrefs.SetInt("showPictos", 0);
+            AtCoachSelection();
+            Dance();
+            Assert.DoesNotContain("Pictogram(Clone)", Run("wait 3\nscreen"));
+        }
+
+        [Fact]
         public void LyricLinesAppearAndFillWordByWord()
         {
             AtCoachSelection("");

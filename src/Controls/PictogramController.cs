@@ -115,7 +115,7 @@ void OnEnable()
 
     private void InstantiatePictogram(string pictoName, bool isLeft)
     {
-        if (isLeft != leftPictobar)
+        if (isLeft != leftPictobar || PlayerPrefs.GetInt("showPictos", 1) == 0)
         {
             return;
         }
