@@ -32,6 +32,7 @@ namespace Host
             Accounts();
             Downloads();
             Dancing();
+            Results();
             FillAll(canvas.gameObject);
             FillAll(Prefabs.gameObject);
             foreach (var root in EngineLoop.Roots().Where(r => r.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene()).ToList())

@@ -157,23 +157,23 @@ public class PlayerCardRecapController : MonoBehaviour
             star.SetActive(false);
         }
 
-        if (score > 2000)
+        if (score >= 2000)
         {
             stars[0].SetActive(true);
         }
-        if (score > 4000)
+        if (score >= 4000)
         {
             stars[1].SetActive(true);
         }
-        if (score > 6000)
+        if (score >= 6000)
         {
             stars[2].SetActive(true);
         }
-        if (score > 8000)
+        if (score >= 8000)
         {
             stars[3].SetActive(true);
         }
-        if (score > 10000)
+        if (score >= 10000)
         {
             stars[4].SetActive(true);
         }

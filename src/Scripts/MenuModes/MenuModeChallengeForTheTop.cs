@@ -92,7 +92,10 @@ public class MenuModeChallengeForTheTop : MonoBehaviour
                 leaderBoardData.userName = DBManager.username;
                 leaderBoardData.score = 0;
                 leaderBoardData.position = 0;
-                StateDataController.leaderBoardTop.Add(DBManager.username, leaderBoardData);
+                if (DBManager.username != null)
+                {
+                    StateDataController.leaderBoardTop[DBManager.username] = leaderBoardData;
+                }
             },
             error =>
             {

@@ -76,6 +76,11 @@ public class GameWorkoutPlayer : MonoBehaviour
             imageColor.sprite = Resources.Load<Sprite>("Sprites/Gradients/golden");
     }
 
+    public float GetCalories()
+    {
+        return caloriesCounter;
+    }
+
     private void ReceiveMotion(float motion, string id)
     {
         if (id == playerId)

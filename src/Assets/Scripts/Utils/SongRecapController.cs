@@ -490,7 +490,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             //INSTANTIATE STAR PREFABS
             for (int i = 0; i < starsCount; i++)
             {
-                int acc = i;
+                int acc = i + 1;
                 if (acc <= 5)
                 {
                     switch (acc)
@@ -869,6 +869,10 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
     {
         //SET SCORE
         int stars = 0;
+        if (songNameSave == null)
+        {
+            return;
+        }
         if (gameController.playerCardIdById.TryGetValue(gameController.sortedScoresIds[currentProfileSaveId], out int index))
         {
             GameObject playerCardObject = gameController.playerCards[index];
@@ -917,6 +921,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             {
                 stars = 8;
             }
+            data.justdance_songStars.TryGetValue(songNameSave, out int savedStars);
+            data.starsEarned += Mathf.Max(0, stars - savedStars);
             if (score > currentHighScore)
             {
                 Debug.Log("SAVING NEW SCORE: " + score);
@@ -983,7 +989,6 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             }
         }
         data.playedSongs++;
-        data.starsEarned += stars;
     }
 
     private void Start()
@@ -1022,14 +1027,15 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             DataPersistanceManager.instance.GetCurrentGameData().justdance_songScores.TryGetValue(songNameSave, out currentHighScore);
             if (score > currentHighScore)
             {
-                DataPersistanceManager.instance.SaveGame();
                 Debug.Log("New High Score, saving");
             }
             else
             {
                 Debug.Log("No high score");
             }
+            DataPersistanceManager.instance.SaveGame();
         }
+        songNameSave = null;
 
         //ENABLE PROFILE AGAIN
         DataPersistanceManager.instance.ChangeSelectedProfileId(localPlayerId);

@@ -23,6 +23,12 @@ public class GameController : MonoBehaviour
     [Header("Results")]
     [SerializeField] private GameObject recapScreen;
 
+    [Header("Workout")]
+    [SerializeField] private Transform workoutPlayersHolder;
+    [SerializeField] private GameObject workoutPlayerPrefab;
+    [SerializeField] private PanelWorkout panelWorkout;
+    private List<GameWorkoutPlayer> workoutPlayers = new List<GameWorkoutPlayer>();
+
     public string[] sortedScoresIds = new string[0];
     public Dictionary<string, int> playerCardIdById = new Dictionary<string, int>();
     public List<GameObject> playerCards = new List<GameObject>();
@@ -126,6 +132,11 @@ public class GameController : MonoBehaviour
         }
         playerCards.Clear();
         playerCardIdById.Clear();
+        foreach (GameWorkoutPlayer workoutPlayer in workoutPlayers)
+        {
+            Destroy(workoutPlayer.gameObject);
+        }
+        workoutPlayers.Clear();
         sortedScoresIds = new string[0];
 
         videoImage.SetActive(true);
@@ -177,6 +188,10 @@ public class GameController : MonoBehaviour
         }
         playerCardIdById[playerId] = playerCards.Count;
         playerCards.Add(card);
+
+        GameWorkoutPlayer workoutPlayer = Instantiate(workoutPlayerPrefab, workoutPlayersHolder).GetComponent<GameWorkoutPlayer>();
+        workoutPlayer.SetPlayerData(playerId);
+        workoutPlayers.Add(workoutPlayer);
     }
 
     private void PauseSong()
@@ -202,6 +217,7 @@ public class GameController : MonoBehaviour
 
         double elapsed = videoPlayer.time - timing.videoStartTime;
         StateDataController.elapsedSongTime = elapsed;
+        panelWorkout.UpdateTimer((float)(songEndTime - elapsed));
 
         if (secondsPerBeat > 0)
         {
@@ -252,6 +268,10 @@ public class GameController : MonoBehaviour
             .OrderByDescending(p => playerCards[p.Value].GetComponent<PlayerCardController>().GetScore("score"))
             .Select(p => p.Key)
             .ToArray();
+        foreach (KeyValuePair<string, int> player in playerCardIdById)
+        {
+            DataPersistanceManager.instance.GetProfileGameData(player.Key).caloriesBurned += workoutPlayers[player.Value].GetCalories();
+        }
 
         recapScreen.SetActive(true);
         gameObject.SetActive(false);

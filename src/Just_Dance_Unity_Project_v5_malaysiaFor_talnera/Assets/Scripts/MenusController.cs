@@ -201,9 +201,15 @@ public class MenusController : MonoBehaviour
         
         if (activity == EnumIds.Activity.NonStopShuffle)
         {
-            transitionActivity.SetActive(true);
-
             string randomSong = GetRandomSong(StateDataController.songCodeNameToAssetBundle);
+            if (randomSong == null)
+            {
+                DialogWindowComponent infoDialog = Instantiate(dialogWindowsInfo, fullscreenPopupsPanel).GetComponent<DialogWindowComponent>();
+                infoDialog.textMessage.text = "There are no songs left to shuffle";
+                infoDialog.buttonConfirm.onClick.AddListener(() => ConfirmWindowDelete(infoDialog));
+                return;
+            }
+            transitionActivity.SetActive(true);
             
             transitionActivity.GetComponent<MenuTransitionActivity>().SetActivityData(randomSong);
         }
@@ -217,6 +223,11 @@ public class MenusController : MonoBehaviour
         TKey randomSong;
 
         var played = StateDataController.nonStopShufflePlayed;
+        keys.RemoveAll(key => played.Contains(key.ToString()));
+        if (keys.Count == 0)
+        {
+            return default;
+        }
 
         do
         {
