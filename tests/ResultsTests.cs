@@ -114,6 +114,24 @@ namespace Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void MojoGoesToThePcsProfileOnlyAndARunnerUpsCardDropsTheSpecialStarsOfAnEarlierResult()
+        {
+            Song("fiesta");
+            Menu("phone connect p1 profile2");
+            Play(("profile1", 12000), ("profile2", 11000));
+            string recap = Run("click ButtonContinue\nwait 1") + Play(("profile1", 8000), ("profile2", 2000));
+            Assert.Contains("Canvas/Recap/Players/PlayerRecap/Stars/Star0  <star>", recap);
+            Assert.Contains("Canvas/Recap/MojoCounter/Mojo  \"18\"", recap);
+
+            // Another profile saved from the menus gets none of it.
+            Run("click ButtonContinue\nwait 1");
+            DataPersistanceManager.instance.ChangeSelectedProfileId("profile2");
+            Run("click SongCover(Clone)\nwait 0.5\nclick PreviewPlayer\nwait 1.5\nclick ButtonAddFavorites\nwait 1");
+            Assert.Equal((18, 0), (Saved("profile1").mojo, Saved("profile2").mojo));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -179,6 +197,17 @@ namespace Tests
             string screen = Run("click sidebar-home\nwait 1\nclick ActivityNonStopShuffle\nwait 1\nscreen");
             Assert.Contains("DialogInfo(Clone)/Message  \"There are no songs left to shuffle\"", screen);
             Assert.DoesNotContain("MenuCoachSelection", screen);
+        }
+
+        [Fact]
+        public void AfterTheShuffleEndsTheNextResultsNoLongerSayTheListIsFinished()
+        {
+            Song("alpha");
+            Menu();
+            Run("click sidebar-home\nwait 1\nclick ActivityNonStopShuffle");
+            Until("Song List Finished!");
+            Run("click ButtonContinue\nwait 1");
+            Assert.DoesNotContain("Song List Finished!", Play());
         }
 
         [Theory]

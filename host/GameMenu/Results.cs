@@ -68,9 +68,11 @@ namespace Host
             done.onClick.AddListener(() => { recap.SetActive(false); menus.gameObject.SetActive(true); });
             Set(r, "button_continue", done.gameObject);
 
-            // The results' own Mojo counter (the main menu's is hidden with the menus): it counts up and saves the Mojo earned.
-            var mojo = Obj("MojoCounter", t, typeof(CanvasGroup), typeof(AudioSource), typeof(MojoPlayerController));
-            Set(mojo.GetComponent<MojoPlayerController>(), "textMojo", Label("Mojo", mojo.transform));
+            // The main menu's Mojo counter shows on the results while they are up: it counts up and saves the Mojo earned (a
+            // second counter would add it again, and keep it to save into whichever profile is saved next).
+            var mojo = Object.FindObjectOfType<MojoPlayerController>(true).transform;
+            recap.AddComponent<ClipEvents>().events.Add((0f, () => mojo.SetParent(t, false)));
+            done.onClick.AddListener(() => mojo.SetParent(mainMenu, false));
 
             Activities();
             Challenge();

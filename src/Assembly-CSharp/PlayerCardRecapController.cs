@@ -26,6 +26,8 @@ public class PlayerCardRecapController : MonoBehaviour
     [SerializeField]
     private Sprite ultrastarSprite;
 
+    private Sprite starSprite;
+
     [SerializeField]
     private GameObject barsHolder;
 
@@ -152,9 +154,14 @@ public class PlayerCardRecapController : MonoBehaviour
     private void SetStars(int score)
     {
         // Stars
+        if (starSprite == null)
+        {
+            starSprite = stars[0].GetComponent<Image>().sprite;
+        }
         foreach (GameObject star in stars)
         {
             star.SetActive(false);
+            star.GetComponent<Image>().sprite = starSprite;
         }
 
         if (score >= 2000)

@@ -667,6 +667,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         }
         else
         {
+            textStartTimer.text = "";
             button_continue.gameObject.SetActive(true);
         }
 
