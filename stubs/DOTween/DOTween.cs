@@ -75,11 +75,8 @@ namespace DG.Tweening
             if (targetOrId == null) return 0;
             return TweenManager.Each(t => TweenManager.Same(t.id, targetOrId) || TweenManager.Same(t.target, targetOrId), t => t.Kill(complete));
         }
-        public static int KillAll(bool complete = false) => TweenManager.Each(t => true, t => t.Kill(complete));
         /// <summary>Kills every tween without callbacks (tests start from a clean state with this).</summary>
         public static void Clear(bool destroy = false) => TweenManager.Clear();
-        public static int TotalActiveTweens() => TweenManager.Live().Count();
-        public static int TotalPlayingTweens() => TweenManager.Live().Count(t => t.isPlaying);
     }
 }
 

@@ -72,13 +72,6 @@ namespace DG.Tweening
             if (Open(s)) s.AddTween(s.Length, t);
             return s;
         }
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            if (!Open(s) || !Open(t) || t.isSequenced) return s;
-            s.Shift(t.delay + (t.Infinite ? t.duration : t.FullDuration));
-            s.AddTween(0, t);
-            return s;
-        }
         public static Sequence Join(this Sequence s, Tween t)
         {
             if (Open(s)) s.AddTween(s.LastInsert, t);
@@ -94,19 +87,9 @@ namespace DG.Tweening
             if (Open(s)) s.AppendInterval(interval);
             return s;
         }
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (Open(s)) s.Shift(Math.Max(0f, interval));
-            return s;
-        }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
         {
             if (Open(s)) s.AddCallback(s.Length, callback);
-            return s;
-        }
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            if (Open(s)) s.AddCallback(atPosition, callback);
             return s;
         }
     }
@@ -165,12 +148,8 @@ namespace DG.Tweening
         }
 
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
-        public static bool IsComplete(this Tween t) => t != null && t.active && t.isComplete;
         public static float Duration(this Tween t, bool includeLoops = true) =>
             t == null || !t.active ? 0f : includeLoops ? (t.Infinite ? float.PositiveInfinity : (float)t.FullDuration) : t.duration;
 
-        /// <summary>A coroutine yield that waits until the tween completes or is killed.</summary>
-        public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitWhile(() => t != null && t.active && !t.isComplete);
     }
 }

@@ -85,13 +85,7 @@ namespace DarkRift
             return span;
         }
 
-        public byte ReadByte() => Take(1)[0];
-        public bool ReadBoolean() => Take(1)[0] != 0;
-        public short ReadInt16() => BinaryPrimitives.ReadInt16LittleEndian(Take(2));
-        public ushort ReadUInt16() => BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
         public int ReadInt32() => BinaryPrimitives.ReadInt32LittleEndian(Take(4));
-        public uint ReadUInt32() => BinaryPrimitives.ReadUInt32LittleEndian(Take(4));
-        public long ReadInt64() => BinaryPrimitives.ReadInt64LittleEndian(Take(8));
         public float ReadSingle() => BinaryPrimitives.ReadSingleLittleEndian(Take(4));
         public double ReadDouble() => BinaryPrimitives.ReadDoubleLittleEndian(Take(8));
         public string ReadString()
@@ -117,7 +111,6 @@ namespace DarkRift
         internal Message(ushort tag, byte[] data) { Tag = tag; this.data = data; }
         internal byte[] Data => data ?? throw new ObjectDisposedException(nameof(Message));
 
-        public static Message CreateEmpty(ushort tag) => new Message(tag, Array.Empty<byte>());
         public static Message Create(ushort tag, DarkRiftWriter writer) => new Message(tag, writer.ToArray());
         public static Message Create<T>(ushort tag, T obj) where T : IDarkRiftSerializable
         {

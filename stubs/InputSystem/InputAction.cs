@@ -42,7 +42,6 @@ namespace UnityEngine.InputSystem
             if (!string.IsNullOrEmpty(binding)) bindingPaths.Add(binding);
         }
 
-        public void AddBinding(string path) => bindingPaths.Add(path);
 
         public void Enable()
         {
@@ -64,7 +63,6 @@ namespace UnityEngine.InputSystem
         public bool triggered => WasPerformedThisFrame();
         public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
         public bool WasPerformedThisFrame() => pressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => releasedFrame == Time.frameCount;
         public bool IsPressed() => phase == InputActionPhase.Started || phase == InputActionPhase.Performed || ReadValueAsObject() is float f && f != 0;
 
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(ReadValueAsObject());
@@ -79,8 +77,6 @@ namespace UnityEngine.InputSystem
             return enabledActions.Count(a => string.Equals(a.name, actionName, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>The names of the actions enabled now (what `key NAME` can reach).</summary>
-        public static IEnumerable<string> EnabledActionNames => enabledActions.Select(a => a.name).Distinct().ToList();
 
         static void BeginFrame()
         {
@@ -198,7 +194,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
 
         public InputActionMap AddActionMap(string name)
         {

@@ -37,10 +37,7 @@ public class Joycon
 
     public float[] GetStick() => stick;
     public Vector3 GetAccel() => acc;
-    public Vector3 GetGyro() => gyr;
-    public bool GetButton(Button b) => held[(int)b];
     public bool GetButtonDown(Button b) => down[(int)b];
-    public bool GetButtonUp(Button b) => up[(int)b];
     public void SetRumble(float low_freq, float high_freq, float amp, int time = 0) => LastRumble = (low_freq, high_freq, amp, time);
 
     public void SetStick(float x, float y) { stick[0] = x; stick[1] = y; }

@@ -20,7 +20,6 @@ namespace UnityEngine.Splines
         readonly List<BezierKnot> knots = new List<BezierKnot>();
         public bool Closed { get; set; }
         public int Count => knots.Count;
-        public IReadOnlyList<BezierKnot> Knots => knots;
         public BezierKnot this[int index] { get => knots[index]; set => knots[index] = value; }
         public void Add(BezierKnot knot) => knots.Add(knot);
         public void Clear() => knots.Clear();

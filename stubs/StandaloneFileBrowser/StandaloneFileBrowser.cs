@@ -35,8 +35,6 @@ namespace SFB
 
     public static class StandaloneFileBrowser
     {
-        /// <summary>Host-facing: the same as FileDialogAnswers.Queue.</summary>
-        public static void QueueAnswer(params string[] paths) => FileDialogAnswers.Queue(paths);
         /// <summary>Every panel opened, newest last (title and kind), for tests.</summary>
         public static readonly List<string> Opened = new List<string>();
 

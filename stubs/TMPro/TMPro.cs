@@ -12,13 +12,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
-        Left = 513, Center = 514, Right = 516, Justified = 520,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-    }
 
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
@@ -28,17 +21,10 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected float m_fontSizeMin = 18f;
-        [SerializeField] protected float m_fontSizeMax = 72f;
-        [SerializeField] protected bool m_enableAutoSizing;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
-        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] protected bool m_isRichText = true;
         [SerializeField] protected Vector4 m_margin;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999;
-        [SerializeField] protected float m_characterSpacing;
 
         public virtual string text
         {
@@ -47,20 +33,11 @@ namespace TMPro
         }
         public void SetText(string sourceText) => text = sourceText;
 
-        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public float fontSizeMin { get => m_fontSizeMin; set => m_fontSizeMin = value; }
-        public float fontSizeMax { get => m_fontSizeMax; set => m_fontSizeMax = value; }
-        public bool enableAutoSizing { get => m_enableAutoSizing; set => m_enableAutoSizing = value; }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
         public bool richText { get => m_isRichText; set => m_isRichText = value; }
         public Vector4 margin { get => m_margin; set => m_margin = value; }
-        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
-        public float characterSpacing { get => m_characterSpacing; set => m_characterSpacing = value; }
-        /// <summary>The text as shown: rich-text tags removed when richText is on.</summary>
-        public string GetParsedText() => m_isRichText ? Regex.Replace(m_text ?? "", @"<[^<>]+>", "") : m_text ?? "";
         public virtual void ForceMeshUpdate() { }
         public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
     }
@@ -96,21 +73,15 @@ namespace TMPro
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; EnforceContentType(); } }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
         public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool multiLine => m_LineType != LineType.SingleLine;
         public bool isFocused => m_AllowInput;
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
-        public SelectionEvent onDeselect { get => m_OnDeselect; set => m_OnDeselect = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
         protected virtual void SetText(string value, bool sendCallback = true)
         {
             if (m_Text == value) return;
@@ -251,29 +222,20 @@ namespace TMPro
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] RectTransform m_Template;
         [SerializeField] TMP_Text m_CaptionText;
         [SerializeField] Image m_CaptionImage;
         [SerializeField] Graphic m_Placeholder;
-        [SerializeField] TMP_Text m_ItemText;
-        [SerializeField] Image m_ItemImage;
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
         [NonSerialized] bool m_Expanded;
 
-        public RectTransform template { get => m_Template; set => m_Template = value; }
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; RefreshShownValue(); } }
-        public TMP_Text itemText { get => m_ItemText; set => m_ItemText = value; }
-        public Image itemImage { get => m_ItemImage; set => m_ItemImage = value; }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => SetValue(value, true); }
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
-        /// <summary>True while the option list is open (after a click, until an option is chosen or Hide).</summary>
-        public bool IsExpanded => m_Expanded;
 
         void SetValue(int input, bool sendCallback)
         {

@@ -106,7 +106,6 @@ namespace UnityEngine.Networking
         public static string EscapeURL(string s) => s == null ? null : WebUtility.UrlEncode(s);
 
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
-        public string GetResponseHeader(string name) => responseHeaders != null && responseHeaders.TryGetValue(name, out var v) ? v : null;
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders);
 
         public UnityWebRequestAsyncOperation Send() => SendWebRequest();

@@ -76,7 +76,6 @@ namespace UnityEngine
             destroyed = true;
         }
 
-        public string[] GetAllAssetNames() => entries.Select(e => e.ToLowerInvariant()).ToArray();
         public bool Contains(string name) => Find(name, typeof(Object)) != null;
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;

@@ -31,13 +31,10 @@ namespace UnityEngine
         public TextAsset(byte[] bytes, string name) { data = bytes; this.name = name; }
         public string text => System.Text.Encoding.UTF8.GetString(data);
         public byte[] bytes => data;
-        public long dataSize => data.Length;
         public override string ToString() => text;
     }
 
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, DXT1 = 10, DXT5 = 12 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7, DefaultHDR = 9 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
@@ -45,9 +42,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
         /// <summary>RGBA pixels, row 0 at the bottom as in Unity.</summary>
         internal Color32[] pixels;
         internal void Allocate(int w, int h) { width = w; height = h; pixels = new Color32[Math.Max(0, w * h)]; }
@@ -63,12 +57,10 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         public TextureFormat format { get; }
-        public bool isReadable => true;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { Allocate(width, height); this.format = format; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) : this(width, height, format, mipChain) { }
         public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); Array.Fill(t.pixels, new Color32(255, 255, 255, 255)); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); Array.Fill(t.pixels, new Color32(0, 0, 0, 255)); return t; } }
 
         /// <summary>Decodes PNG or JPEG bytes into this texture; false if the data is not an image.</summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -93,19 +85,11 @@ namespace UnityEngine
                 return false;
             }
         }
-        public void LoadRawTextureData(byte[] data) { }
-        public bool Reinitialize(int w, int h) { Allocate(w, h); return true; }
         public bool Resize(int w, int h) { Allocate(w, h); return true; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels() { var r = new Color[pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = pixels[i]; return r; }
-        public void SetPixels(Color[] colors) { for (int i = 0; i < colors.Length && i < pixels.Length; i++) pixels[i] = colors[i]; }
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
 
         /// <summary>Copies pixels from the active RenderTexture.</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
@@ -147,11 +131,6 @@ namespace UnityEngine
         }
     }
 
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data);
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
-    }
 
     public class RenderTexture : Texture
     {
@@ -165,7 +144,6 @@ namespace UnityEngine
         public static void ReleaseTemporary(RenderTexture rt) { }
         public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
     }
 
     public static class Graphics
@@ -181,7 +159,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
@@ -205,7 +182,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     /// <summary>A material keeps the colours, floats and textures set on it.</summary>
@@ -230,11 +206,6 @@ namespace UnityEngine
         public void SetTexture(string n, Texture t) => props[n] = t;
         public void SetTexture(int id, Texture t) => props[id.ToString()] = t;
         public Texture GetTexture(string n) => props.TryGetValue(n, out var v) ? v as Texture : null;
-        public void SetVector(string n, Vector4 v) => props[n] = v;
-        public Vector4 GetVector(string n) => props.TryGetValue(n, out var v) && v is Vector4 x ? x : Vector4.zero;
-        public bool HasProperty(string n) => props.ContainsKey(n);
-        public void EnableKeyword(string k) => props["kw:" + k] = true;
-        public void DisableKeyword(string k) => props.Remove("kw:" + k);
     }
 
     [Serializable]
@@ -244,7 +215,6 @@ namespace UnityEngine
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => Linear(t0, v0, t1, v1);
         public int length => keys.Length;
         public float Evaluate(float t)
         {

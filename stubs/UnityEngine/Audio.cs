@@ -15,10 +15,8 @@ namespace UnityEngine
         public float length { get; private set; }
         public int frequency { get; private set; } = 44100;
         public int channels { get; private set; } = 2;
-        public int samples => (int)(length * frequency);
         public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Unloaded;
         public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, channels = channels, frequency = frequency, length = (float)lengthSamples / Math.Max(1, frequency), loadState = AudioDataLoadState.Loaded };
@@ -65,11 +63,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying { get; private set; }
         float position;
         bool paused;
@@ -81,18 +75,14 @@ namespace UnityEngine
             get => position;
             set => position = clip != null && clip.length > 0 ? Math.Clamp(value, 0, clip.length) : Math.Max(0, value);
         }
-        public int timeSamples { get => (int)(position * (clip?.frequency ?? 44100)); set => position = (float)value / (clip?.frequency ?? 44100); }
 
         public void Play() { if (clip == null) return; position = paused ? position : (isPlaying ? 0 : position); paused = false; isPlaying = true; if (!playing.Contains(this)) playing.Add(this); }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
-        public void PlayScheduled(double time) => Play();
         public void Stop() { isPlaying = false; paused = false; position = 0; playing.Remove(this); }
         public void Pause() { if (isPlaying) { isPlaying = false; paused = true; playing.Remove(this); } }
         public void UnPause() { if (paused) { paused = false; isPlaying = true; if (!playing.Contains(this)) playing.Add(this); } }
         public void PlayOneShot(AudioClip c) { if (c != null) OneShots.Add(c); }
         public void PlayOneShot(AudioClip c, float volumeScale) => PlayOneShot(c);
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position) { }
 
         static void Tick()
         {
@@ -133,6 +123,5 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => parameters.Remove(name);
     }
 }

@@ -184,8 +184,6 @@ namespace UnityEngine
                 if (k.StartsWith(path.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase) && !k.Substring(path.TrimEnd('/').Length + 1).Contains('/')) names.Add(k.Substring(path.TrimEnd('/').Length + 1));
             return names.OrderBy(n => n, StringComparer.Ordinal).Select(n => Load<T>(path.TrimEnd('/') + "/" + n)).Where(a => a != null).ToArray();
         }
-        public static void UnloadUnusedAssets() { }
-        public static void UnloadAsset(Object o) { }
 
         static string Find(string path, string[] exts)
         {

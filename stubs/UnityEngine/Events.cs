@@ -24,8 +24,6 @@ namespace UnityEngine.Events
                     ?? target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             persistent.Add((target, m, args));
         }
-        public int GetPersistentEventCount() => persistent.Count;
-        public void RemoveAllListeners() => listeners.Clear();
 
         protected void InvokeAll(object[] dynamicArgs)
         {

@@ -41,7 +41,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => position;
         public static Vector3 mousePositionDelta => delta;
         public static Vector2 mouseScrollDelta => scroll;
@@ -49,17 +48,8 @@ namespace UnityEngine
         // ----- host-facing: what a user does, taking effect at the next frame -----
         /// <summary>Presses a key: down at the next frame, up at the frame after.</summary>
         public static void SimulateKeyPress(KeyCode key) { lock (queue) { queue.Add((key, true)); queue.Add((key, false)); } }
-        /// <summary>Holds a key down from the next frame until SimulateKeyUp.</summary>
-        public static void SimulateKeyDown(KeyCode key) { lock (queue) queue.Add((key, true)); }
-        public static void SimulateKeyUp(KeyCode key) { lock (queue) queue.Add((key, false)); }
-        /// <summary>Clicks a mouse button (0 left, 1 right, 2 middle): down at the next frame, up at the frame after.</summary>
-        public static void SimulateMouseClick(int button = 0) => SimulateKeyPress(KeyCode.Mouse0 + button);
         /// <summary>Moves the mouse by a delta in pixels: mousePositionDelta holds it for the next frame.</summary>
         public static void SimulateMouseMove(Vector2 by) { lock (queue) pendingMove += by; }
-        /// <summary>Moves the mouse to a screen position at the next frame.</summary>
-        public static void SimulateMousePosition(Vector2 to) { lock (queue) pendingMove = to - (Vector2)position; }
-        /// <summary>Turns the scroll wheel (y: up is positive) for the next frame.</summary>
-        public static void SimulateScroll(Vector2 by) { lock (queue) pendingScroll += by; }
 
         static void BeginFrame()
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -39,13 +38,11 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
 
         public void Invoke(string methodName, float time) => EngineLoop.ScheduleInvoke(this, methodName, time, -1);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.ScheduleInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -117,7 +114,6 @@ namespace UnityEngine
         bool isDoneFlag;
         public bool isDone => isDoneFlag;
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {

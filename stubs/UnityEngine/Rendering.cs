@@ -9,34 +9,16 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        [SerializeField] float m_FieldOfView = 60f;
-        [SerializeField] bool m_Orthographic;
-        [SerializeField] float m_OrthographicSize = 5f;
         [SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         [SerializeField] RenderTexture m_TargetTexture;
 
         /// <summary>The first enabled camera tagged "MainCamera", as in Unity (null if there is none).</summary>
         public static Camera main => EngineLoop.AllObjects(false).Where(g => g.CompareTag("MainCamera"))
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string name;
-        internal float time;
-        internal float speedValue;
-        public bool IsName(string n) => name == n || (name != null && name.EndsWith("." + n));
-        public int shortNameHash => Animator.StringToHash(name?.Split('.').Last() ?? "");
-        public int fullPathHash => Animator.StringToHash(name ?? "");
-        public float normalizedTime => time;
-        public float length => 1f;
-        public float speed => speedValue;
-    }
 
     /// <summary>Keeps the parameters, triggers and the state played, so hosts and tests can see what the scripts asked
     /// for; there is no controller graph, so triggers stay set until ResetTrigger.</summary>
@@ -52,36 +34,17 @@ namespace UnityEngine
         public float speed { get => m_Speed; set => m_Speed = value; }
         public bool keepAnimatorStateOnDisable { get => m_KeepAnimatorStateOnDisable; set => m_KeepAnimatorStateOnDisable = value; }
 
-        public static int StringToHash(string name)
-        {
-            unchecked
-            {
-                int h = (int)2166136261;
-                foreach (char c in name ?? "") h = (h ^ c) * 16777619;
-                return h;
-            }
-        }
 
         public void SetTrigger(string name) { parameters[name] = true; triggerLog.Add(name); }
         public void ResetTrigger(string name) => parameters.Remove(name);
-        public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
 
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime) { m_State = stateName; m_StateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = m_State, time = m_StateTime, speedValue = m_Speed };
 
-        /// <summary>Host-facing: true while the trigger is set.</summary>
-        public bool IsTriggerSet(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        /// <summary>Host-facing: every trigger set so far, in order.</summary>
-        public IReadOnlyList<string> TriggerLog => triggerLog;
-        /// <summary>Host-facing: the state last played (null if none).</summary>
-        public string CurrentState => m_State;
     }
 
     public sealed class ParticleSystem : Component
@@ -119,7 +82,6 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         /// <summary>Playing after Play, or from the start when playOnAwake, while the object is active.</summary>
         public bool isPlaying => gameObject.activeInHierarchy && !m_Paused && (m_Touched ? m_Playing : m_PlayOnAwake);
-        public bool isStopped => !isPlaying && !m_Paused;
         public bool isPaused => m_Paused;
 
         public void Play() => Play(true);

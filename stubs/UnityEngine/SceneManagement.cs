@@ -14,9 +14,6 @@ namespace UnityEngine.SceneManagement
         internal int index;
         public string name => sceneName;
         public int buildIndex => index;
-        public bool isLoaded => sceneName != null && SceneManager.IsLoaded(sceneName);
-        public bool IsValid() => sceneName != null;
-        public GameObject[] GetRootGameObjects() { var n = sceneName; return EngineLoop.Roots().Where(r => r.sceneName == n).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName;
         public static bool operator !=(Scene a, Scene b) => a.sceneName != b.sceneName;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -37,8 +34,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>The host registers each scene of the build, in build-index order, with the code that builds it.</summary>
         public static void Register(string name, Action build) => buildScenes.Add((name, build));
-        public static int sceneCountInBuildSettings => buildScenes.Count;
-        public static int sceneCount => loaded.Count;
         internal static string ActiveSceneName => active;
         internal static bool IsLoaded(string n) => loaded.Contains(n) || n == DontDestroyOnLoadScene;
 
@@ -46,8 +41,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => Make(active);
         public static Scene GetSceneByName(string n) => Make(n);
         public static Scene GetSceneByBuildIndex(int i) => i >= 0 && i < buildScenes.Count ? Make(buildScenes[i].name) : default;
-        public static Scene GetSceneAt(int i) => Make(loaded[i]);
-        public static bool SetActiveScene(Scene s) { var old = Make(active); active = s.sceneName; activeSceneChanged?.Invoke(old, s); return true; }
 
         static string NameOf(int index)
         {
@@ -69,13 +62,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string name) => Queue(NameOf(name), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode) => Queue(NameOf(index), mode);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) => Queue(NameOf(name), mode);
-        public static AsyncOperation UnloadSceneAsync(string name)
-        {
-            var op = new AsyncOperation();
-            Unload(name);
-            op.Complete();
-            return op;
-        }
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {

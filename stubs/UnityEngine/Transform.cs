@@ -64,7 +64,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
         public int GetSiblingIndex() => parentRef != null ? parentRef.children.IndexOf(this) : EngineLoop.RootIndex(gameObject);
         public void SetSiblingIndex(int index)
@@ -75,12 +74,10 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
 
         public Vector3 localPosition { get => localPos; set { localPos = value; hasChanged = true; } }
         public Quaternion localRotation { get => localRot; set { localRot = value; hasChanged = true; } }
         public Vector3 localScale { get => localScl; set { localScl = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale { get { var p = parentRef != null ? parentRef.lossyScale : Vector3.one; return Vector3.Scale(p, localScl); } }
         public Quaternion rotation
         {
@@ -103,9 +100,6 @@ namespace UnityEngine
             var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x != 0 ? v.x / s.x : v.x, s.y != 0 ? v.y / s.y : v.y, s.z != 0 ? v.z / s.z : v.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(Vector3 t, Space space) => position += space == Space.Self ? rotation * t : t;
@@ -132,7 +126,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         Vector2 size = new Vector2(100, 100);
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
@@ -140,24 +133,10 @@ namespace UnityEngine
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get => size; set => size = value; }
         public Vector2 anchoredPosition { get => (Vector2)localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Vector2 offsetMin { get => anchoredPosition - Vector2.Scale(size, pivot); set { var d = value - offsetMin; size -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); } }
         public Vector2 offsetMax { get => anchoredPosition + Vector2.Scale(size, Vector2.one - pivot); set { var d = value - offsetMax; size += d; anchoredPosition += Vector2.Scale(d, pivot); } }
         public Rect rect => new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float s) { if (axis == Axis.Horizontal) size.x = s; else size.y = s; }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float s) { if (edge == Edge.Left || edge == Edge.Right) size.x = s; else size.y = s; }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin)); corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax)); corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-        }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax); corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
-        }
         internal static void CopyRect(RectTransform a, RectTransform b) { b.size = a.size; b.anchorMin = a.anchorMin; b.anchorMax = a.anchorMax; b.pivot = a.pivot; }
     }
 

@@ -13,25 +13,12 @@ namespace UnityEngine
         [SerializeField] bool m_OverrideSorting;
         [SerializeField] int m_SortingOrder;
         [SerializeField] float m_ScaleFactor = 1f;
-        [SerializeField] string m_SortingLayerName = "Default";
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
         public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value; }
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; }
-                return root;
-            }
-        }
-        public static void ForceUpdateCanvases() { }
     }
 
     /// <summary>Alpha, interactivity and raycast blocking for a UI subtree (read by Selectables and the raycast).</summary>
@@ -52,12 +39,8 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         Color m_Color = Color.white;
-        bool m_Cull;
         public Color GetColor() => m_Color;
         public void SetColor(Color color) => m_Color = color;
-        public float GetAlpha() => m_Color.a;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public bool cull { get => m_Cull; set => m_Cull = value; }
         public void Clear() { }
     }
 
