@@ -40,16 +40,8 @@ namespace Tests
         string AtCoachSelection(string devices = "phone connect p1 profile2", string tags = "\"pop\"")
         {
             InstallSong(tags);
-            Directory.CreateDirectory(Path.Combine(DataPath, "Profiles"));
-            foreach (var (id, name, avatar) in new[] { ("profile1", "Ana", "foxy"), ("profile2", "Bo", "panda"), ("profile3", "Cy", "manedwulf") })
-                File.WriteAllText(Path.Combine(DataPath, "Profiles", id + ".json"), $"{{\"playerName\":\"{name}\",\"avatarName\":\"{avatar}\",\"color\":\"golden\"}}");
-            Start("GameMenu");
-            Run("wait 1");
-            MenuEvents.current.ReloadSongs();
-            MenuEvents.current.DoGoMenu("main-menu", "");
-            Run(devices + "\nwait 1");
-            // The first player to join becomes the selected profile; the PC's player takes theirs back.
-            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
+            SaveProfiles(("profile1", "Ana", "foxy"), ("profile2", "Bo", "panda"), ("profile3", "Cy", "manedwulf"));
+            AtMainMenu(devices);
             return Run("click sidebar-songs\nwait 1\nclick SongCover(Clone)\nwait 0.5\nclick PreviewPlayer\nwait 1.5\nclick ButtonDance\nwait 2");
         }
 

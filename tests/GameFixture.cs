@@ -62,6 +62,26 @@ namespace Tests
         /// <summary>Starts the game at a scene (the boot scene by default).</summary>
         protected void Start(string scene = null) => Host = GameHost.Start(scene);
 
+        /// <summary>Dancer cards saved by an earlier run of the game.</summary>
+        protected void SaveProfiles(params (string id, string name, string avatar)[] profiles)
+        {
+            Directory.CreateDirectory(Path.Combine(DataPath, "Profiles"));
+            foreach (var (id, name, avatar) in profiles)
+                File.WriteAllText(Path.Combine(DataPath, "Profiles", id + ".json"), $"{{\"playerName\":\"{name}\",\"avatarName\":\"{avatar}\",\"color\":\"golden\"}}");
+        }
+
+        /// <summary>The menu scene at the main menu, the installed songs loaded, the devices joined and the PC's player
+        /// back on profile1 (the first player to join becomes the selected profile).</summary>
+        protected void AtMainMenu(string devices)
+        {
+            Start("GameMenu");
+            Run("wait 1");
+            MenuEvents.current.ReloadSongs();
+            MenuEvents.current.DoGoMenu("main-menu", "");
+            Run(devices + "\nwait 1");
+            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
+        }
+
         protected string Run(string commands)
         {
             var output = new StringWriter();

@@ -27,15 +27,8 @@ namespace Tests
         /// <summary>Profiles Ana (the PC's player) and Bo; the menu scene at the main menu with the songs loaded.</summary>
         void Menu(string devices = "")
         {
-            Directory.CreateDirectory(Path.Combine(DataPath, "Profiles"));
-            foreach (var (id, name) in new[] { ("profile1", "Ana"), ("profile2", "Bo") })
-                File.WriteAllText(Path.Combine(DataPath, "Profiles", id + ".json"), $"{{\"playerName\":\"{name}\",\"avatarName\":\"foxy\",\"color\":\"golden\"}}");
-            Start("GameMenu");
-            Run("wait 1");
-            MenuEvents.current.ReloadSongs();
-            MenuEvents.current.DoGoMenu("main-menu", "");
-            Run(devices + "\nwait 1");
-            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
+            SaveProfiles(("profile1", "Ana", "foxy"), ("profile2", "Bo", "foxy"));
+            AtMainMenu(devices);
         }
 
         /// <summary>From the songs menu: the first song, Dance, Dance; the song starts half a second before this returns.</summary>
