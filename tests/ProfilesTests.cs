@@ -25,6 +25,10 @@ namespace Tests
             File.WriteAllText(ProfileFile(id), json);
         }
 
+        Color MenuColor() => ((Material)SceneBuilder.Get(Object.FindObjectOfType<MenuHandler>(), "colorUiMaterial")).color;
+
+        static readonly Color Cyan = new Color(0f, 109f / 255f, 149f / 255f, 1f);
+
         void AssertNoProfileExceptions() => Assert.Empty(EngineLoop.Exceptions.Where(e => ProfileCode.IsMatch(e.ToString())).Select(e => e.ToString()));
 
         /// <summary>Starts the menu scene over the saved profiles, continues to the main menu and opens Dancer Cards.</summary>
@@ -64,6 +68,7 @@ namespace Tests
             Assert.Contains("CreateProfile/Card/BackgroundFar  <neon_far>", card);
 
             Assert.Contains("WelcomeScreen/DownloadInfo/ButtonContinue", Run("click ButtonSave\nwait 1\nscreen"));
+            Assert.Equal(Cyan, MenuColor());
             var saved = Saved("profile1");
             Assert.Equal(("Ana", "cyan", "foxy", "neon", "jdnext"), ((string)saved["playerName"], (string)saved["color"], (string)saved["avatarName"], (string)saved["backgroundName"], (string)saved["starStyle"]));
             AssertNoProfileExceptions();
@@ -103,10 +108,19 @@ namespace Tests
             var selected = Run("click ProfileBar(Clone)\nwait 1\nscreen");
             Assert.Contains("MenuDancerCards/Card/TextCard  \"Ana\"", selected);
             Assert.Contains("MainMenu/ButtonProfile/Name  \"Ana\"", selected);
-            var menuColor = ((Material)SceneBuilder.Get(Object.FindObjectOfType<MenuHandler>(), "colorUiMaterial")).color;
-            Assert.Equal(new Color(0f, 109f / 255f, 149f / 255f, 1f), menuColor);
+            Assert.Equal(Cyan, MenuColor());
             Assert.Equal("profile1", PlayerPrefs.GetString("selectedProfileId"));
             AssertNoProfileExceptions();
+        }
+
+        [Fact]
+        public void TheMenuWearsTheSelectedCardsColourAndTrackFromTheStart()
+        {
+            SaveProfile("profile1", "{\"playerName\":\"Ana\",\"color\":\"cyan\"}");
+            Start("GameMenu");
+            Run("wait 1");
+            Assert.Equal(Cyan, MenuColor());
+            Assert.Equal("sommarjobb", SceneBuilder.Get(Object.FindObjectOfType<MenuHandler>(), "lastTrack"));
         }
 
         [Fact]

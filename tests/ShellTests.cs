@@ -145,6 +145,9 @@ namespace Tests
         public void MenuTrackPlaysAndItsBeatReachesTheListeners()
         {
             Profile();
+            // the card selected at start has a track that is not installed, so the scene's default track plays
+            File.WriteAllText(Path.Combine(DataPath, "Profiles", "profile2.json"), "{\"menuSong\":\"none\"}");
+            PlayerPrefs.SetString("selectedProfileId", "profile2");
             Start("GameMenu");
             var beats = new List<int>();
             BeatSenderComponent.onBeat += beats.Add;
@@ -165,6 +168,7 @@ namespace Tests
 
             // the leading player's profile brings its own track and colour
             music.Stop();
+            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
             GlobalCallbacks.SetOnProfileChange("profile1");
             Run("wait 0.5");
             Assert.True(music.isPlaying);

@@ -119,7 +119,14 @@ public class MenuHandler : MonoBehaviour
         activeMenu = splashScreen;
         EnableMenu("splash-screen");
 
-        ChangeMenuColor();
+        if (DataPersistanceManager.instance.HasGameData())
+        {
+            ChangePlayerColor(DataPersistanceManager.instance.GetSelectedProfileId());
+        }
+        else
+        {
+            ChangeMenuColor();
+        }
     }
 
     private void OnEnable()

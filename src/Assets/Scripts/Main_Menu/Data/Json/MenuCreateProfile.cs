@@ -348,6 +348,7 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
             cardCreated = true;
             DataPersistanceManager.instance.NewGame();
             DataPersistanceManager.instance.SaveGame();
+            GlobalCallbacks.SetOnProfileChange(DataPersistanceManager.instance.GetSelectedProfileId());
             didAddInfo = true;
         }
 
