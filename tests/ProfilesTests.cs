@@ -124,6 +124,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewCardAndASwitchedCardShowTheirOwnMojo()
+        {
+            SaveProfile("profile1", "{\"playerName\":\"Ana\",\"mojo\":50}");
+            OpenDancerCards();
+            Assert.Contains("MojoCounter/Mojo  \"0\"", Run("click ButtonNewCard\nwait 2\ntype InputName Bo\nclick ButtonSave\nwait 1\nclick ButtonConfirm\nwait 2\nscreen"));
+            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
+            Assert.Contains("MojoCounter/Mojo  \"50\"", Run("screen"));
+        }
+
+        [Fact]
         public void TheCardEditorBuysAColourWithMojoAndSavesIt()
         {
             SaveProfile("profile1", "{\"playerName\":\"Ana\",\"color\":\"cyan\",\"mojo\":500}");

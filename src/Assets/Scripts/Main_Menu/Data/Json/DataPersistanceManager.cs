@@ -103,6 +103,10 @@ public class DataPersistanceManager : MonoBehaviour
         profiles[selectedProfileId] = gameData;
         PlayerPrefs.SetString(selectedProfileKey, selectedProfileId);
         UpdateState();
+        foreach (IDataPersistance dataPersistanceObject in FindAllDataPersistanceObjects())
+        {
+            dataPersistanceObject.LoadData(gameData);
+        }
     }
 
     public void LoadGame()
@@ -144,6 +148,13 @@ public class DataPersistanceManager : MonoBehaviour
         PlayerPrefs.SetString(selectedProfileKey, newProfileId ?? "");
         profiles.TryGetValue(newProfileId ?? "", out gameData);
         UpdateState();
+        if (gameData != null)
+        {
+            foreach (IDataPersistance dataPersistanceObject in FindAllDataPersistanceObjects())
+            {
+                dataPersistanceObject.LoadData(gameData);
+            }
+        }
     }
 
     public void DeleteProfileData(string profileId)
