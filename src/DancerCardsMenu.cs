@@ -419,7 +419,7 @@ public class DancerCardsMenu : MonoBehaviour
 
     private void UpdateData(string menu)
     {
-        if (menu == "dancer-cards")
+        if (menu == "dancer-cards" && StateDataController.profilesGameData.Count > 0)
         {
             UpdateStatsData(StateDataController.selectedProfileId);
         }

@@ -205,6 +205,7 @@ namespace Tests
             Run("click ButtonEdit\nwait 2\nclick ButtonDelete\nwait 1\nclick ButtonConfirm\nwait 1");
             Assert.DoesNotContain("ButtonEdit", Run("click ButtonConfirm\nwait 2\nscreen"));
             Assert.Empty(Directory.GetFiles(Path.Combine(DataPath, "Profiles")));
+            Assert.Contains("MenuDancerCards/Title", Run("click sidebar-home\nwait 1\nclick sidebar-dancer-cards\nwait 1\nscreen"));
             AssertNoProfileExceptions();
         }
 
