@@ -228,6 +228,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TheAccountsPictureAndDancerOfTheWeekAreReadAtLogInAndAtStart()
+        {
+            Store("star2", picture: "star2.png", dancerOfWeek: true);
+            Directory.CreateDirectory(Path.GetDirectoryName(Uploaded("star2.png")));
+            File.Copy(Picture("star.png", 8, 8), Uploaded("star2.png"));
+            StartMenu();
+            LogIn("star2");
+            Assert.True(Until(() => DBManager.profileImageName == "star2.png"));
+            Assert.True(StateDataController.CheckForVipStatus());
+
+            Restart();
+            Assert.True(Until(() => DBManager.isDancerOfTheWeek));
+            MenuEvents.current.DoOpenPopUp("user-welcome");
+            Assert.True(Shows("UserWelcomeWindow/imageProfile  <star2>"));
+        }
+
+        [Fact]
         public void TheChallengeEquationIsCutAtItsAnswerNotAtAComparison()
         {
             Assert.Equal(11, JDAuthManager.EvaluateEquation("3 + 4 * 2 = ?"));

@@ -246,7 +246,7 @@ namespace Tests
 
         void Login(string user)
         {
-            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", user }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", "normal" }, { "status", "active" } });
+            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", user }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", "normal" }, { "status", "active" }, { "pictureurl", "" }, { "dancerofweek", false } });
             object challenge = Http.Auth.Challenge();
             string Prop(object o, string name) => (string)o.GetType().GetProperty(name).GetValue(o);
             DBManager.sessionToken = Prop(Http.Auth.Login(user, "pw", Prop(challenge, "challenge_id"), JDAuthManager.ComputeSecret(JDAuthManager.EvaluateEquation(Prop(challenge, "equation")))), "session_token");

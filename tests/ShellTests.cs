@@ -55,7 +55,7 @@ namespace Tests
         public void TheTitleWearsTheVipLookOnlyForAVipUser(string type, bool vip)
         {
             StartServers();
-            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", "ana" }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", type }, { "status", "active" } });
+            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", "ana" }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", type }, { "status", "active" }, { "pictureurl", "" }, { "dancerofweek", false } });
             object challenge = Http.Auth.Challenge();
             string Prop(object o, string name) => (string)o.GetType().GetProperty(name).GetValue(o);
             var login = Http.Auth.Login("ana", "pw", Prop(challenge, "challenge_id"), JDAuthManager.ComputeSecret(JDAuthManager.EvaluateEquation(Prop(challenge, "equation"))));

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Threading.Tasks;
+using MongoDB.Bson;
+using MongoDB.Driver;
 using UnityEngine;
 
 public class UserDataHandler : MonoBehaviour
@@ -144,7 +146,7 @@ public class UserDataHandler : MonoBehaviour
             return false;
         }
         bool done = false;
-        base.StartCoroutine(JDAuthManager.ValidateCoroutine(delegate (JDAuthManager.ValidateResponse vr)
+        base.StartCoroutine(JDAuthManager.ValidateCoroutine(async delegate (JDAuthManager.ValidateResponse vr)
         {
             if (vr.status == "banned" || vr.status == "inactive")
             {
@@ -157,6 +159,9 @@ public class UserDataHandler : MonoBehaviour
             }
             DBManager.username = vr.username;
             DBManager.playerType = vr.role;
+            BsonDocument user = await DatabaseMongoDB.current.usersCollection.Find(Builders<BsonDocument>.Filter.Eq("username", vr.username)).FirstAsync();
+            DBManager.profileImageName = user.GetElement("pictureurl").Value.ToString();
+            DBManager.isDancerOfTheWeek = user.GetElement("dancerofweek").Value.ToBoolean();
             this.iconProfile.GetComponent<ButtonMyProfile>().SetProfileImage();
             giveAccess = true;
             done = true;
