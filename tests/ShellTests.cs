@@ -55,7 +55,7 @@ namespace Tests
         public void TheTitleWearsTheVipLookOnlyForAVipUser(string type, bool vip)
         {
             StartServers();
-            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", "ana" }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", type }, { "status", "active" } });
+            Mongo.Users.Insert(new MongoDB.Bson.BsonDocument { { "username", "ana" }, { "password", Servers.AuthService.HashPassword("pw") }, { "type", type }, { "status", "active" }, { "pictureurl", "" }, { "dancerofweek", false } });
             object challenge = Http.Auth.Challenge();
             string Prop(object o, string name) => (string)o.GetType().GetProperty(name).GetValue(o);
             var login = Http.Auth.Login("ana", "pw", Prop(challenge, "challenge_id"), JDAuthManager.ComputeSecret(JDAuthManager.EvaluateEquation(Prop(challenge, "equation"))));
@@ -145,6 +145,9 @@ namespace Tests
         public void MenuTrackPlaysAndItsBeatReachesTheListeners()
         {
             Profile();
+            // the card selected at start has a track that is not installed, so the scene's default track plays
+            File.WriteAllText(Path.Combine(DataPath, "Profiles", "profile2.json"), "{\"menuSong\":\"none\"}");
+            PlayerPrefs.SetString("selectedProfileId", "profile2");
             Start("GameMenu");
             var beats = new List<int>();
             BeatSenderComponent.onBeat += beats.Add;
@@ -165,6 +168,7 @@ namespace Tests
 
             // the leading player's profile brings its own track and colour
             music.Stop();
+            DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
             GlobalCallbacks.SetOnProfileChange("profile1");
             Run("wait 0.5");
             Assert.True(music.isPlaying);
