@@ -216,6 +216,30 @@ namespace Tests
         }
 
         [Fact]
+        public void OfflineAPackListsItsInstalledSongsAndAPackWithNoneOpensEmpty()
+        {
+            Bundle(SongsFolder, "alpha");
+            Bundle(SongsFolder, "beta");
+            foreach (var (name, songs) in new[] { ("A", "\"alpha\",\"beta\""), ("B", "\"ghost\"") })
+                File.Move(SongFiles.Zip(Path.Combine(DataPath, "JDEXE Files", "SongPacks"), name, new Dictionary<string, byte[]>
+                {
+                    ["songpackdata.json"] = SongFiles.Text("{\"songpackdata\":[{\"songPackCodeName\":\"" + name + "\",\"songPackName\":\"" + name + " Pack\",\"songCodes\":[" + songs + "]}]}"),
+                }, ""), Path.Combine(DataPath, "JDEXE Files", "SongPacks", name + ".songpack"));
+            Menu("song-packs");
+
+            string full = Run("click SongPackTile(Clone)\nwait 2\nscreen");
+            Assert.Contains("SongPackPopup/Songs/SongTile/Title  \"alpha song\"", full);
+            Assert.Contains("SongPackPopup/Songs/SongTile/Title  \"beta song\"", full);
+            Assert.DoesNotContain("TagSeason", full);
+            string empty = Run("click SongPackPopup/ButtonClose\nwait 2\nclick SongPackTile(Clone)#2\nwait 2\nscreen");
+            Assert.Contains("SongPackPopup/Name  \"B Pack\"", empty);
+            Assert.Contains("SongPackPopup/Pages  \"PAGE 1 OF 1\"", empty);
+            Assert.DoesNotContain("SongPackPopup/Songs/SongTile", empty);
+            Assert.DoesNotContain("ButtonNext", empty);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void AnOnlinePackCountsItsSongsPagesThemBySixAndQueuesAMissingOne()
         {
             var more = Enumerable.Range(1, 6).Select(i => "song" + i).ToArray();

@@ -37,6 +37,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ABundleWithoutOneCoachsMotionDataIsListedAsAZipIs()
+        {
+            Start("GameMenu");
+            Run("wait 1");
+            SongFiles.Bundle(Path.Combine(DataPath, "JDEXE Files", "Songs"), Code, new Dictionary<string, byte[]>
+            {
+                ["songdata.json"] = SongFiles.Text(SongFiles.SongData(Code, players: 2)),
+                [Code + "_motiondata_0.json"] = SongFiles.Text(SongFiles.MotionData("normal")),
+            });
+
+            MenuEvents.current.ReloadSongs();
+
+            Assert.True(StateDataController.songs.ContainsKey(Code));
+            Assert.DoesNotContain("Errors were found", Run("wait 1\nscreen"));
+        }
+
+        [Fact]
         public void CoachImageComesFromTheZipAndAnAbsentImageIsNotTakenFromIt()
         {
             Start("GameMenu");

@@ -221,6 +221,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AnotherSongsPageKeepsNeitherTheStatsNorTheFavouriteOfTheFirst()
+        {
+            InstallSongs();
+            Catalogue("songs", "[" + Entry("alpha") + "]");
+            Catalogue("scores", "[{\"username\":\"zoe\",\"codename\":\"alpha\",\"score\":9000,\"stars\":4,\"updated_at\":\"2026-01-01 10:00:00\"}]");
+            StartServers();
+            Menu();
+            Assert.Contains("/CountPlayedTimes  \"1\"", Run("click SongCover(Clone)\nwait 0.5\nclick PreviewPlayer\nwait 1.5\nscreen"));
+            Run("click ButtonAddFavorites\nclick ButtonBack\nwait 2");
+            Click("gamma", "Songs");
+            Assert.DoesNotContain("MenuSongInfo/Count", Run("click PreviewPlayer\nwait 1.5\nscreen"));
+
+            DataPersistanceManager.instance.SaveGame();
+            Assert.Equal(new[] { "alpha" }, DataPersistanceManager.instance.GetCurrentGameData().favoriteSongs);
+        }
+
+        [Fact]
         public void AFavouriteIsSavedAndSurvivesARestart()
         {
             InstallSongs();

@@ -39,7 +39,7 @@ public class MotionDataReader : MonoBehaviour {
                 loadedData = StateDataController.LoadJsonFromZip(path, songName + "_motiondata_" + coachId);
             }
             else {
-                loadedData = assetBundle.LoadAsset<TextAsset>(songName + "_motiondata_" + coachId).text;
+                loadedData = assetBundle.LoadAsset<TextAsset>(songName + "_motiondata_" + coachId)?.text;
             }
 
             if (loadedData != null) {

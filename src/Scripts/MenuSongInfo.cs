@@ -229,6 +229,8 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         },
         error =>
         {
+            textCountPlayedTimes.text = "";
+            textCountTotalStars.text = "";
             Debug.Log(error);
         });
     }
@@ -865,6 +867,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
                 data.favoriteSongs.Remove(songCodeName);
                 break;
         }
+        saveOperation = "";
 	}
 	public class Score
 	{

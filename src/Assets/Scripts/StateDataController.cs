@@ -39,7 +39,7 @@ public static class StateDataController
     public static bool shouldReloadSongs;
     public static AudioSource currentMusicPreview;
     public static int menuZoom;
-    public static CurrentSeasonData seasonData;
+    public static CurrentSeasonData seasonData = new CurrentSeasonData() { codeName = "", name = "", description = "", type = "" };
     public static string selectedSongName;
 
     // Song packs

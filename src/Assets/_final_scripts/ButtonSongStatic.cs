@@ -55,7 +55,7 @@ public class ButtonSongStatic : MonoBehaviour
         SetCoverDifficulty();
         SetStars();
 
-        if (StateDataController.seasonData.codeName == season)
+        if (season != "" && StateDataController.seasonData.codeName == season)
         {
             tagSeason.SetActive(true);
         }

@@ -56,7 +56,7 @@ public class MenuSongPackPopup : MonoBehaviour
         {
             var pages = new List<List<T>>();
 
-            for (int i = 0; i < items.Count; i += pageSize)
+            for (int i = 0; i < Math.Max(items.Count, 1); i += pageSize)
             {
                 pages.Add(items.Skip(i).Take(pageSize).ToList());
             }
