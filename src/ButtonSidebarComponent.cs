@@ -72,6 +72,11 @@ public class ButtonSidebarComponent : MonoBehaviour, IPointerEnterHandler, IPoin
 
         if (!isSelected && buttonId != "")
         {
+           if (buttonId == "jd-maker" && !CheckForVipStatus())
+           {
+               MenuEvents.current.DoShowVipMessage("menu");
+               return;
+           }
            MenuEvents.current.SidebarButtonClick(buttonId);                
         }
     }

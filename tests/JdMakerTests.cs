@@ -121,10 +121,14 @@ namespace Tests
         }
 
         [Fact]
-        public void NonVipPlayerStaysOutOfTheJdMaker()
+        public void NonVipPlayerStaysOutOfTheJdMakerFromEitherSidebar()
         {
             OpenJdMaker("normal");
             Assert.DoesNotContain("MenuJDMaker", Run("screen"));
+            MenuEvents.current.DoEnableSidebar("compact");   // as a song's page does
+            string screen = Run("click ButtonConfirm\nwait 1\nclick SidebarCompact/sidebar-jd-maker\nwait 1\nscreen");
+            Assert.Contains("DialogInfo(Clone)/Message  \"This menu is exclusive for VIP members", screen);
+            Assert.DoesNotContain("MenuJDMaker", screen);
             Assert.False(GameObject.Find("Canvas").GetComponentsInChildren<MenuJDMaker>(true).Single().gameObject.activeSelf);
         }
 
@@ -227,6 +231,22 @@ namespace Tests
             Assert.Equal(new[] { "explode@4", "explode@7" }, data["goldMoves"].Select(g => g["animationType"] + "@" + System.Math.Round((double)g["time"])));
             Assert.Empty(data["pictograms"]);
             Assert.Equal("wave", (string)data["pictogramsLeft"][0]["pictogramName"]);
+            AssertNoJdMakerExceptions();
+        }
+
+        [Fact]
+        public void AProjectWithoutAPictogramsFolderOpensAndSavesItsGoldMoves()
+        {
+            OpenJdMaker();
+            WriteProject(data: Data.Substring(0, Data.IndexOf(",\"pictograms\"")) + "}");
+            Directory.Delete(Path.Combine(Root, "mysong", "pictograms"), true);
+            OpenProject();
+            Run("click ButtonTimeSettings\nwait 1\nclick ButtonSectionGoldMoves\nwait 1");
+            Assert.Equal(2, Find("GoldMovesTimeline/Track").childCount);
+            Run("click ButtonSaveData\nwait 1\nclick ButtonConfirm\nwait 1");
+
+            var data = JObject.Parse(File.ReadAllText(Code("_data.json")));
+            Assert.Equal(new[] { "prepare@3", "explode@4" }, data["goldMoves"].Select(g => g["animationType"] + "@" + System.Math.Round((double)g["time"])));
             AssertNoJdMakerExceptions();
         }
 

@@ -74,7 +74,9 @@ namespace Tests
         {
             OpenMenu("settings");
             Run("click tab-display\nwait 1\nchoose DropdownWindowMode Windowed\nchoose DropdownResolution 1600x900\nchoose DropdownShowFps Yes\n" +
-                "choose DropdownMapResolution 480p\nchoose DropdownEffectsQuality Fancy\nclick tab-interface\nwait 1\nchoose DropdownPictos Yes");
+                "choose DropdownMapResolution 480p\nchoose DropdownEffectsQuality Fancy");
+            Assert.Contains("DropdownPictos  [dropdown \"Yes\"]", Run("click tab-interface\nwait 1\nscreen"));   // as the game shows them
+            Run("choose DropdownPictos No");
             Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
             Assert.Contains("Canvas/TextFps  \"FPS\"", Run("screen"));
             Run("click tab-credits\nwait 1\nclick LinkDiscord");
@@ -86,7 +88,7 @@ namespace Tests
             foreach (var shown in new[] { "WindowMode  [dropdown \"Windowed\"]", "Resolution  [dropdown \"1600x900\"]", "ShowFps  [dropdown \"Yes\"]",
                 "MapResolution  [dropdown \"480p\"]", "EffectsQuality  [dropdown \"Fancy\"]", "Canvas/TextFps" })
                 Assert.Contains(shown, screen);
-            Assert.Contains("DropdownPictos  [dropdown \"Yes\"]", Run("click tab-interface\nwait 1\nscreen"));
+            Assert.Contains("DropdownPictos  [dropdown \"No\"]", Run("click tab-interface\nwait 1\nscreen"));
             NoErrorsIn("MenuOptionsDisplay", "MenuOptionsInterface", "ButtonLink");
         }
 

@@ -849,7 +849,7 @@ public class JdMakerTimingData : MonoBehaviour
         }
         Debug.Log("Generating Picto buttons from path: " + StateDataController.jdMakerSongPath + "/pictograms");
 
-        if(Directory.EnumerateFiles(Path.Combine(StateDataController.jdMakerSongPath, "pictograms")).Count() > 0)
+        if(Directory.Exists(Path.Combine(StateDataController.jdMakerSongPath, "pictograms")) && Directory.EnumerateFiles(Path.Combine(StateDataController.jdMakerSongPath, "pictograms")).Count() > 0)
         {
             
             pictoFiles = Directory.GetFiles(Path.Combine(StateDataController.jdMakerSongPath, "pictograms"), "*.png");

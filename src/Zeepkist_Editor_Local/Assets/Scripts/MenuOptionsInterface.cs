@@ -39,7 +39,7 @@ public class MenuOptionsInterface : MonoBehaviour
         }
         else
         {
-            dropdownPictos.value = 0;
+            dropdownPictos.value = 1;
         }
         dropdownPictos.RefreshShownValue();
     }
