@@ -31,6 +31,8 @@ namespace Host
             Set(load, "panelSafety", Panel("PanelSafety", canvas.transform, "Safety notice"));
             Set(load, "panelSave", Panel("PanelSave", canvas.transform, "Save notice"));
             Set(load, "panelIntro", Panel("PanelIntro", canvas.transform, ""));
+            // LoadingScene.LoadScene(int) is called by an Inspector button; no screen of the game shows one.
+            canvas.AddComponent<LoadingScene>();
             FillAll(canvas);
         }
 

@@ -69,9 +69,14 @@ namespace Host
             menuMusic.clip = Resources.Load<AudioClip>("Music/MenuSongs/" + new GameData().menuSong);
             menuMusic.loop = true;
             var topBar = Obj("TopBar", canvas).transform;
-            Set(handler, "buttonLogin", Button("ButtonLogin", topBar, "Login"));
+            Set(handler, "buttonLogin", Button("ButtonLogin", topBar, "Login", typeof(AudioSource), typeof(ButtonAnimations)));
             Set(handler, "buttonUser", Share(UserButton(topBar, false), "iconProfile"));
-            Set(handler, "buttonExit", Button("ButtonExit", topBar, "Exit"));
+            Set(handler, "buttonExit", Button("ButtonExit", topBar, "Exit", typeof(AudioSource), typeof(ButtonAnimations)));
+            foreach (var strip in topBar.GetComponentsInChildren<ButtonAnimations>(true))
+            {
+                Set(strip, "buttonType", "strip-top");
+                Set(strip, "text", strip.GetComponentInChildren<TMP_Text>(true));
+            }
 
             var splash = Screen<SplashScreenController>("SplashScreen");
             Title(splash.GetComponent<SplashScreenController>());
@@ -100,6 +105,7 @@ namespace Host
             Set(back.GetComponent<ButtonCornerAnimations>(), "text", back.GetComponentInChildren<TMP_Text>(true));
             Set(controller, "buttonBack", back);
             Set(controller, "buttonReloadData", Button("ButtonReloadData", mainMenu, "Reload data"));
+            Set(Button("ButtonControllers", mainMenu, "Controllers", typeof(ButtonOpenMenu)).GetComponent<ButtonOpenMenu>(), "menuNameToOpen", "connection-info");
 
             var home = Panel<MenuHome>("MenuHome", "Home", "menuHome");
             home.SetActive(true);
@@ -135,6 +141,9 @@ namespace Host
             notifications = Share(Obj("Notifications", canvas), "notificationPanel").transform;
             Dialogs();
             Messages();
+            // The slide-in that plays while the menu scene loads, and the cursor drawn over everything.
+            Add<TransitionMenuLoadController>("TransitionMenuLoad", canvas);
+            Obj("Cursor", canvas, typeof(Image), typeof(CursorFollow));
         }
 
         /// <summary>A top-level screen that MenuHandler switches on and off: inactive until opened.</summary>

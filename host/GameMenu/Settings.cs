@@ -84,7 +84,7 @@ namespace Host
 
         static Button SettingsButton(string name, Transform parent, string label)
         {
-            var button = Add<Button>(name, parent);
+            var button = Obj(name, parent, typeof(Button), typeof(AudioSource), typeof(ButtonUI)).GetComponent<Button>();
             Label("Text", button.transform, label);
             return button;
         }

@@ -18,13 +18,28 @@ namespace Host
             Set(title, "buttonLogo", Button("ButtonLogo", t, "JDEXE"));
             Set(title, "buttonLogin", Button("ButtonLogin", t, "Login"));
             Set(title, "buttonUser", UserButton(t, true));
-            Set(title, "textStart", Label("TextStart", t, "Press Enter to start").gameObject);
+            var start = Label("TextStart", t, "Press Enter to start").gameObject;
+            Set(title, "textStart", start);
+            Set(start.AddComponent<GrowAndShrinkLoop>(), "growAmount", 1.1f);
+            Set(start.GetComponent<GrowAndShrinkLoop>(), "timeToGrow", 1f);
             Set(title, "textLoading", Hidden(Label("TextLoading", t, "Loading songs...").gameObject));
-            Set(title, "iconLoading", Hidden(Obj("IconLoading", t, typeof(Image))));
+            Set(title, "iconLoading", Hidden(Obj("IconLoading", t, typeof(Image), typeof(AnimationLoading))));
+            // The breathing banner (its coaches and sweep), a second sweep and a spinning decoration.
+            var coaches = Obj("Coaches", t).transform;
+            var banner = Add<BannerController>("Banner", t);
+            Set(banner, "coaches", coaches);
+            foreach (var sweep in new Component[] { banner, Add<AnimationSweep>("Sweep", t) })
+                foreach (var (field, x) in new[] { ("swipeStartPos", -1200f), ("swipeEndPos", 1200f) })
+                {
+                    var pos = Obj(field, sweep.transform).transform;
+                    pos.localPosition = new Vector3(x, 0, 0);
+                    Set(sweep, field, pos);
+                }
+            Set(Add<AnimationSpin>("Spin", t), "rotationTime", 10f);
             Set(title, "textVersion", Label("TextVersion", t));
             for (int i = 0; i < 3; i++)
             {
-                var coach = Add<SplashCoachComponent>("Coach" + i, t);
+                var coach = Add<SplashCoachComponent>("Coach" + i, coaches);
                 var bubble = Add<Image>("Bubble", coach.transform);
                 bubble.color = new Color(1, 1, 1, 0);
                 Set(coach, "bubbleBeat", bubble);
@@ -75,7 +90,7 @@ namespace Host
             Set(notification.GetComponent<NotificationComponent>(), "iconJoined", Label("IconJoined", notification.transform, "joined").gameObject);
             Set(notification.GetComponent<NotificationComponent>(), "iconLeft", Label("IconLeft", notification.transform, "left").gameObject);
 
-            var info = Share(Prefab("NotificationInfo", typeof(NotificationDownloadComponent)), "notificationDownloadPrefab", "notificationCheerPrefab");
+            var info = Share(Prefab("NotificationInfo", typeof(NotificationDownloadComponent), typeof(Image), typeof(FadedBarAnimation)), "notificationDownloadPrefab", "notificationCheerPrefab");
             Set(info.GetComponent<NotificationDownloadComponent>(), "textNotification", Label("Text", info.transform));
             Set(info.GetComponent<NotificationDownloadComponent>(), "typeIcons", new[] { "downloading", "completed", "cheer" }
                 .Select(type => Label("Icon", info.transform, type).gameObject).ToArray());

@@ -180,7 +180,7 @@ namespace Host
         /// <summary>A song cover (grid, favourites and home rows; the fast one for search results).</summary>
         static GameObject SongCover(string name, bool fast)
         {
-            var cover = Prefab(name, typeof(Button), typeof(ButtonSongInfoSetter), typeof(ButtonSongCover));
+            var cover = Prefab(name, typeof(Button), typeof(ButtonSongInfoSetter), typeof(ButtonSongCover), typeof(ButtonTopOnFocus));
             var t = cover.transform;
             var info = cover.GetComponent<ButtonSongInfoSetter>();
             var look = cover.GetComponent<ButtonSongCover>();
@@ -252,14 +252,17 @@ namespace Host
             return button;
         }
 
-        /// <summary>What an animation clip does in the scene: its events, called at their times from when the object is shown.</summary>
+        /// <summary>What an animation clip does in the scene: its events, called at their times from when the object is shown
+        /// (in a prefab, by function name on the object's components, as Unity's animation events are, so clones call their own).</summary>
         public class ClipEvents : MonoBehaviour
         {
             public List<(float time, Action action)> events = new List<(float, Action)>();
+            public List<(float time, string function)> functions = new List<(float, string)>();
 
             void OnEnable()
             {
                 foreach (var (time, action) in events) StartCoroutine(At(time, action));
+                foreach (var (time, function) in functions) StartCoroutine(At(time, () => SendMessage(function)));
             }
 
             IEnumerator At(float time, Action action)
