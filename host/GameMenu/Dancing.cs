@@ -15,6 +15,8 @@ namespace Host
         {
             var gameplay = (GameObject)Shared["gameplayObject"];
             var g = gameplay.transform;
+            // The song starts once the gameplay has loaded (its intro clip's event).
+            gameplay.AddComponent<ClipEvents>().events.Add((0f, gameplay.AddComponent<PlaySongAfterLoad>().StartSong));
             var videoImage = Obj("VideoImage", g, typeof(RawImage));
             var video = Add<VideoPlayer>("Video", g);
             var music = Add<AudioSource>("Music", g);
@@ -117,7 +119,10 @@ namespace Host
             var dance = TextButton("ButtonDance", holder, "Dance");
             dance.onClick.AddListener(cs.LoadSongScene);
             Set(cs, "buttonDance", dance.gameObject);
-            Set(cs, "transitionObject", Hidden(Obj("TransitionDance", menu.transform)));
+            var transition = Hidden(Obj("TransitionDance", menu.transform, typeof(TransitionController)));
+            Set(transition.GetComponent<TransitionController>(), "transitionName", "dancing");
+            transition.AddComponent<ClipEvents>().events.Add((0f, transition.GetComponent<TransitionController>().SendTransition));
+            Set(cs, "transitionObject", transition);
             Set(cs, "videoPlayer", video);
             Set(cs, "musicPlayer", music);
             cs.musicPreview = (AudioSource)Get(Object.FindObjectOfType<MenuSongInfo>(true), "musicPreviewSource");
@@ -168,6 +173,9 @@ namespace Host
             p.superstarLabelPrefab = Label("SuperstarLabel", Prefabs, "SUPERSTAR").gameObject;
             p.megastarLabelPrefab = Label("MegastarLabel", Prefabs, "MEGASTAR").gameObject;
             p.ultrastarLabelPrefab = Label("UltrastarLabel", Prefabs, "ULTRASTAR").gameObject;
+            // Each star label's clip ends by removing the label.
+            foreach (var label in new[] { p.superstarLabelPrefab, p.megastarLabelPrefab, p.ultrastarLabelPrefab })
+                label.AddComponent<LabelController>().gameObject.AddComponent<ClipEvents>().functions.Add((2f, nameof(LabelController.DestroyObject)));
             var shake = Label("ShakeLabel", Prefabs, "SHAKE!").gameObject;
             shake.AddComponent<ShakeMoveController>();
             Set(shake.GetComponent<ShakeMoveController>(), "shakeSuccess", Hidden(Label("Success", shake.transform, "GREAT!").gameObject));

@@ -214,8 +214,13 @@ namespace Host
             goldSlider.knobPrefab = goldKnob;
             Set(timing, "sliderGoldMoves", goldSlider);
             Btn("ButtonAddGoldMove", gold, "Add Gold Move").onClick.AddListener(timing.AddGoldMove);
-            Set(timing, "goldMovePrepare", Node("GoldMovePrepare", gold, false));
-            Set(timing, "goldMoveExplode", Node("GoldMoveExplode", gold, false, typeof(AudioSource)));
+            // The gold-move cues hide themselves: the first after a time, the second at its clip's end.
+            var prepare = Node("GoldMovePrepare", gold, false, typeof(DisableObjectWithTimer));
+            Set(prepare.GetComponent<DisableObjectWithTimer>(), "timerSeconds", 1f);
+            Set(timing, "goldMovePrepare", prepare);
+            var explode = Node("GoldMoveExplode", gold, false, typeof(AudioSource), typeof(DeactivateObject));
+            explode.AddComponent<ClipEvents>().events.Add((1f, explode.GetComponent<DeactivateObject>().DisableObject));
+            Set(timing, "goldMoveExplode", explode);
             var goldMenu = Node("GoldMovesMenu", gold, false, typeof(GoldMovesMenu)).GetComponent<GoldMovesMenu>();
             Set(goldMenu, "textTime", Label("TextTime", goldMenu.transform));
             Set(goldMenu, "buttonPrepare", Btn("ButtonPrepare", goldMenu.transform, "Prepare"));
@@ -314,11 +319,13 @@ namespace Host
             foreach (var (field, player, name) in new[] { ("videoPlayerWindow", "playerWindow", "PlayerWindow"), ("videoPlayerFullscreen", "playerFullscreen", "PlayerFullscreen") })
             {
                 var go = Obj(name, moves.transform, typeof(VideoPlayerPreview));
+                if (name == "PlayerWindow") Add<ResizeHandle>("ResizeHandle", go.transform).targetWindow = (RectTransform)go.transform;
                 Set(moves, field, go);
                 Set(moves, player, go.GetComponent<VideoPlayerPreview>());
             }
 
             Tabs(sidebar.gameObject.AddComponent<MenuTabsManager>(), (assetsTab, files.gameObject), (songDataTab, songData.gameObject), (timingTab, timing.gameObject), (trackingTab, moves.gameObject));
+            menu.gameObject.AddComponent<MenuGroupController>().jdMakerTracking = new[] { moves.gameObject };
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Host
             Set(handler, "joyconControllerHolder", Obj("JoyconControllers", handler.transform));
             Set(handler, "joyconControllerPrefab", Prefab("JoyconController", typeof(JoyconController)));
             Set(handler, "notificationPlayerPrefab", Prefab("PlayerNotification", typeof(NotificationComponent)));
-            var chip = Prefab("PlayerChip", typeof(WidgetPlayerComponent));
+            var chip = Prefab("PlayerChip", typeof(WidgetPlayerComponent), typeof(GrowAndShrinkEnableDisable));
             var crown = Obj("Outline", chip.transform);
             Label("Crown", crown.transform, "leader");
             Set(chip.GetComponent<WidgetPlayerComponent>(), "outline", crown);
@@ -51,28 +51,29 @@ namespace Host
             Label("Caption", parent, "Enter this code in the JDEXE Controller app");
             Set(info, "ipText", Label("Code", parent));
             Set(info, "textLocalIp", Label("LocalIp", parent));
-            var qr = Add<Button>("ButtonControllerApp", parent);
+            var qr = Obj("ButtonControllerApp", parent, typeof(Button), typeof(ButtonControllerDevice)).GetComponent<Button>();
             Label("Text", qr.transform, "Get the controller app");
             Set(info, "buttonQr", qr);
         }
 
         /// <summary>ControllerMenu: a button per controller mode (its label first, as the menu fades it) with the
-        /// panel it opens, and the pivots the modes slide between.</summary>
+        /// panel it opens, and the pivots the modes slide between. Each mode shows itself in with ButtonSelectDevice
+        /// (its label as the title, its panel's text as the description).</summary>
         static void ControllerModes(ControllerMenu menu)
         {
             var modes = new[] { ("Phone", "Open the JDEXE Controller app and enter the code"), ("Joycon", "Pair a Joy-Con to join"), ("Mouse", "Dance holding the mouse") };
             Set(menu, "pivots", Enumerable.Range(0, 5).Select(i => Obj("Pivot" + i, menu.transform)).ToArray());
             Set(menu, "controllerModes", modes.Select((m, i) =>
             {
-                var button = Add<Button>("Mode" + m.Item1, menu.transform);
-                Label("Text", button.transform, m.Item1);
+                var button = Obj("Mode" + m.Item1, menu.transform, typeof(Button), typeof(ButtonSelectDevice)).GetComponent<Button>();
+                Set(button.GetComponent<ButtonSelectDevice>(), "title", Label("Text", button.transform, m.Item1));
                 button.onClick.AddListener(() => menu.SelectMode(i));
                 return button.gameObject;
             }).ToArray());
-            Set(menu, "controllerModesOpen", modes.Select(m =>
+            Set(menu, "controllerModesOpen", modes.Select((m, i) =>
             {
                 var open = Obj("Mode" + m.Item1 + "Open", menu.transform);
-                Label("Text", open.transform, m.Item2);
+                Set(((GameObject[])Get(menu, "controllerModes"))[i].GetComponent<ButtonSelectDevice>(), "description", Label("Text", open.transform, m.Item2));
                 open.SetActive(false);
                 return open;
             }).ToArray());

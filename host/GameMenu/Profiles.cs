@@ -88,7 +88,9 @@ namespace Host
             Set(cards, "menuProfiles", window);
             var bars = Obj("ProfileBars", window.transform);
             Set(cards, "profileBarsHolder", bars);
-            Set(cards, "buttonNewCardWindow", TextButton("ButtonNewCardWindow", bars.transform, "New Card").gameObject);
+            var newCard = TextButton("ButtonNewCardWindow", bars.transform, "New Card").gameObject;
+            newCard.AddComponent<ButtonPlayerNewCard>();
+            Set(cards, "buttonNewCardWindow", newCard);
             Set(cards, "profileBarPrefab", ProfileBar());
             Set(cards, "menuEdit", CardEditor(cards));
         }
@@ -115,13 +117,22 @@ namespace Host
             var page = Obj("PlayerInfo", t);
             Set(e, "inputName", Add<TMP_InputField>("InputName", page.transform));
             Set(tabsBar, "panelPlayerInfo", page);
-            Set(tabsBar, "buttonPlayerInfo", TextButton("TabPlayerInfo", tabs, "Player Info"));
             foreach (var (field, name) in new[] { ("aliasesPanel", "Aliases"), ("colorPanel", "Colors"), ("avatarPanel", "Avatars"), ("backgroundPanel", "Backgrounds"), ("stylePanel", "ScoringEffects"), ("starPanel", "StarStyles"), ("musicPanel", "MenuTracks") })
             {
                 var panel = Obj("Panel" + name, t);
                 Set(e, field, panel);
                 Set(tabsBar, "panel" + name, panel);
                 Set(tabsBar, "button" + name, TextButton("Tab" + name, tabs, name));
+            }
+            // The tabs are section buttons too: the editor previews the scoring effects on the fifth (index 4).
+            Set(tabsBar, "buttonPlayerInfo", TextButton("TabPlayerInfo", tabs, "Player Info"));
+            foreach (Transform tab in tabs)
+            {
+                tab.gameObject.AddComponent<AudioSource>();
+                var section = tab.gameObject.AddComponent<ButtonSextionComponent>();
+                Set(section, "sectionId", "dancer-card");
+                Set(section, "menuId", "dancer-cards");
+                Set(section, "textModeName", tab.GetComponentInChildren<TextMeshProUGUI>(true));
             }
             Set(e, "textRewardName", Label("RewardName", t));
             Set(e, "textRewardDescription", Label("RewardDescription", t));
@@ -175,7 +186,7 @@ namespace Host
 
         static GameObject ProfileBar()
         {
-            var bar = Prefab("ProfileBar", typeof(Button), typeof(ButtonProfileBar));
+            var bar = Prefab("ProfileBar", typeof(Button), typeof(ButtonProfileBar), typeof(ButtonElementAnimations));
             var c = bar.GetComponent<ButtonProfileBar>();
             Set(c, "imageAvatar", Add<Image>("Avatar", bar.transform));
             Set(c, "textPlayerName", Label("Name", bar.transform));
@@ -200,8 +211,13 @@ namespace Host
             foreach (var kind in new[] { "yeah", "perfect", "super", "good", "ok", "x", "goldenX" })
                 Resources.Register("Feedback/legacy/" + kind, () =>
                 {
-                    var go = Obj(kind, ResourcesContainer(), typeof(Animator));
+                    var go = Obj(kind, ResourcesContainer(), typeof(Animator), typeof(FeedbackController));
                     go.AddComponent<TextMeshProUGUI>().text = kind.ToUpperInvariant();
+                    var feedback = go.GetComponent<FeedbackController>();
+                    (feedback.tagX, feedback.tagOk, feedback.tagGreat) = (Hidden(Obj("TagX", go.transform)), Hidden(Obj("TagOk", go.transform)), Hidden(Obj("TagGreat", go.transform)));
+                    feedback.currentScore = kind == "x" || kind == "goldenX" ? 0 : kind == "ok" ? 1 : 2;
+                    // A gold move's "yeah" shakes the screen (its clip's event).
+                    if (kind == "yeah") go.AddComponent<CommandShake>().gameObject.AddComponent<ClipEvents>().functions.Add((0f, nameof(CommandShake.ShakeScreen)));
                     return go;
                 });
             foreach (var kind in new[] { "empty", "star", "superstar", "megastar", "ultrastar" })

@@ -21,6 +21,8 @@ namespace Host
             var r = recap.GetComponent<SongRecapController>();
             var t = recap.transform;
             Set(r, "song_background", Add<Image>("Background", t));
+            Set(Add<NewBackgroundController>("BackgroundSquares", t), "speedsquares", 20f);
+            Set(Add<CornerController>("Corner", t), "speedsquares", 10f);
             foreach (var (field, name) in new[] { ("songname_text", "SongName"), ("artistname_text", "Artist"), ("playername_text", "PlayerName"), ("playeralias_text", "PlayerAlias"), ("score_text", "Score"), ("moves_text", "Moves") })
                 Set(r, field, Label(name, t));
             Set(r, "yeahLabelObject", Label("Yeah", t, "YEAH!").gameObject);
@@ -65,7 +67,8 @@ namespace Host
             Set(r, "textStartTimer", timer);
             Set(r, "button_next", TextButton("ButtonNext", t, "Next song").gameObject);
             var done = TextButton("ButtonContinue", t, "Continue");
-            done.onClick.AddListener(() => { recap.SetActive(false); menus.gameObject.SetActive(true); });
+            done.gameObject.AddComponent<ButtonDisableAfterClick>();
+            done.onClick.AddListener(() => menus.gameObject.SetActive(true));
             Set(r, "button_continue", done.gameObject);
 
             // The main menu's Mojo counter shows on the results while they are up: it counts up and saves the Mojo earned (a
@@ -116,7 +119,8 @@ namespace Host
             var tiles = Obj("Activities", ((GameObject)Shared["menuHome"]).transform).transform;
             foreach (var (activity, label) in new[] { (EnumIds.Activity.Normal, "Normal"), (EnumIds.Activity.NonStopShuffle, "Non-Stop Shuffle") })
             {
-                var tile = Obj("Activity" + activity, tiles, typeof(Button), typeof(ButtonActivity));
+                var tile = Obj("Activity" + activity, tiles, typeof(Button), typeof(ButtonActivity), typeof(SelectedModeComponent));
+                Set(tile.GetComponent<SelectedModeComponent>(), "titleMode", Obj("TitleMode", tile.transform, typeof(Image)).transform);
                 var a = tile.GetComponent<ButtonActivity>();
                 a.activity = activity;
                 Set(a, "textActivity", Label("Text", tile.transform, label));
