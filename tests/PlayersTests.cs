@@ -154,9 +154,7 @@ namespace Tests
             Assert.Contains("\"avatarName\": \"manedwulf\"", saved);
             Assert.Equal(new[] { "profile2" }, StateDataController.joyconConnectedPlayers);
 
-            MenuEvents.current.DoGoMenu("main-menu", "");
-            MenuEvents.current.DoGoMenu("connection-info", "");
-            string screen = Run("wait 0.5\nscreen");
+            string screen = Run("click ConnectionInfo/ButtonContinue\nwait 1\nclick ButtonControllers\nwait 0.5\nscreen");
 
             Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("PlayerChip(Clone)/textPlayer")));
             Assert.Equal(new[] { "profile1.json", "profile2.json" }, ProfileFiles(DataPath));

@@ -131,6 +131,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheScoringEffectsTabPlaysTheFeedbackInTheCardPreview()
+        {
+            SaveProfile("profile1", "{\"playerName\":\"Ana\"}");
+            OpenDancerCards();
+            const string preview = "EditDancerCard/Card/Feedback/";
+            Assert.Contains(preview + "ok(Clone)  \"OK\"", Run("click ButtonEdit\nwait 2\nclick TabScoringEffects\nwait 1.5\nscreen"));
+            var still = Run("click TabColors\nwait 0.5\nscreen");
+            Assert.Single(still.Split('\n'), l => l.Contains(preview));
+            Assert.Contains(preview + "perfect(Clone)  \"PERFECT\"", still);
+            AssertNoProfileExceptions();
+        }
+
+        [Fact]
         public void APurchaseWithTooLittleMojoChangesNothing()
         {
             SaveProfile("profile1", "{\"playerName\":\"Ana\",\"mojo\":100}");
