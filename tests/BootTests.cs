@@ -17,6 +17,7 @@ namespace Tests
             Run("wait 5");
             Assert.Equal(nameof(GameScenes.GameMenu), SceneManager.GetActiveScene().name);
             Assert.Null(Object.FindObjectOfType<LoadHandler>());
+            Assert.Equal(0f, GameObject.Find("ImageSceneTransition").GetComponent<UnityEngine.UI.Image>().color.a);   // the fade clears on the title
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -42,7 +42,8 @@ namespace Host
         /// <summary>The event buses come first, so their Awake sets `current` before any menu wakes.</summary>
         static void Events()
         {
-            var events = Obj("Events", null, typeof(MenuEvents), typeof(GameEvents), typeof(CreationEvents), typeof(GameDevicesEvents), typeof(NetworkEvents), typeof(TransitionEvents));
+            var events = Obj("Events", null, typeof(MenuEvents), typeof(GameEvents), typeof(CreationEvents), typeof(GameDevicesEvents), typeof(NetworkEvents));
+            if (TransitionEvents.current is null) events.AddComponent<TransitionEvents>();   // else the boot scene's stays current, with the fade subscribed to it
             var colors = events.AddComponent<GameColors>();
             var menuColors = new[] { ("home", "#FF8A00"), ("songs", "#00B4FF"), ("song-packs", "#B400FF"), ("download", "#00D26A"), ("dancer-cards", "#FF3C78"), ("jd-maker", "#FFD200"), ("settings", "#9A9A9A") }
                 .Select(c => { ColorUtility.TryParseHtmlString(c.Item2, out var color); return new GameColors.MenuColor { menuId = c.Item1, color = color }; }).ToList();
