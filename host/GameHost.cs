@@ -1,5 +1,5 @@
 // The host's side of the player: starts the engine over the game's scenes, and carries out the typed commands
-// (screen, click, hover, type, key, wait, pick, quit, …) that a person or a test gives.
+// (screen, click, rightclick, hover, drag, type, key, wait, pick, quit, …) that a person or a test gives.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +48,9 @@ namespace Host
             commands["type"] = (a, o) => UnityEngine.EventSystems.PointerInput.TypeText(Find(a[0]), a.Length > 1 ? string.Join(" ", a.Skip(1)) : "");
             commands["key"] = (a, o) => PressKey(a[0]);
             commands["choose"] = (a, o) => UnityEngine.EventSystems.PointerInput.Choose(Find(a[0]), string.Join(" ", a.Skip(1)));
-            commands["slide"] = (a, o) => Find(a[0]).GetComponent<UnityEngine.UI.Slider>().value = float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture);
+            commands["rightclick"] = (a, o) => UnityEngine.EventSystems.PointerInput.Click(Find(a[0]), UnityEngine.EventSystems.PointerEventData.InputButton.Right);
+            commands["drag"] = (a, o) => UnityEngine.EventSystems.PointerInput.Drag(Find(a[0]), new Vector2(float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture)));
+            commands["slide"] = (a, o) => UnityEngine.EventSystems.PointerInput.Slide(Find(a[0]), float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture));
             commands["pick"] = (a, o) => SFB.FileDialogAnswers.Queue(string.Join(" ", a));
             commands["chat"] = (a, o) => Chat.Send(a);
             // Stand-in devices (host/Phone.cs): phone controller apps over DarkRift, Joy-Cons.

@@ -265,6 +265,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TypedSlideSeeksAndAClipIsRetypedByRightClickAndDragged()
+        {
+            OpenJdMaker();
+            WriteProject(data: Data);
+            OpenProject();
+            Run("slide TimeSlider 0.5");
+            Play(1);
+            Assert.Contains("TimeElapsed  \"00:06.000\"", Run("screen"));
+            Run("click ButtonTracking\nwait 1\nclick Beat(Clone)/ButtonAdd#3\nwait 1\nrightclick Coach0/Clip(Clone)\nwait 0.1\nclick ButtonGold\ndrag Coach0/Clip(Clone) 100 0");
+            var clip = Find("Coach0/Clip(Clone)").GetComponent<ClipData>();
+            Assert.Equal(("gold", 2f), (clip.moveType, clip.startTime));
+        }
+
+        [Fact]
         public void PhoneMotionIsRecordedIntoTheClipWhileTheVideoPlays()
         {
             OpenJdMaker();

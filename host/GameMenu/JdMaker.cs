@@ -7,6 +7,7 @@ using System.Linq;
 using Coffee.UIEffects;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using static Host.SceneBuilder;
@@ -77,6 +78,7 @@ namespace Host
             var music = Add<AudioSource>("Music", video.transform);
             var transport = Obj("Transport", menu, typeof(JDMakerVideoPlayer)).GetComponent<JDMakerVideoPlayer>();
             var timeSlider = Add<Slider>("TimeSlider", transport.transform);
+            timeSlider.gameObject.AddComponent<TimeSliderTrigger>().transport = transport;
             Set(transport, "videoPlayer", video);
             Set(transport, "musicPlayer", music);
             Set(transport, "timeSlider", timeSlider);
@@ -320,5 +322,13 @@ namespace Host
 
             Tabs(sidebar.gameObject.AddComponent<MenuTabsManager>(), (assetsTab, files.gameObject), (songDataTab, songData.gameObject), (timingTab, timing.gameObject), (trackingTab, moves.gameObject));
         }
+    }
+
+    /// <summary>What the scene's EventTrigger on the time slider does: pointer down and up reach the transport (scrubbing seeks).</summary>
+    public class TimeSliderTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+    {
+        public JDMakerVideoPlayer transport;
+        public void OnPointerDown(PointerEventData eventData) => transport.OnPointerDown();
+        public void OnPointerUp(PointerEventData eventData) => transport.OnPointerUp();
     }
 }

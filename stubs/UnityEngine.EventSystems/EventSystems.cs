@@ -244,6 +244,7 @@ namespace UnityEngine.EventSystems
     /// Host-facing pointer and keyboard input for the UI, doing what Unity's input module does for a mouse:
     /// Hover sends pointer exit/enter along the hierarchy, Click sends enter, down (and selection), up and click
     /// to the handlers on the object or its nearest handling ancestor, Drag and Scroll send the drag and scroll events,
+    /// Slide moves a slider between pointer down and up,
     /// TypeText types into an input field char by char, Choose picks a dropdown option. The last object pointed at
     /// stays "under the pointer" (Hovered) for RaycastAll and IsPointerOverGameObject.
     /// </summary>
@@ -302,13 +303,14 @@ namespace UnityEngine.EventSystems
             if (go == hoveredObject || hoveredObject.transform.IsChildOf(go.transform)) Hover(null);
         }
 
-        /// <summary>A left click on the object, as the input module delivers a mouse press and release over it.</summary>
-        public static void Click(GameObject go)
+        /// <summary>A click (left unless another button is given) on the object, as the input module delivers a mouse press and release over it.</summary>
+        public static void Click(GameObject go, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {
             if (go == null || !go.activeInHierarchy) return;
             Hover(go);
             var es = EventSystem.current;
             var data = NewData(go);
+            data.button = button;
             data.eligibleForClick = true;
             data.delta = Vector2.zero;
             data.dragging = false;
@@ -384,6 +386,16 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             }
             data.dragging = false;
+        }
+
+        /// <summary>Drags the slider on the object to the value: pointer down on it, the value, pointer up.</summary>
+        public static void Slide(GameObject go, float value)
+        {
+            if (go == null || !go.activeInHierarchy) return;
+            var data = new PointerEventData(EventSystem.current) { pointerId = -1, position = Position };
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            go.GetComponent<Slider>().value = value;
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
         }
 
         /// <summary>A mouse-wheel scroll over the object (to the nearest IScrollHandler).</summary>
