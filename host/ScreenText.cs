@@ -1,5 +1,5 @@
 // Prints what the player would see as text: each active object's path with its texts, input values, toggles,
-// buttons and sprites. A canvas group faded out is shown as hidden, without its contents.
+// buttons and sprites. A canvas group faded out is shown as hidden, without its contents. Then the texts OnGUI draws.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -24,6 +24,7 @@ namespace Host
         {
             o.WriteLine($"== scene {UnityEngine.SceneManagement.SceneManager.GetActiveScene().name} (t={Time.time:F2}s)");
             foreach (var root in EngineLoop.Roots().Where(r => r.activeInHierarchy)) Walk(root, o);
+            foreach (var text in EngineLoop.DrawGUI()) o.WriteLine($"(GUI)  \"{text}\"");
             o.WriteLine("==");
         }
 

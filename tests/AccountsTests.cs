@@ -122,6 +122,7 @@ namespace Tests
             Assert.True(Shows("UserWelcomeWindow/textMeshProUGUI  \"dancer2\""));
             Assert.Equal(DBManager.sessionToken, PlayerPrefs.GetString("jd_session_token"));
             Assert.Equal("dancer2", SaveDataJSON.LoadPlayerData().username);
+            Assert.Contains("[SEND:login]</color> POST", Run("key F6\nscreen"));   // the auth debug overlay
         }
 
         [Fact]

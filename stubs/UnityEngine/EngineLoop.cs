@@ -331,6 +331,31 @@ namespace UnityEngine
             Context.WaitBriefly();
         }
 
+        /// <summary>Calls the game's [RuntimeInitializeOnLoadMethod] methods as Unity does around the first scene load:
+        /// before it the subsystem, assembly, splash-screen and BeforeSceneLoad ones, in that order; after it the AfterSceneLoad ones.</summary>
+        internal static void RunInitializeOnLoadMethods(bool afterSceneLoad)
+        {
+            var types = afterSceneLoad ? new[] { RuntimeInitializeLoadType.AfterSceneLoad }
+                : new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad };
+            var methods = Assembly.Load("Assembly-CSharp").GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Select(m => (method: m, attribute: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>())).Where(m => m.attribute != null).ToList();
+            foreach (var type in types)
+                foreach (var m in methods.Where(m => m.attribute.loadType == type))
+                {
+                    try { m.method.Invoke(null, null); }
+                    catch (TargetInvocationException ex) { Log(ex.InnerException ?? ex); }
+                }
+        }
+
+        /// <summary>Repaints the immediate-mode GUI: calls OnGUI on every live script and returns the texts its labels and buttons drew.</summary>
+        public static List<string> DrawGUI()
+        {
+            GUI.drawn.Clear();
+            foreach (var mb in behaviours.ToArray())
+                if (mb.live && !mb.destroyed) Call(mb, "OnGUI");
+            return GUI.drawn.ToList();
+        }
+
         /// <summary>Calls OnApplicationQuit on every live script, as Unity does when the player quits.</summary>
         public static void Quit()
         {

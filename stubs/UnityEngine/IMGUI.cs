@@ -1,5 +1,8 @@
-// Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIStyle, GUISkin, Event. A renderer:
-// the draw calls do nothing, buttons are never pressed, and the loop does not call OnGUI.
+// Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIStyle, GUISkin, Event. Nothing is
+// drawn: labels and buttons keep their texts for the host's screen (EngineLoop.DrawGUI calls OnGUI for it), and
+// buttons are never pressed.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
@@ -48,9 +51,11 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get => defaultSkin; set { } }
         public static void DrawTexture(Rect position, Texture image) { }
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
-        public static bool Button(Rect position, string text) => false;
+        /// <summary>The texts the labels and buttons drew in the current repaint.</summary>
+        internal static readonly List<string> drawn = new List<string>();
+        public static void Label(Rect position, string text) => drawn.Add(text);
+        public static void Label(Rect position, string text, GUIStyle style) => drawn.Add(text);
+        public static bool Button(Rect position, string text) { drawn.Add(text); return false; }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static void EndScrollView() { }
     }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: scenes are built by code the host registers (there are no scene
-// files); loading one destroys the objects of the old scene (all but DontDestroyOnLoad) and runs the builder.
+// files); loading one destroys the objects of the old scene (all but DontDestroyOnLoad) and runs the builder. The
+// first load runs the [RuntimeInitializeOnLoadMethod] methods before and after it, by their load type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<string> loaded = new List<string>();
         static readonly List<(string name, AsyncOperation op, LoadSceneMode mode)> pending = new List<(string, AsyncOperation, LoadSceneMode)>();
         static string active = "Untitled";
+        static bool firstLoadDone;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
@@ -93,6 +95,9 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string name, LoadSceneMode mode)
         {
+            bool first = !firstLoadDone;
+            firstLoadDone = true;
+            if (first) EngineLoop.RunInitializeOnLoadMethods(false);
             if (mode == LoadSceneMode.Single)
                 foreach (var n in loaded.ToList()) Unload(n);
             var old = Make(active);
@@ -108,9 +113,10 @@ namespace UnityEngine.SceneManagement
             Time.LevelLoaded();
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, Make(name));
             sceneLoaded?.Invoke(Make(name), mode);
+            if (first) EngineLoop.RunInitializeOnLoadMethods(true);
         }
 
-        internal static void ResetState() { loaded.Clear(); pending.Clear(); active = "Untitled"; }
+        internal static void ResetState() { loaded.Clear(); pending.Clear(); active = "Untitled"; firstLoadDone = false; }
         /// <summary>Forgets the registered scenes (tests register their own).</summary>
         public static void ClearRegistrations() => buildScenes.Clear();
     }
