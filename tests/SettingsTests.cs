@@ -96,6 +96,9 @@ namespace Tests
             OpenMenu("settings");
             Run("slide SliderMusic 0");
             Assert.Equal(-80f, Mixer("music"), 2);
+            Restart();
+            Assert.Contains("TextMusic  \"0%\"", OpenMenu("settings"));   // and holds after a restart
+            Assert.Equal(-80f, Mixer("music"), 2);
         }
 
         // ----- mashup creator -----

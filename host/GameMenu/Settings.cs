@@ -31,7 +31,9 @@ namespace Host
             foreach (var (name, label) in new[] { ("Master", "Master volume"), ("Music", "Music volume"), ("SoundEffects", "Sound effects volume") })
             {
                 Label("Label" + name, audio.transform, label);
-                Set(audio, "slider" + name + "Volume", Add<Slider>("Slider" + name, audio.transform));
+                var slider = Add<Slider>("Slider" + name, audio.transform);
+                slider.value = 1;   // as Set*Volume leave it, so that loading a saved 0 is a change
+                Set(audio, "slider" + name + "Volume", slider);
                 Set(audio, "text" + name + "Volume", Label("Text" + name, audio.transform));
             }
             Set(audio, "dropdownLanguage", SettingsDropdown("Language", audio.transform));
