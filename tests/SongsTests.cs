@@ -105,6 +105,7 @@ namespace Tests
             Assert.Contains("PreviewPlayer/Title  \"alpha song\"", preview);
             Assert.Contains("PreviewPlayer/Artist  \"The Artist\"", preview);
             Assert.Contains("PreviewPlayer/Stars  <stars_03>", preview);
+            Assert.Contains("PreviewPlayer/TextSkill  \"Hard\"", preview);
             Assert.True(Music("PreviewPlayer").isPlaying, "a song without a video preview still plays its music");
             Assert.Equal("alpha_musicpreview", Music("PreviewPlayer").clip.name);
 

@@ -227,6 +227,7 @@ namespace Host
             Set(preview, "difficultyBar", Add<Image>("Difficulty", t));
             Set(preview, "imageStars", Add<Image>("Stars", t));
             Set(preview, "tokenSkill", Add<LeanToken>(skillToken, t));
+            Label("TextSkill", t).gameObject.AddComponent<LocalizedText>().translation = "{" + skillToken + "}";
             Set(preview, "soundEffectsSource", Add<AudioSource>("Sounds", t));
             Set(preview, "parentMenu", parentMenu);
             Player(preview, t);
