@@ -265,6 +265,7 @@ public class CoachSelectionController : MonoBehaviour
         openMenu.AppendCallback(EnableCoaches);
         UniTask.Create(async () =>
         {
+            musicPlayer.clip = null;
             LoadVideoGameplay().Forget();
 
             //Wait for videoplayer is is prepared
@@ -274,7 +275,7 @@ public class CoachSelectionController : MonoBehaviour
             await UniTask.WaitUntil(() => videoPlayer.isPrepared);
 
             // Wait until the AudioClip is fully loaded
-            await UniTask.WaitUntil(() => musicPlayer.clip.loadState == AudioDataLoadState.Loaded);
+            await UniTask.WaitUntil(() => musicPlayer.clip != null && musicPlayer.clip.loadState == AudioDataLoadState.Loaded);
 
             OnVideoPrepared();
         });
