@@ -250,6 +250,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheJoyconsAStartsTheDanceOnlyFromTheCoachSelection()
+        {
+            AtCoachSelection("joycon attach\nphone connect p1 profile2");
+            string phone = Run("click ButtonBack\nwait 1\njoycon button DPAD_RIGHT\nwait 3");
+            Assert.DoesNotContain("codeName=dancing", phone);
+            Assert.Contains("MenuSongInfo/ButtonDance", Run("screen"));
+
+            phone = Run("click MenuSongInfo/ButtonDance\nwait 2\njoycon button DPAD_RIGHT\nwait 3");
+            Assert.Contains("phone p1 < GoMenu codeName=dancing", phone);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void AJoyconIsJudgedOnItsAccelerometerAndRumblesOnAGoldMove()
         {
             AtCoachSelection("joycon attach");

@@ -113,7 +113,6 @@ public class CoachSelectionController : MonoBehaviour
         MenuEvents.current.onSelectedCoach += OnSelectedCoach;
         MenuEvents.current.onMapPrepared += MapPrepared;
         MenuEvents.current.onPlaySong += LoadSongScene;
-        MenuEvents.current.onJoyconButtonPressed += JoyconButtonPressed;
 
     }
     void OnDestroy()
@@ -121,11 +120,11 @@ public class CoachSelectionController : MonoBehaviour
         MenuEvents.current.onSelectedCoach -= OnSelectedCoach;
         MenuEvents.current.onMapPrepared -= MapPrepared;
         MenuEvents.current.onPlaySong -= LoadSongScene;
-        MenuEvents.current.onJoyconButtonPressed -= JoyconButtonPressed;
     }
     void OnEnable()
     {
         MenuEvents.current.onSidebarButtonClick += OpenMenu;
+        MenuEvents.current.onJoyconButtonPressed += JoyconButtonPressed;
         MenuEvents.current.DoEnableSidebar("compact");
         buttonDance.gameObject.SetActive(false);
         switch (StateDataController.selectedGamemode)
@@ -290,6 +289,7 @@ public class CoachSelectionController : MonoBehaviour
     void OnDisable()
     {
         MenuEvents.current.onSidebarButtonClick -= OpenMenu;
+        MenuEvents.current.onJoyconButtonPressed -= JoyconButtonPressed;
 
         DestroyCoaches();
         buttonDance.SetActive(false);
