@@ -373,7 +373,10 @@ public class CoachSelectionController : MonoBehaviour
     {
         musicPreview.Stop();
         musicPreview.clip = await StateDataController.FindSongAudioFile(songName, songName, "_musicpreview");
-        StartCoroutine(LoadAudioWithCallback());
+        if (musicPreview.clip != null)
+        {
+            StartCoroutine(LoadAudioWithCallback());
+        }
     }
     private IEnumerator LoadAudioWithCallback()
     {
