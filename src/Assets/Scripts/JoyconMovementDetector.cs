@@ -51,6 +51,7 @@ public class JoyconMovementDetector : MonoBehaviour
         if (joycons.Count < jc_ind + 1)
         {
             Destroy(gameObject);
+            enabled = false;
         }
         lastMovementInput = 0f;
         
