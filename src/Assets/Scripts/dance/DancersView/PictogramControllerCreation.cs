@@ -38,7 +38,7 @@ public class PictogramControllerCreation : MonoBehaviour
         yield return www;//Wait until load completes
         Texture2D texture = new Texture2D(1024, 1024, TextureFormat.DXT1, false); //Create new texture
         www.LoadImageIntoTexture(texture); //Load loaded contents of the www request into the texture
-        Sprite image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width/2,texture.height/2)); //Set as sprite
+        Sprite image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)); //Set as sprite
         if(image != null) {
             currentPictogram = Instantiate(pictogram, startPosition);
             
