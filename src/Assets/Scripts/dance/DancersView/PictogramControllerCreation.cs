@@ -39,7 +39,7 @@ public class PictogramControllerCreation : MonoBehaviour
         Texture2D texture = new Texture2D(1024, 1024, TextureFormat.DXT1, false); //Create new texture
         www.LoadImageIntoTexture(texture); //Load loaded contents of the www request into the texture
         Sprite image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)); //Set as sprite
-        if(image != null) {
+        if(image != null && string.IsNullOrEmpty(www.error)) {
             currentPictogram = Instantiate(pictogram, startPosition);
             
             currentPictogram.transform.SetParent(rielPictograms.transform);
