@@ -34,7 +34,7 @@ public class PictogramControllerCreation : MonoBehaviour
     }
     IEnumerator LoadPictoImage(string pictoframPath)
     {
-        WWW www = new WWW(pictoframPath);//Set file path
+        using WWW www = new WWW(pictoframPath);//Set file path
         yield return www;//Wait until load completes
         Texture2D texture = new Texture2D(1024, 1024, TextureFormat.DXT1, false); //Create new texture
         www.LoadImageIntoTexture(texture); //Load loaded contents of the www request into the texture
