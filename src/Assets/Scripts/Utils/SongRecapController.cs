@@ -146,7 +146,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         }
 
         //SET ANIMATION FOR MEGASTAR
-        DOTween.To(() => glow_megastar.transform.rotation.eulerAngles, x => glow_megastar.transform.rotation = Quaternion.Euler(x), new Vector3(0, 0, 360), 20f).SetEase(Ease.Linear).SetLoops(-1);
+        glow_megastar.DOKill();
+        DOTween.To(() => glow_megastar.transform.rotation.eulerAngles, x => glow_megastar.transform.rotation = Quaternion.Euler(x), new Vector3(0, 0, 360), 20f).SetEase(Ease.Linear).SetLoops(-1).SetTarget(glow_megastar);
 
         //SET INITIAL VALUES
         score_text.transform.localScale = new Vector2(0, 0);
