@@ -113,7 +113,6 @@ public class CoachSelectionController : MonoBehaviour
         MenuEvents.current.onSelectedCoach += OnSelectedCoach;
         MenuEvents.current.onMapPrepared += MapPrepared;
         MenuEvents.current.onPlaySong += LoadSongScene;
-        MenuEvents.current.onJoyconButtonPressed += JoyconButtonPressed;
 
     }
     void OnDestroy()
@@ -121,11 +120,11 @@ public class CoachSelectionController : MonoBehaviour
         MenuEvents.current.onSelectedCoach -= OnSelectedCoach;
         MenuEvents.current.onMapPrepared -= MapPrepared;
         MenuEvents.current.onPlaySong -= LoadSongScene;
-        MenuEvents.current.onJoyconButtonPressed -= JoyconButtonPressed;
     }
     void OnEnable()
     {
         MenuEvents.current.onSidebarButtonClick += OpenMenu;
+        MenuEvents.current.onJoyconButtonPressed += JoyconButtonPressed;
         MenuEvents.current.DoEnableSidebar("compact");
         buttonDance.gameObject.SetActive(false);
         switch (StateDataController.selectedGamemode)
@@ -265,6 +264,7 @@ public class CoachSelectionController : MonoBehaviour
         openMenu.AppendCallback(EnableCoaches);
         UniTask.Create(async () =>
         {
+            musicPlayer.clip = null;
             LoadVideoGameplay().Forget();
 
             //Wait for videoplayer is is prepared
@@ -274,7 +274,7 @@ public class CoachSelectionController : MonoBehaviour
             await UniTask.WaitUntil(() => videoPlayer.isPrepared);
 
             // Wait until the AudioClip is fully loaded
-            await UniTask.WaitUntil(() => musicPlayer.clip.loadState == AudioDataLoadState.Loaded);
+            await UniTask.WaitUntil(() => musicPlayer.clip != null && musicPlayer.clip.loadState == AudioDataLoadState.Loaded);
 
             OnVideoPrepared();
         });
@@ -289,6 +289,7 @@ public class CoachSelectionController : MonoBehaviour
     void OnDisable()
     {
         MenuEvents.current.onSidebarButtonClick -= OpenMenu;
+        MenuEvents.current.onJoyconButtonPressed -= JoyconButtonPressed;
 
         DestroyCoaches();
         buttonDance.SetActive(false);
@@ -372,7 +373,10 @@ public class CoachSelectionController : MonoBehaviour
     {
         musicPreview.Stop();
         musicPreview.clip = await StateDataController.FindSongAudioFile(songName, songName, "_musicpreview");
-        StartCoroutine(LoadAudioWithCallback());
+        if (musicPreview.clip != null)
+        {
+            StartCoroutine(LoadAudioWithCallback());
+        }
     }
     private IEnumerator LoadAudioWithCallback()
     {

@@ -34,12 +34,12 @@ public class PictogramControllerCreation : MonoBehaviour
     }
     IEnumerator LoadPictoImage(string pictoframPath)
     {
-        WWW www = new WWW(pictoframPath);//Set file path
+        using WWW www = new WWW(pictoframPath);//Set file path
         yield return www;//Wait until load completes
         Texture2D texture = new Texture2D(1024, 1024, TextureFormat.DXT1, false); //Create new texture
         www.LoadImageIntoTexture(texture); //Load loaded contents of the www request into the texture
-        Sprite image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width/2,texture.height/2)); //Set as sprite
-        if(image != null) {
+        Sprite image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)); //Set as sprite
+        if(image != null && string.IsNullOrEmpty(www.error)) {
             currentPictogram = Instantiate(pictogram, startPosition);
             
             currentPictogram.transform.SetParent(rielPictograms.transform);
