@@ -75,6 +75,17 @@ namespace Tests
             Assert.Contains("Canvas/Menus/ConnectionInfo", Run("click DownloadInfo/ButtonContinue\nwait 1\nscreen"));
         }
 
+        [Fact]
+        public void TheFirstCardsChosenColourStaysMarkedWhenAnAvatarIsChosen()
+        {
+            Start("GameMenu");
+            Run("wait 1");
+            MenuEvents.current.DoGoMenu("welcome", "");
+            var form = Run("wait 1\nclick Welcome/ButtonContinue\nwait 1\nclick Colors/UnlockableTile(Clone)\nclick Avatars/UnlockableTile(Clone)\nwait 0.5\nscreen");
+            Assert.Contains("Colors/UnlockableTile(Clone)/Selected  \"Selected\"", form);
+            Assert.Contains("Avatars/UnlockableTile(Clone)/Selected  \"Selected\"", form);
+        }
+
         [Theory]
         [InlineData(false, "Canvas/Menus/WelcomeScreen/Welcome")]
         [InlineData(true, "Canvas/Menus/ConnectionInfo")]

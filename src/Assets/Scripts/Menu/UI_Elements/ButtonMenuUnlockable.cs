@@ -62,6 +62,8 @@ public class ButtonMenuUnlockable : MonoBehaviour, IPointerEnterHandler, IPointe
     }
 
     void ShowSelectedReward(string rewardType, string rewardCode){
+        if(this.rewardType != rewardType)
+            return;
         switch(rewardType){
             case "alias":
                 if(this.rewardCode == rewardCode)
