@@ -166,6 +166,20 @@ namespace Tests
         }
 
         [Fact]
+        public void APurchaseWhileMojoIsStillCountingEndsTheCountsLoopingSoundAndParticles()
+        {
+            SaveProfile("profile1", "{\"playerName\":\"Ana\",\"mojo\":500}");
+            OpenDancerCards();
+            Run("click ButtonEdit\nwait 2\nclick TabColors\nwait 1");
+            MenuEvents.current.DoAddMojo(50);   // as the results do; it counts for 10 s
+            Run("wait 2");
+            ClickReward("blue");
+            var counter = Object.FindObjectOfType<MojoPlayerController>();
+            Assert.False(((AudioSource)SceneBuilder.Get(counter, "audioSource")).loop);
+            Assert.False(((ParticleSystem)SceneBuilder.Get(counter, "particlesMojo")).isPlaying);
+        }
+
+        [Fact]
         public void TheScoringEffectsTabPlaysTheFeedbackInTheCardPreview()
         {
             SaveProfile("profile1", "{\"playerName\":\"Ana\"}");

@@ -104,7 +104,7 @@ public class MojoPlayerController : MonoBehaviour, IDataPersistance
 	[Button]
     public void BuyReward(int quantity, string rewardType, string rewardCode)
 	{
-        sequenceAddMojo.Kill();
+        sequenceAddMojo.Kill(true);
         sequenceSpendMojo.Kill();
         sequenceShowMojo.Kill();
         sequenceSpendMojo = DOTween.Sequence();
@@ -142,7 +142,7 @@ public class MojoPlayerController : MonoBehaviour, IDataPersistance
 
     public void ShowNotEnoughMojo()
     {
-        sequenceAddMojo.Kill();
+        sequenceAddMojo.Kill(true);
         sequenceSpendMojo.Kill();
         sequenceShowMojo.Kill();
         sequenceShowMojo = DOTween.Sequence();
@@ -169,7 +169,7 @@ public class MojoPlayerController : MonoBehaviour, IDataPersistance
 
     public void ShowMojo()
     {
-        sequenceAddMojo.Kill();
+        sequenceAddMojo.Kill(true);
         sequenceSpendMojo.Kill();
         sequenceShowMojo.Kill();
         sequenceShowMojo = DOTween.Sequence();
