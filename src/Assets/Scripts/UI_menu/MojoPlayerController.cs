@@ -109,11 +109,11 @@ public class MojoPlayerController : MonoBehaviour, IDataPersistance
         sequenceShowMojo.Kill();
         sequenceSpendMojo = DOTween.Sequence();
 
-        audioSource.clip = audioMojoSpend;
-        audioSource.Play();
-
         if (DataPersistanceManager.instance.GetCurrentGameData().mojo >= quantity)
         {
+            audioSource.clip = audioMojoSpend;
+            audioSource.Play();
+
             currentMojo = DataPersistanceManager.instance.GetCurrentGameData().mojo - quantity;
             mojoChanged = true;
             addReward = true;
