@@ -35,7 +35,7 @@ public class ButtonSectionPage : MonoBehaviour, IPointerEnterHandler, IPointerEx
         MenuEvents.current.OnSectionButtonClick += SelectButton;
     }
 
-    private void OnDestroy()
+    private void OnDisable()
     {
         MenuEvents.current.OnSectionButtonClick -= SelectButton;
     }

@@ -49,7 +49,7 @@ public class ButtonSectionSidebarComponent : MonoBehaviour, IPointerEnterHandler
         MenuEvents.current.OnSectionButtonClick += SelectButton;
     }
 
-    private void OnDestroy()
+    private void OnDisable()
     {
         MenuEvents.current.OnSectionButtonClick -= SelectButton;
     }

@@ -40,7 +40,7 @@ public class ButtonSextionComponent : MonoBehaviour, IPointerEnterHandler, IPoin
         MenuEvents.current.OnSectionButtonClick += SelectButton;
     }
 
-    private void OnDestroy()
+    private void OnDisable()
     {
         MenuEvents.current.OnSectionButtonClick -= SelectButton;
     }

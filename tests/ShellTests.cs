@@ -113,6 +113,19 @@ namespace Tests
             NoShellExceptions();
         }
 
+        [Theory]
+        [InlineData(typeof(ButtonSectionPage), "click sidebar-songs\nwait 1.5\nclick sidebar-home\nwait 1.5")]
+        [InlineData(typeof(ButtonSextionComponent), "click sidebar-dancer-cards\nwait 1\nclick ButtonEdit\nwait 2\nclick ButtonCancel\nwait 1\nclick ButtonConfirm\nwait 2\nclick ButtonEdit\nwait 2")]
+        [InlineData(typeof(ButtonSectionSidebarComponent), "click ButtonMashupCreator\nwait 1\nclick ButtonClose\nwait 1\nclick ButtonMashupCreator\nwait 1")]
+        public void SectionTabsShownAgainListenOnceEach(System.Type tab, string showAgain)
+        {
+            ToMainMenu();
+            Run(showAgain);
+            var listeners = ((System.Delegate)typeof(MenuEvents).GetField("OnSectionButtonClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(MenuEvents.current)).GetInvocationList();
+            Assert.Equal(Object.FindObjectsOfType(tab).Length, listeners.Count(l => l.Target.GetType() == tab));
+        }
+
         [Fact]
         public void JdMakerEntryIsForVipOnly()
         {
