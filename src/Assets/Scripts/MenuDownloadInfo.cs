@@ -37,7 +37,7 @@ public class MenuDownloadInfo : MonoBehaviour
         transform.DOScale(1, 0.5f).SetEase(Ease.OutBack);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         sequenceBox.Kill();
     }
