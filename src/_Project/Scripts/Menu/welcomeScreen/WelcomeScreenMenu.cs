@@ -39,6 +39,7 @@ public class WelcomeScreenMenu : MonoBehaviour
 
         welcomeMenu.SetActive(true);
         buttonContinue.gameObject.SetActive(true);
+        sequenceWulf.Play();
 
         IEnumerator coroutine = OnMenuLoad();
         StartCoroutine(coroutine);
@@ -46,7 +47,7 @@ public class WelcomeScreenMenu : MonoBehaviour
 
     private void OnDisable()
     {
-        sequenceWulf.Kill();
+        sequenceWulf.Pause();
     }
 
     private IEnumerator OnMenuLoad()
@@ -58,6 +59,7 @@ public class WelcomeScreenMenu : MonoBehaviour
 
     private void OnDestroy()
     {
+        sequenceWulf.Kill();
         MenuEvents.current.onBeat -= DoBeat;
     }
 
