@@ -21,6 +21,7 @@ public class DancerCardMovement : MonoBehaviour, IPointerEnterHandler, IEventSys
     {
         if (!this.alwaysAnimate)
         {
+            base.transform.DOKill();
             this.rotateCard = false;
             base.transform.DORotate(new Vector3(0f, 0f, 0f), 0.3f, RotateMode.Fast);
         }
