@@ -24,4 +24,10 @@ public class NewBackgroundController : MonoBehaviour
 		loopShine.AppendInterval(5);
 		loopShine.SetLoops(-1);
     }
+
+	private void OnDisable()
+	{
+		loopSquares.Kill();
+		loopShine.Kill();
+	}
 }
