@@ -176,6 +176,11 @@ public class MenuHandler : MonoBehaviour
         MenuEvents.current.onSongDownload -= DownloadSong;
         MenuEvents.current.onJoyconButtonPressed -= JoyconButtonPressed;
         MenuEvents.current.onSelectCustomizationElement -= ChangeMenuSong;
+        MenuEvents.current.onContinue -= Continue;
+        MenuEvents.current.OnChangeMenuSong -= ChangeMenuSong;
+        MenuEvents.current.onOpenPopUp -= OpenPopUp;
+
+        GlobalCallbacks.Callback_ChangeProfile -= ChangePlayerColor;
     }
 
     #region Select Menu
