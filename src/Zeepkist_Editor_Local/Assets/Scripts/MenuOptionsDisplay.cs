@@ -248,7 +248,7 @@ public class MenuOptionsDisplay : MonoBehaviour
 
         filteredResolutions.Clear();
 
-        currentRefreshRate = Screen.currentResolution.refreshRateRatio.value;
+        currentRefreshRate = filteredRefRate.ElementAtOrDefault(dropdownRefreshRate.value);
 
         for (int i = 0; i < resolutions.Length; i++)
         {
