@@ -168,6 +168,7 @@ public class SplashScreenController : MonoBehaviour
         charactersLoop.Kill();
 
         keyStart.performed -= StartGame;
+        keyStart.Disable();
 
         MenuEvents.current.onLoadedSongPacks -= OpenMenu;
         MenuEvents.current.onLoadUserData -= UpdateUserData;
