@@ -75,6 +75,17 @@ namespace Tests
             Assert.Contains("Canvas/Menus/ConnectionInfo", Run("click DownloadInfo/ButtonContinue\nwait 1\nscreen"));
         }
 
+        [Fact]
+        public void TheFirstCardsChosenColourStaysMarkedWhenAnAvatarIsChosen()
+        {
+            Start("GameMenu");
+            Run("wait 1");
+            MenuEvents.current.DoGoMenu("welcome", "");
+            var form = Run("wait 1\nclick Welcome/ButtonContinue\nwait 1\nclick Colors/UnlockableTile(Clone)\nclick Avatars/UnlockableTile(Clone)\nwait 0.5\nscreen");
+            Assert.Contains("Colors/UnlockableTile(Clone)/Selected  \"Selected\"", form);
+            Assert.Contains("Avatars/UnlockableTile(Clone)/Selected  \"Selected\"", form);
+        }
+
         [Theory]
         [InlineData(false, "Canvas/Menus/WelcomeScreen/Welcome")]
         [InlineData(true, "Canvas/Menus/ConnectionInfo")]
@@ -152,6 +163,20 @@ namespace Tests
             Assert.Equal(("blue", 350), ((string)saved["color"], (int)saved["mojo"]));
             Assert.Equal(new[] { "blue" }, saved["unlockedColors"].Values<string>());
             AssertNoProfileExceptions();
+        }
+
+        [Fact]
+        public void APurchaseWhileMojoIsStillCountingEndsTheCountsLoopingSoundAndParticles()
+        {
+            SaveProfile("profile1", "{\"playerName\":\"Ana\",\"mojo\":500}");
+            OpenDancerCards();
+            Run("click ButtonEdit\nwait 2\nclick TabColors\nwait 1");
+            MenuEvents.current.DoAddMojo(50);   // as the results do; it counts for 10 s
+            Run("wait 2");
+            ClickReward("blue");
+            var counter = Object.FindObjectOfType<MojoPlayerController>();
+            Assert.False(((AudioSource)SceneBuilder.Get(counter, "audioSource")).loop);
+            Assert.False(((ParticleSystem)SceneBuilder.Get(counter, "particlesMojo")).isPlaying);
         }
 
         [Fact]
