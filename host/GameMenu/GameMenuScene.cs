@@ -56,6 +56,7 @@ namespace Host
             managers = Obj("Managers", null, typeof(DataPersistanceManager), typeof(DownloadManager), typeof(UserDataHandler), typeof(PopupsHandler),
                 typeof(DatabaseMongoDB), typeof(SongDataManager), typeof(GameDataManager), typeof(AudioSource));
             songsReader = Obj("SongsReader", null, typeof(BundleSongsReader), typeof(BundleSongPacksReader));
+            // Options › Storage reloads the songs: the reader's serialized list (empty in a scene) must be there.
             Set(songsReader.GetComponent<BundleSongsReader>(), "songPath", new System.Collections.Generic.List<string>());
         }
 

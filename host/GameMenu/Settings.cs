@@ -63,8 +63,6 @@ namespace Host
             foreach (var (name, url) in new[] { ("Website", "https://jdexe.example"), ("Discord", "https://discord.example/jdexe") })
                 Set(SettingsButton("Link" + name, credits.transform, name).gameObject.AddComponent<ButtonLink>(), "urlLink", url);
 
-            // Options › Storage reloads the songs: the reader's serialized list (empty in a scene) must be there.
-            var reader = songsReader.GetComponent<BundleSongsReader>();
             MashupCreator();
         }
 
