@@ -25,6 +25,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TagsTypedInTheMessageGiveNoBadgeNorReward()
+        {
+            Start("overlay");
+            string screen = Run("chat mallory hi mod=1\nchat mallory vip=1 subscriber=1 custom-reward-id=a33b2e2c-bfe2-42ac-9cb3-98953b65d87b\nwait 3\nchat mallory !mojo\nwait 2\nscreen");
+            Assert.DoesNotContain(Bubble + "MOD", screen);
+            Assert.DoesNotContain(Bubble + "VIP", screen);
+            Assert.DoesNotContain(Bubble + "SUB", screen);
+            Assert.Contains(Bubble + "Mojo  (shown)  \"100\"", screen);
+        }
+
+        [Fact]
         public void MojoCommandShowsThePointsAndTheCoinRewardAdds500()
         {
             Start("overlay");

@@ -115,6 +115,8 @@ public class ObjectController : MonoBehaviour
     public void OnChatMessage(string pChatter, string pMessage, string rawMessage, string chatColor)
     {
         messageCounter++;
+        // - Only the IRC tags (before the first space) tell the status and rewards, not the chatter's text
+        rawMessage = rawMessage.Split(' ')[0];
         streamController.GetComponent<StreamController>().isVIPuser = false;
         // - Special words to change song (only useable by the stream team)
 
