@@ -112,6 +112,24 @@ namespace Tests
         }
 
         [Fact]
+        public void APlayerLoggedInAgainOnANewConnectionStaysWhenTheOldOneDrops()
+        {
+            StartAtConnectionScreen("Ana");
+            Run("phone connect p1 profile1");
+            var server = ServerManager.Instance;
+            using var again = new DarkRift.Client.DarkRiftClient();
+            again.Connect(IPAddress.Loopback, server.GetComponent<DarkRift.Server.Unity.XmlUnityServer>().Port, true);
+            using (var login = Message.Create((ushort)MultiplayerEnums.Tags.Login, new UserLogin { userId = "profile1" }))
+                again.SendMessage(login, SendMode.Reliable);
+            Assert.True(EngineLoop.RunUntil(() => server.playerIdToClient["profile1"].ID == again.ID));
+
+            Run("phone disconnect p1");
+            Assert.True(EngineLoop.RunUntil(() => server.clientIDtoPlayer.Count == 1));
+            Assert.Equal(again.ID, server.playerIdToClient.GetValueOrDefault("profile1")?.ID);
+            Assert.Equal(new[] { "profile1" }, StateDataController.activePlayers);
+        }
+
+        [Fact]
         public void ConnectionScreenShowsTheCodeAndTheAppLinkAndAJoyconJoinsAndGoesBack()
         {
             StartAtConnectionScreen("Ana");

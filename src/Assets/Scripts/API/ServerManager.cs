@@ -77,6 +77,7 @@ public class ServerManager : MonoBehaviour
             user.id = clientIDtoPlayer[(int)e.Client.ID].userId;
             clientIDtoPlayer.Remove((int)e.Client.ID);
             if (user.id == null) return;
+            if (playerIdToClient.TryGetValue(user.id, out IClient liveClient) && liveClient != e.Client) return;
             playerIdToClient.Remove(user.id);
             GlobalCallbacks.Callback_OnLogout.Invoke(user);
         
