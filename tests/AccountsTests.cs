@@ -126,6 +126,16 @@ namespace Tests
         }
 
         [Fact]
+        public void LogInShowsAnErrorWhenTheSignInServerAnswersWithAPageNotJson()
+        {
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", Http.UrlMap.Replace(Http.BaseUrl + "/auth;", Http.BaseUrl + "/portal;"));
+            StartMenu();
+            LogIn("dancer9");
+            Assert.True(Shows("LoginWindow/textError  \"Could not connect to server.\""));
+            Assert.Contains("LoginWindow/buttonLogin  [button]", Run("screen"));
+        }
+
+        [Fact]
         public void ProfilePopUpUploadsAResizedPictureRemovesItAndSavesThePreferences()
         {
             Store("dancer3");

@@ -109,7 +109,7 @@ public static class JDAuthManager
 
             JDDebugOverlay.LogRecv("challenge", www.downloadHandler.text);
 
-            var resp = JsonConvert.DeserializeObject<ChallengeResponse>(www.downloadHandler.text);
+            var resp = ParseResponse<ChallengeResponse>(www.downloadHandler.text);
             if (resp == null || string.IsNullOrEmpty(resp.challenge_id))
             {
                 JDDebugOverlay.LogError("challenge", "Invalid response — no challenge_id");
@@ -154,7 +154,7 @@ public static class JDAuthManager
 
             JDDebugOverlay.LogRecv("login", "(" + www.downloadHandler.text.Length + " chars, tokens redacted)");
 
-            var resp = JsonConvert.DeserializeObject<LoginResponse>(www.downloadHandler.text);
+            var resp = ParseResponse<LoginResponse>(www.downloadHandler.text);
             if (resp == null || !string.IsNullOrEmpty(resp.error))
             {
                 JDDebugOverlay.LogError("login", resp?.error ?? "Login failed (null response)");
@@ -208,7 +208,7 @@ public static class JDAuthManager
 
             JDDebugOverlay.LogRecv("refresh", "(" + www.downloadHandler.text.Length + " chars, tokens redacted)");
 
-            var resp = JsonConvert.DeserializeObject<LoginResponse>(www.downloadHandler.text);
+            var resp = ParseResponse<LoginResponse>(www.downloadHandler.text);
             if (resp == null || string.IsNullOrEmpty(resp.session_token))
             {
                 JDDebugOverlay.LogError("refresh", "No session_token in refresh response");
@@ -257,7 +257,7 @@ public static class JDAuthManager
 
             JDDebugOverlay.LogRecv("validate", www.downloadHandler.text);
 
-            var resp = JsonConvert.DeserializeObject<ValidateResponse>(www.downloadHandler.text);
+            var resp = ParseResponse<ValidateResponse>(www.downloadHandler.text);
             if (resp == null || !string.IsNullOrEmpty(resp.error))
             {
                 JDDebugOverlay.LogError("validate", resp?.error ?? "Null response");
@@ -279,6 +279,19 @@ public static class JDAuthManager
     {
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         return DBManager.tokenExpiresAt > 0 && (DBManager.tokenExpiresAt - now) < 3600;
+    }
+
+    /// <summary>The response's JSON, or null when the body is not JSON (such as an HTML error page).</summary>
+    private static T ParseResponse<T>(string text) where T : class
+    {
+        try
+        {
+            return JsonConvert.DeserializeObject<T>(text);
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
     }
 
     // ═══════════════════════════════════════════
