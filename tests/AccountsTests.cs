@@ -263,6 +263,12 @@ namespace Tests
         }
 
         [Fact]
+        public void TheChallengeEquationComparesBeforeItTestsEquality()
+        {
+            Assert.Equal(9, JDAuthManager.EvaluateEquation("5 == 1 < 2 ? 4 : 9 = ?"));
+        }
+
+        [Fact]
         public void StarPlayerPanelsShowTheStoredDancersWithTheirPictures()
         {
             Store("star1", picture: "star1.png", dancerOfWeek: true);

@@ -373,16 +373,16 @@ public static class JDAuthManager
             return left;
         }
 
-        // == != < > <= >=
-        private double ParseCmp()
+        // == !=, over < > <= >= (relational: those only)
+        private double ParseCmp(bool relational = false)
         {
             double left = ParseAdd();
             while (true)
             {
                 Skip();
                 if (_pos >= _s.Length) break;
-                if (Peek2('=', '=')) { _pos += 2; left = (left == ParseAdd()) ? 1 : 0; }
-                else if (Peek2('!', '=')) { _pos += 2; left = (left != ParseAdd()) ? 1 : 0; }
+                if (!relational && Peek2('=', '=')) { _pos += 2; left = (left == ParseCmp(true)) ? 1 : 0; }
+                else if (!relational && Peek2('!', '=')) { _pos += 2; left = (left != ParseCmp(true)) ? 1 : 0; }
                 else if (Peek2('<', '=')) { _pos += 2; left = (left <= ParseAdd()) ? 1 : 0; }
                 else if (Peek2('>', '=')) { _pos += 2; left = (left >= ParseAdd()) ? 1 : 0; }
                 else if (_s[_pos] == '<') { _pos++; left = (left < ParseAdd()) ? 1 : 0; }
