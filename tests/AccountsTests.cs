@@ -108,6 +108,16 @@ namespace Tests
         }
 
         [Fact]
+        public void RegisterShowsAnErrorWhenTheDatabaseCannotBeReached()
+        {
+            Environment.SetEnvironmentVariable("GAME_MONGODB_URI", "mongodb://127.0.0.1:1/?serverSelectionTimeoutMS=500");
+            StartMenu();
+            Register("dancer10", Password);
+            Assert.True(Shows("RegisterWindow/textError  \"Could not connect to server.\""));
+            Assert.Contains("RegisterWindow/buttonRegister  [button]", Run("screen"));
+        }
+
+        [Fact]
         public void LogInSolvesTheChallengeAndRefusesAWrongPassword()
         {
             Store("dancer2");

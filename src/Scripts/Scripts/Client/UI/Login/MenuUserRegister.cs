@@ -116,6 +116,10 @@ public class MenuUserRegister : MonoBehaviour
         catch (System.Exception ex)
         {
             Debug.Log(ex);
+            textError.text = "Could not connect to server.";
+            textRegister.SetActive(true);
+            iconLoading.SetActive(false);
+            buttonRegister.interactable = true;
         }
     }
 
