@@ -110,6 +110,10 @@ public class MenuUserRegister : MonoBehaviour
                 catch (System.Exception e)
                 {
                     Debug.Log(e);
+                    textError.text = "Registration failed. Please try again.";
+                    textRegister.SetActive(true);
+                    iconLoading.SetActive(false);
+                    buttonRegister.interactable = true;
                 }
             }
         }
