@@ -189,6 +189,19 @@ namespace Tests
             Assert.Equal("dancer4.jpg", Mongo.Users.All().Single()["pictureurl"].AsString);
         }
 
+        [Fact]
+        public void UploadOfAPictureThatCannotBeReadShowsAnError()
+        {
+            Store("dancer11");
+            StartMenu();
+            LogIn("dancer11");
+            Assert.True(Shows("UserWelcomeWindow/textMeshProUGUI  \"dancer11\""));
+            File.WriteAllText(Path.Combine(DataPath, "broken.png"), "not an image");
+            Run("pick " + Path.Combine(DataPath, "broken.png") + "\nclick buttonChangeImage");
+            Assert.True(Shows("DialogError(Clone)/Message  \"The image could not be read."));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         [Theory]
         [InlineData("banned", "You have been banned for disruptive behaviour.")]
         [InlineData("inactive", "Your account is inactive.")]

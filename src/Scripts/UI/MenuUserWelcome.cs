@@ -217,6 +217,11 @@ public class MenuUserWelcome : MonoBehaviour
 
         byte[] bytes = null;
         var loadedTexture = LoadTexture(path);
+        if (loadedTexture == null)
+        {
+            ShowErrorWindow("The image could not be read. \n Supported formats: .png and .jpg");
+            yield break;
+        }
         loadedTexture = ResizeTexture(loadedTexture, 256, 256);
         var resizedTextureCopy = GetTextureCopy(loadedTexture);
 
