@@ -1,7 +1,9 @@
-// Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIStyle, GUISkin, Event. Nothing is
-// drawn: labels and buttons keep their texts for the host's screen (EngineLoop.DrawGUI calls OnGUI for it), and
-// buttons are never pressed.
+// Stand-in for Unity's immediate-mode GUI (UnityEngine.IMGUIModule): GUI, GUIStyle, GUIContent, GUISkin, Event.
+// Nothing is drawn: labels and buttons keep their texts for the host's screen (EngineLoop.DrawGUI calls OnGUI for
+// it), and buttons are never pressed.
+using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -36,6 +38,25 @@ namespace UnityEngine
         public bool wordWrap { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public float lineHeight => fontSize > 0 ? fontSize * 1.15f : 13f;
+
+        /// <summary>The height of the text at that width: each of its lines, wrapped when wordWrap is set, at an average
+        /// glyph half a line wide (no font is here); rich-text tags take no room.</summary>
+        public float CalcHeight(GUIContent content, float width)
+        {
+            int rows = 0;
+            foreach (string line in (content?.text ?? "").Split('\n'))
+            {
+                string shown = richText ? Regex.Replace(line, "<[^>]*>", "") : line;
+                rows += wordWrap && width > 0 ? Math.Max(1, (int)Math.Ceiling(shown.Length * lineHeight / 2 / width)) : 1;
+            }
+            return rows * lineHeight;
+        }
+    }
+
+    public class GUIContent
+    {
+        public GUIContent(string text) { this.text = text; }
+        public string text { get; set; }
     }
 
     public class GUISkin

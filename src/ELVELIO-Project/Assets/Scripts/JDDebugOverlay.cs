@@ -134,7 +134,8 @@ public class JDDebugOverlay : MonoBehaviour
         int lineCount = 0;
         string txt2 = _sb.ToString();
         foreach (char c in txt2) if (c == '\n') lineCount++;
-        _contentHeight = lineCount * contentH + 10f;
+        // Entries wider than the label (the scroll area less its scrollbar) wrap onto more rows
+        _contentHeight = Mathf.Max(lineCount * contentH, _labelStyle.CalcHeight(new GUIContent(txt2), w - 36f)) + 10f;
 
         var scrollArea = new Rect(15, 48, w - 20, h - 58);
         var viewRect   = new Rect(0, 0, scrollArea.width - 16, Mathf.Max(_contentHeight, scrollArea.height));
