@@ -55,6 +55,7 @@ public class ServerManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (server == null) return; // destroyed in Awake as a second ServerManager: Start never subscribed
         server.ClientManager.ClientConnected -= OnClientConnected;
         server.ClientManager.ClientDisconnected -= OnClientDisconnected;
         MenuEvents.current.onLoadedSongs -= SendSongList;
