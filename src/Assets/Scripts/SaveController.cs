@@ -10,7 +10,7 @@ public static class SaveController
     {
         BinaryFormatter formatter = new BinaryFormatter();
         string path = Application.persistentDataPath + "/users.data";
-        FileStream stream = new FileStream(path, FileMode.Create);
+        using FileStream stream = new FileStream(path, FileMode.Create);
 
         UsersData data = new UsersData(users);
 
@@ -24,7 +24,7 @@ public static class SaveController
         {
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new UsersDataBinder();
-            FileStream stream = new FileStream(path, FileMode.Open);
+            using FileStream stream = new FileStream(path, FileMode.Open);
 
             UsersData data = formatter.Deserialize(stream) as UsersData;
             stream.Close();
