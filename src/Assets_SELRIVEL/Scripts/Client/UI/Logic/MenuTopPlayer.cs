@@ -121,6 +121,7 @@ public class MenuTopPlayer : MonoBehaviour
         catch (System.Exception ex)
         {
             Debug.LogException(ex);
+            SetDefaultPicture();
         }
     }
 
