@@ -18,6 +18,7 @@ namespace Host
             int i = 1;
             for (; i < args.Length && args[i].StartsWith("--"); i++)
             {
+                if ((args[i] == "--reward" || args[i] == "--color") && i + 1 == args.Length) throw new ArgumentException("chat flag " + args[i] + " needs a value");
                 switch (args[i])
                 {
                     case "--sub": sub = true; break;
