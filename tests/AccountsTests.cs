@@ -108,6 +108,16 @@ namespace Tests
         }
 
         [Fact]
+        public void RegisterShowsAnErrorWhenTheDatabaseCannotBeReached()
+        {
+            Environment.SetEnvironmentVariable("GAME_MONGODB_URI", "mongodb://127.0.0.1:1/?serverSelectionTimeoutMS=500");
+            StartMenu();
+            Register("dancer10", Password);
+            Assert.True(Shows("RegisterWindow/textError  \"Could not connect to server.\""));
+            Assert.Contains("RegisterWindow/buttonRegister  [button]", Run("screen"));
+        }
+
+        [Fact]
         public void LogInSolvesTheChallengeAndRefusesAWrongPassword()
         {
             Store("dancer2");
@@ -123,6 +133,16 @@ namespace Tests
             Assert.Equal(DBManager.sessionToken, PlayerPrefs.GetString("jd_session_token"));
             Assert.Equal("dancer2", SaveDataJSON.LoadPlayerData().username);
             Assert.Contains("[SEND:login]</color> POST", Run("key F6\nscreen"));   // the auth debug overlay
+        }
+
+        [Fact]
+        public void LogInShowsAnErrorWhenTheSignInServerAnswersWithAPageNotJson()
+        {
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", Http.UrlMap.Replace(Http.BaseUrl + "/auth;", Http.BaseUrl + "/portal;"));
+            StartMenu();
+            LogIn("dancer9");
+            Assert.True(Shows("LoginWindow/textError  \"Could not connect to server.\""));
+            Assert.Contains("LoginWindow/buttonLogin  [button]", Run("screen"));
         }
 
         [Fact]
@@ -167,6 +187,19 @@ namespace Tests
             Assert.True(Shows("\"Image uploaded successfully\""));
             Assert.True(File.Exists(Uploaded("dancer4.jpg")));
             Assert.Equal("dancer4.jpg", Mongo.Users.All().Single()["pictureurl"].AsString);
+        }
+
+        [Fact]
+        public void UploadOfAPictureThatCannotBeReadShowsAnError()
+        {
+            Store("dancer11");
+            StartMenu();
+            LogIn("dancer11");
+            Assert.True(Shows("UserWelcomeWindow/textMeshProUGUI  \"dancer11\""));
+            File.WriteAllText(Path.Combine(DataPath, "broken.png"), "not an image");
+            Run("pick " + Path.Combine(DataPath, "broken.png") + "\nclick buttonChangeImage");
+            Assert.True(Shows("DialogError(Clone)/Message  \"The image could not be read."));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         [Theory]
@@ -250,6 +283,12 @@ namespace Tests
         {
             Assert.Equal(11, JDAuthManager.EvaluateEquation("3 + 4 * 2 = ?"));
             Assert.Equal(5, JDAuthManager.EvaluateEquation("2 * 3 >= 6 ? 5 : 7 = ?"));
+        }
+
+        [Fact]
+        public void TheChallengeEquationComparesBeforeItTestsEquality()
+        {
+            Assert.Equal(9, JDAuthManager.EvaluateEquation("5 == 1 < 2 ? 4 : 9 = ?"));
         }
 
         [Fact]

@@ -55,6 +55,7 @@ public class ServerManager : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (server == null) return; // destroyed in Awake as a second ServerManager: Start never subscribed
         server.ClientManager.ClientConnected -= OnClientConnected;
         server.ClientManager.ClientDisconnected -= OnClientDisconnected;
         MenuEvents.current.onLoadedSongs -= SendSongList;
@@ -77,6 +78,7 @@ public class ServerManager : MonoBehaviour
             user.id = clientIDtoPlayer[(int)e.Client.ID].userId;
             clientIDtoPlayer.Remove((int)e.Client.ID);
             if (user.id == null) return;
+            if (playerIdToClient.TryGetValue(user.id, out IClient liveClient) && liveClient != e.Client) return;
             playerIdToClient.Remove(user.id);
             GlobalCallbacks.Callback_OnLogout.Invoke(user);
         

@@ -110,12 +110,20 @@ public class MenuUserRegister : MonoBehaviour
                 catch (System.Exception e)
                 {
                     Debug.Log(e);
+                    textError.text = "Registration failed. Please try again.";
+                    textRegister.SetActive(true);
+                    iconLoading.SetActive(false);
+                    buttonRegister.interactable = true;
                 }
             }
         }
         catch (System.Exception ex)
         {
             Debug.Log(ex);
+            textError.text = "Could not connect to server.";
+            textRegister.SetActive(true);
+            iconLoading.SetActive(false);
+            buttonRegister.interactable = true;
         }
     }
 
