@@ -121,6 +121,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AProjectWithoutSongdataOpenedAfterAnotherSavesItsOwnCoachCount()
+        {
+            OpenJdMaker();
+            WriteProject(coaches: 3);
+            Directory.CreateDirectory(Path.Combine(Root, "other"));
+            OpenProject();
+            OpenProject("other");
+            Run("click ButtonSongData\nclick ButtonSave\nwait 1\nclick ButtonConfirm");
+
+            var song = JsonUtility.FromJson<BundleSongsReader.SongList>(File.ReadAllText(Path.Combine(Root, "other", "songdata.json"))).songdata[0];
+            Assert.Equal(1, song.players);
+        }
+
+        [Fact]
         public void NonVipPlayerStaysOutOfTheJdMakerFromEitherSidebar()
         {
             OpenJdMaker("normal");

@@ -34,6 +34,9 @@ public class JdMakerSongData : MonoBehaviour
             inputArtist.text = "";
             inputBpm.text = "";
             inputDifficulty.text = "";
+            dropdownCoachesCount.value = 0;
+            menuJDMaker.SetBPM(0);
+            menuJDMaker.SetCoachesCount(1);
             return;
         }
 
