@@ -101,6 +101,22 @@ namespace Tests
             AssertNoJdMakerExceptions();
         }
 
+        [Theory]
+        [InlineData("{\"songdata\":[")]
+        public void SongPreviewFinishesLoadingWhenTheRefreshedSongdataIsBroken(string songdata)
+        {
+            OpenJdMaker();
+            WriteProject();
+            OpenProject();
+            int loaded = 0;
+            MenuEvents.current.onLoadNextSong += () => loaded++;
+            File.WriteAllText(Path.Combine(Root, "mysong", "songdata.json"), songdata);
+            Run("click ButtonRefresh\nwait 1");
+
+            Assert.Equal(1, loaded);
+            AssertNoJdMakerExceptions();
+        }
+
         [Fact]
         public void SongDataTabSavesTheSongdataTheProjectReadsBack()
         {

@@ -112,7 +112,14 @@ public class JdMakerButtonSong : MonoBehaviour
         }
         else
         {
-            songDataFile = JsonUtility.FromJson<SongDataWrapper>(www.downloadHandler.text);
+            try
+            {
+                songDataFile = JsonUtility.FromJson<SongDataWrapper>(www.downloadHandler.text);
+            }
+            catch (ArgumentException e)
+            {
+                Debug.Log(e.Message);
+            }
         }
         songDataLoaded = true;
     }
