@@ -103,7 +103,8 @@ namespace Tests
 
         [Theory]
         [InlineData("{\"songdata\":[")]
-        public void SongPreviewFinishesLoadingWhenTheRefreshedSongdataIsBroken(string songdata)
+        [InlineData("{\"songdata\":[]}")]
+        public void SongPreviewFinishesLoadingWhenTheRefreshedSongdataIsBrokenOrEmpty(string songdata)
         {
             OpenJdMaker();
             WriteProject();

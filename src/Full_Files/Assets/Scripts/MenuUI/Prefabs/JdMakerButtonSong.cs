@@ -89,7 +89,7 @@ public class JdMakerButtonSong : MonoBehaviour
         }
 
         await UniTask.WaitUntil(() => songDataLoaded);
-        if (songDataFile.songdata != null)
+        if (songDataFile.songdata != null && songDataFile.songdata.Length > 0)
         {
             SetSongTitle(sprite1);
             SetSongColor();
