@@ -316,6 +316,16 @@ namespace Tests
         }
 
         [Fact]
+        public void BeatGridIsBuiltWhenTheBpmFieldIsNotAWholeNumber()
+        {
+            OpenJdMaker();
+            WriteProject(data: Data);
+            OpenProject();
+            Run("click ButtonSongData\ntype InputBpm 120.5\nclick ButtonTracking\nwait 1");
+            Assert.Equal(20, Find("Movements/Beats").childCount);
+        }
+
+        [Fact]
         public void TypedSlideSeeksAndAClipIsRetypedByRightClickAndDragged()
         {
             OpenJdMaker();

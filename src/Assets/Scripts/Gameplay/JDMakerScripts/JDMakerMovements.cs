@@ -181,8 +181,10 @@ public class JDMakerMovements : MonoBehaviour
         GameDevicesEvents.current.onReceiveMovementData += ReceiveMovement;
         MenuEvents.current.onShowMovement += ShowMovement;
 
-        int.TryParse(inputBpm.text, out int bpmResult);
-        bpm = bpmResult;
+        if (int.TryParse(inputBpm.text, out int bpmResult))
+        {
+            bpm = bpmResult;
+        }
 
         coachesCount = dropdownCoachesCount.value + 1;
 
