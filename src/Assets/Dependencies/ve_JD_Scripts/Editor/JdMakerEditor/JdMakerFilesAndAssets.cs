@@ -292,7 +292,7 @@ public class JdMakerFilesAndAssets : MonoBehaviour
         using (UnityWebRequest audioWebRequest = UnityWebRequestMultimedia.GetAudioClip(path, type))
         {
             yield return audioWebRequest.SendWebRequest();
-            if (audioWebRequest.result == UnityWebRequest.Result.ConnectionError)
+            if (audioWebRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(audioWebRequest.error);
                 Debug.LogWarning("Music file not found");
