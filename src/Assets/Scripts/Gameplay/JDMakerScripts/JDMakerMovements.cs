@@ -1290,16 +1290,22 @@ public class JDMakerMovements : MonoBehaviour
         CreationEvents.current.PausePlayer();
 
         CreationEvents.current.PlayerSetTime(time);
+        videoPlayer.seekCompleted -= PlayMovement;
         videoPlayer.seekCompleted += PlayMovement;
         movePreviewDuration = duration;
     }
 
     double movePreviewDuration;
+    Coroutine movePreviewTimer;
     void PlayMovement(VideoPlayer source)
     {
         CreationEvents.current.PlayPlayer();
 
-        StartCoroutine(PlayWithTimer(movePreviewDuration));
+        if (movePreviewTimer != null)
+        {
+            StopCoroutine(movePreviewTimer);
+        }
+        movePreviewTimer = StartCoroutine(PlayWithTimer(movePreviewDuration));
     }
     IEnumerator PlayWithTimer(double duration)
     {
