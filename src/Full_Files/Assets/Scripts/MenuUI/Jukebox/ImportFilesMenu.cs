@@ -168,6 +168,7 @@ public class ImportFilesMenu : MonoBehaviour
             System.IO.Directory.CreateDirectory(destDirectory);
         }
 
+        DialogWindowComponent dialogWait = null;
         try
         {
             // Check if source file exists
@@ -181,7 +182,7 @@ public class ImportFilesMenu : MonoBehaviour
 
                 // Perform the file copy asynchronously
                 string message = "Importing File, Please Wait...";
-                DialogWindowComponent dialogWait = PopupsHandler.current.ShowWaitWindow(message);
+                dialogWait = PopupsHandler.current.ShowWaitWindow(message);
                 await Task.Run(() => System.IO.File.Copy(sourcePath, destPath));
 
                 Debug.Log($"Successfully moved '{sourcePath}' to '{destPath}'.");
@@ -203,6 +204,10 @@ public class ImportFilesMenu : MonoBehaviour
         catch (System.IO.IOException ex)
         {
             // Log or handle errors as necessary
+            if (dialogWait != null)
+            {
+                CloseWindow(dialogWait);
+            }
             Debug.LogError($"The process failed: {ex.Message}");
             string message = $"The process failed: {ex.Message}";
             PopupsHandler.current.ShowErrorWindow(message, null, CloseWindow);
