@@ -51,7 +51,7 @@ public class SliderKnobPicto : MonoBehaviour, IDragHandler, IPointerEnterHandler
 
         using var uwr = UnityWebRequestTexture.GetTexture(path);
 
-        await uwr.SendWebRequest();
+        try { await uwr.SendWebRequest(); } catch (UnityWebRequestException) { }
 
         if (uwr.result == UnityWebRequest.Result.Success)
         {
