@@ -52,6 +52,10 @@ public class SliderKnobPicto : MonoBehaviour, IDragHandler, IPointerEnterHandler
         using var uwr = UnityWebRequestTexture.GetTexture(path);
 
         try { await uwr.SendWebRequest(); } catch (UnityWebRequestException) { }
+        if (this == null)
+        {
+            return; // the knob was removed while its image loaded
+        }
 
         if (uwr.result == UnityWebRequest.Result.Success)
         {
