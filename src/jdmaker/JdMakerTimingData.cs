@@ -339,7 +339,7 @@ public class JdMakerTimingData : MonoBehaviour
         // Fetch latest input data
         List<PictoKnob> unsortedPictos = sliderPictos.GetPictos();
         pictosToExport.Clear();
-        sortedPictos = unsortedPictos.OrderBy(k => k.Value).ToList();
+        List<PictoKnob> sortedPictos = unsortedPictos.OrderBy(k => k.Value).ToList(); // the preview keeps its own list
         foreach(PictoKnob pictoData in sortedPictos)
         {
             pictoData.Time = pictoData.Value * (float)(videoPlayer.length - StateDataController.jdMakerVideoStartTime);
