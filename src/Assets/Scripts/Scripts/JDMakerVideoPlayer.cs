@@ -56,6 +56,8 @@ public class JDMakerVideoPlayer : MonoBehaviour
 		CreationEvents.current.OnPlayerTimeUpdate -= UpdatePlayerTime;
 
         CreationEvents.current.OnPlayerSetTime -= SetTime;
+
+        videoPlayer.prepareCompleted -= OnVideoPrepared;
     }    
 
 	void Update()
