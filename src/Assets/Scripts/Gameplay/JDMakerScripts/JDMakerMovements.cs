@@ -800,7 +800,7 @@ public class JDMakerMovements : MonoBehaviour
         Texture2D texture = new Texture2D(256, 256, TextureFormat.ARGB32, false);
         www.LoadImageIntoTexture(texture);
 
-        Sprite newSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
+        Sprite newSprite = string.IsNullOrEmpty(www.error) ? Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2)) : null;
 
         Transform rielForPicto = selectedPreviewPlayer.rielPictograms.transform;
         Transform startPosition = selectedPreviewPlayer.startPosition;
