@@ -101,6 +101,23 @@ namespace Tests
             AssertNoJdMakerExceptions();
         }
 
+        [Theory]
+        [InlineData("{\"songdata\":[")]
+        [InlineData("{\"songdata\":[]}")]
+        public void SongPreviewFinishesLoadingWhenTheRefreshedSongdataIsBrokenOrEmpty(string songdata)
+        {
+            OpenJdMaker();
+            WriteProject();
+            OpenProject();
+            int loaded = 0;
+            MenuEvents.current.onLoadNextSong += () => loaded++;
+            File.WriteAllText(Path.Combine(Root, "mysong", "songdata.json"), songdata);
+            Run("click ButtonRefresh\nwait 1");
+
+            Assert.Equal(1, loaded);
+            AssertNoJdMakerExceptions();
+        }
+
         [Fact]
         public void SongDataTabSavesTheSongdataTheProjectReadsBack()
         {
@@ -118,6 +135,20 @@ namespace Tests
             Assert.Contains("TextTimeBeat  \"0.625 seconds\"", screen);
             Assert.Contains("SongPreview/TitleHolder/Title  \"My Song\"", screen);
             AssertNoJdMakerExceptions();
+        }
+
+        [Fact]
+        public void AProjectWithoutSongdataOpenedAfterAnotherSavesItsOwnCoachCount()
+        {
+            OpenJdMaker();
+            WriteProject(coaches: 3);
+            Directory.CreateDirectory(Path.Combine(Root, "other"));
+            OpenProject();
+            OpenProject("other");
+            Run("click ButtonSongData\nclick ButtonSave\nwait 1\nclick ButtonConfirm");
+
+            var song = JsonUtility.FromJson<BundleSongsReader.SongList>(File.ReadAllText(Path.Combine(Root, "other", "songdata.json"))).songdata[0];
+            Assert.Equal(1, song.players);
         }
 
         [Fact]
@@ -282,6 +313,16 @@ namespace Tests
             Assert.Contains("Coach0/Clip(Clone)/textTime  \"<b>00:06.000</b>", screen);
             Assert.Contains("mysong_motiondata_0.json: <color=green>OK</color>", Run("click ButtonAssets\nscreen"));
             AssertNoJdMakerExceptions();
+        }
+
+        [Fact]
+        public void BeatGridIsBuiltWhenTheBpmFieldIsNotAWholeNumber()
+        {
+            OpenJdMaker();
+            WriteProject(data: Data);
+            OpenProject();
+            Run("click ButtonSongData\ntype InputBpm 120.5\nclick ButtonTracking\nwait 1");
+            Assert.Equal(20, Find("Movements/Beats").childCount);
         }
 
         [Fact]

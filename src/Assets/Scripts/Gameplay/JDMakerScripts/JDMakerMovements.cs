@@ -181,8 +181,10 @@ public class JDMakerMovements : MonoBehaviour
         GameDevicesEvents.current.onReceiveMovementData += ReceiveMovement;
         MenuEvents.current.onShowMovement += ShowMovement;
 
-        int.TryParse(inputBpm.text, out int bpmResult);
-        bpm = bpmResult;
+        if (int.TryParse(inputBpm.text, out int bpmResult))
+        {
+            bpm = bpmResult;
+        }
 
         coachesCount = dropdownCoachesCount.value + 1;
 
@@ -798,7 +800,7 @@ public class JDMakerMovements : MonoBehaviour
         Texture2D texture = new Texture2D(256, 256, TextureFormat.ARGB32, false);
         www.LoadImageIntoTexture(texture);
 
-        Sprite newSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
+        Sprite newSprite = string.IsNullOrEmpty(www.error) ? Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2)) : null;
 
         Transform rielForPicto = selectedPreviewPlayer.rielPictograms.transform;
         Transform startPosition = selectedPreviewPlayer.startPosition;
@@ -1288,16 +1290,22 @@ public class JDMakerMovements : MonoBehaviour
         CreationEvents.current.PausePlayer();
 
         CreationEvents.current.PlayerSetTime(time);
+        videoPlayer.seekCompleted -= PlayMovement;
         videoPlayer.seekCompleted += PlayMovement;
         movePreviewDuration = duration;
     }
 
     double movePreviewDuration;
+    Coroutine movePreviewTimer;
     void PlayMovement(VideoPlayer source)
     {
         CreationEvents.current.PlayPlayer();
 
-        StartCoroutine(PlayWithTimer(movePreviewDuration));
+        if (movePreviewTimer != null)
+        {
+            StopCoroutine(movePreviewTimer);
+        }
+        movePreviewTimer = StartCoroutine(PlayWithTimer(movePreviewDuration));
     }
     IEnumerator PlayWithTimer(double duration)
     {

@@ -89,7 +89,7 @@ public class JdMakerButtonSong : MonoBehaviour
         }
 
         await UniTask.WaitUntil(() => songDataLoaded);
-        if (songDataFile.songdata != null)
+        if (songDataFile.songdata != null && songDataFile.songdata.Length > 0)
         {
             SetSongTitle(sprite1);
             SetSongColor();
@@ -112,7 +112,14 @@ public class JdMakerButtonSong : MonoBehaviour
         }
         else
         {
-            songDataFile = JsonUtility.FromJson<SongDataWrapper>(www.downloadHandler.text);
+            try
+            {
+                songDataFile = JsonUtility.FromJson<SongDataWrapper>(www.downloadHandler.text);
+            }
+            catch (ArgumentException e)
+            {
+                Debug.Log(e.Message);
+            }
         }
         songDataLoaded = true;
     }
