@@ -240,6 +240,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AnInstalledPackStaysListedWhenTheDataIsReloadedTwiceInARow()
+        {
+            string packs = Path.Combine(DataPath, "JDEXE Files", "SongPacks");
+            File.Move(SongFiles.Zip(packs, "mine", new Dictionary<string, byte[]>
+            {
+                ["songpackdata.json"] = SongFiles.Text("{\"songpackdata\":[{\"songPackCodeName\":\"mine\",\"songPackName\":\"My Pack\",\"songCodes\":[]}]}"),
+            }, ""), Path.Combine(packs, "mine.songpack"));
+            Bundle(SongsFolder, "alpha");
+            Menu("song-packs");
+
+            string screen = Run("click ButtonReloadData\nclick ButtonReloadData\nwait 2\nscreen");
+            Assert.Contains("InstalledPacks/SongPackTile(Clone)  [button]", screen);
+        }
+
+        [Fact]
         public void AnOnlinePackCountsItsSongsPagesThemBySixAndQueuesAMissingOne()
         {
             var more = Enumerable.Range(1, 6).Select(i => "song" + i).ToArray();

@@ -218,6 +218,11 @@ public class BundleSongPacksReader : MonoBehaviour
 
     public void ClearItemList()
     {
+        foreach (AssetBundle bundle in StateDataController.songPackCodeNameToAssetBundle.Values)
+        {
+            if (bundle != null)
+                bundle.Unload(true);
+        }
         StateDataController.dataPathToCodenameSongPack.Clear();
         StateDataController.songPackCodeNameToAssetBundle.Clear();
         StateDataController.songPacks.Clear();
