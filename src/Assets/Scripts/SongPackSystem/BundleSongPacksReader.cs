@@ -196,6 +196,10 @@ public class BundleSongPacksReader : MonoBehaviour
                 StateDataController.songPackCodeNameToAssetBundle.Add(jdSongPackList.songpackdata[0].songPackCodeName, bundle);
                 StateDataController.dataPathToCodenameSongPack.Add(dataPath, jdSongPackList.songpackdata[0].songPackCodeName);
             }
+            else if (StateDataController.songPackCodeNameToAssetBundle[jdSongPackList.songpackdata[0].songPackCodeName] != bundle)
+            {
+                bundle.Unload(false);
+            }
 
             AddSongPackToList();
         }
