@@ -118,6 +118,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSongListAskedForOfflineAnswersWithItsError()
+        {
+            Start("GameMenu");
+            string answer = null;
+            SongDataManager.instance.GetAllSongsAsync(songs => answer = "songs", error => answer = error);
+            Run("wait 2");
+            Assert.Equal("Songs not available", answer);
+        }
+
+        [Fact]
         public void ASongTheServerLacksIsRefusedBeforeTheDownload()
         {
             Server();

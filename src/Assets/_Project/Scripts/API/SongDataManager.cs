@@ -83,13 +83,15 @@ public class SongDataManager : MonoBehaviour
         return new List<PackApiEntry>(_packs);
     }
 
-    public IEnumerator WaitForSongsCoroutine(System.Action<List<SongApiEntry>> onReady)
+    public IEnumerator WaitForSongsCoroutine(System.Action<List<SongApiEntry>> onReady, System.Action<string> onError = null)
     {
         while (!_songsReady && !_songsFailed)
             yield return null;
 
         if (_songsReady)
             onReady?.Invoke(new List<SongApiEntry>(_songs));
+        else
+            onError?.Invoke("Songs not available");
     }
 
     public IEnumerator GetPacksCoroutine(System.Action<List<PackApiEntry>> onSuccess, System.Action<string> onError)
@@ -114,7 +116,7 @@ public class SongDataManager : MonoBehaviour
                 onSuccess?.Invoke(songs);
             else
                 onError?.Invoke("Songs not available");
-        }));
+        }, onError));
     }
 
     /// <summary>
