@@ -74,6 +74,38 @@ namespace Tests
             Assert.NotEqual(Code + "_background", background.sprite?.name);
         }
 
+        [Fact]
+        public void TheCarouselsCoverCardAndCoverShowAZipSongsImages()
+        {
+            Start("GameMenu");
+            DataPersistanceManager.instance.NewGame();
+            InstallZip(new Dictionary<string, byte[]>
+            {
+                [Code + "_cover.png"] = SongFiles.Png(8, 8),
+                [Code + "_cover_blur.png"] = SongFiles.Png(8, 8),
+            });
+            StateDataController.songs[Code] = new Song { name = "Zip song" };
+            var card = Hidden<SongCardInfo>();
+            SceneBuilder.Set(card, "difficultyBar", new[] { new GameObject(), new GameObject(), new GameObject(), new GameObject() });
+            var cover = Hidden<CoverInfoSetter>();
+
+            card.SetCoverData(Code);
+            cover.SetCoverImage(Code);
+
+            Assert.Equal(Code + "_cover_blur", ((Image)SceneBuilder.Get(card, "imageBackground")).sprite.name);
+            Assert.Equal(Code + "_cover", ((Image)SceneBuilder.Get(cover, "coverImage")).sprite.name);
+        }
+
+        /// <summary>A component on an inactive object, its references filled, as a prefab not yet shown.</summary>
+        static T Hidden<T>() where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            SceneBuilder.Fill(component, 0);
+            return component;
+        }
+
         [Theory]
         [InlineData("01:02.500", 62.5f)]
         [InlineData("7.25", 7.25f)]

@@ -54,7 +54,7 @@ public class CoverInfoSetter : MonoBehaviour
         
         if(StateDataController.songCodeNameToAssetBundle.ContainsKey(songName)){
             if(StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out var bundle)){
-            var selectedCover  = bundle.LoadAsset<Sprite>(songName+resourceTypeName);
+            var selectedCover  = bundle != null ? bundle.LoadAsset<Sprite>(songName+resourceTypeName) : StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songName], songName+resourceTypeName);
             if(selectedCover != null){
                 coverImage.sprite=selectedCover;
             

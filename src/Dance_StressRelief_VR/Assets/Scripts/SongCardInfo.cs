@@ -103,7 +103,7 @@ public class SongCardInfo : MonoBehaviour
         {
             if(StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out AssetBundle bundle))
             {
-                var imageResource = bundle.LoadAsset<Sprite>(songName+ resource);
+                var imageResource = bundle != null ? bundle.LoadAsset<Sprite>(songName+ resource) : StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songName], songName + resource);
 
                 sprite = imageResource != null ? imageResource : Resources.Load<Sprite>("Maps/default/default"+ resource);
             }
