@@ -60,7 +60,7 @@ public class CoverInfoSetter : MonoBehaviour
             
              return;
             }
-           
+            coverImage.sprite = Resources.Load<Sprite>("Maps/default/default_cover");
             }
        
         }else{
