@@ -82,6 +82,16 @@ namespace Tests
             DataPersistanceManager.instance.ChangeSelectedProfileId("profile1");
         }
 
+        /// <summary>A component on an inactive object, its references filled, as a prefab not yet shown.</summary>
+        protected static T Hidden<T>() where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            SceneBuilder.Fill(component, 0);
+            return component;
+        }
+
         protected string Run(string commands)
         {
             var output = new StringWriter();

@@ -96,16 +96,6 @@ namespace Tests
             Assert.Equal(Code + "_cover", ((Image)SceneBuilder.Get(cover, "coverImage")).sprite.name);
         }
 
-        /// <summary>A component on an inactive object, its references filled, as a prefab not yet shown.</summary>
-        static T Hidden<T>() where T : MonoBehaviour
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            SceneBuilder.Fill(component, 0);
-            return component;
-        }
-
         [Theory]
         [InlineData("01:02.500", 62.5f)]
         [InlineData("7.25", 7.25f)]

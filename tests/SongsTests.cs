@@ -238,6 +238,47 @@ namespace Tests
             Assert.Equal(new[] { "alpha" }, DataPersistanceManager.instance.GetCurrentGameData().favoriteSongs);
         }
 
+        /// <summary>The older carousel browse screen (SongListController) with its big covers, holding these installed songs.</summary>
+        SongListController Carousel(params string[] codes)
+        {
+            Start("GameMenu");
+            var list = Hidden<SongListController>();
+            foreach (var field in new[] { "infoSong", "bigCoverObject" })
+            {
+                var big = ((GameObject)SceneBuilder.Get(list, field)).AddComponent<BigCoverController>();
+                SceneBuilder.Fill(big, 0);
+                foreach (var card in new[] { "bigCoverInfo", "smallCoverInfo" })
+                    SceneBuilder.Fill(((GameObject)SceneBuilder.Get(big, card)).AddComponent<SongCardInfo>(), 0);
+            }
+            foreach (var code in codes)
+            {
+                var cover = SceneBuilder.Add<CoverInfoSetter>("Cover", ((GameObject)SceneBuilder.Get(list, "songsHolder")).transform);
+                SceneBuilder.Fill(cover, 0);
+                cover.SetCodeNameSong(code);
+            }
+            list.gameObject.SetActive(true);
+            return list;
+        }
+
+        [Fact]
+        public void TheCarouselSelectsItsOnlySong()
+        {
+            var list = Carousel("alpha");
+            var cover = Object.FindObjectOfType<CoverInfoSetter>();
+            Assert.True((bool)SceneBuilder.Get((ButtonCover)SceneBuilder.Get(cover, "buttonCover"), "selected"));
+            Assert.Equal("alpha", list.GetOnScreenSongCodeName());
+        }
+
+        [Fact]
+        public void TheCarouselWithoutSongsSwitchesToTheCatalogViewAndBack()
+        {
+            var list = Carousel();
+            list.ChangeToCatalogView();
+            Assert.True(((GameObject)SceneBuilder.Get(list, "backgroundCatalog")).activeSelf);
+            list.ChangeToCatalogView();
+            Assert.True(((GameObject)SceneBuilder.Get(list, "backgroundNormal")).activeSelf);
+        }
+
         [Fact]
         public void AFavouriteIsSavedAndSurvivesARestart()
         {

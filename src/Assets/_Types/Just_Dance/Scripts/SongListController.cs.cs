@@ -249,11 +249,12 @@ public class SongListController : MonoBehaviour, IDataPersistance{
 
     void UpdatePositions(){
         if (!verticalView){
+            int selected = Mathf.Min(1, songsHolder.transform.childCount - 1);
             for (int i = 0; i < songsHolder.transform.childCount; i++){
                 var currentElement = songsHolder.transform.GetChild(i);
-                if (i == 0){ //inicio
+                if (i < selected){ //inicio
                     currentElement.DOMove(new Vector2(songsHolder.transform.position.x + coversizeX / 2, songsHolder.transform.position.y), 0.4f);
-                }else if(i == 1){ //seleccionado
+                }else if(i == selected){ //seleccionado
                     currentElement.gameObject.GetComponent<RectTransform>().DOSizeDelta(new Vector2(selectedCoversizeX, selectedCoversizeX / 1.7777f), 0.4f);
                     currentElement.DOMove(new Vector2(songsHolder.transform.position.x + coversizeX + selectedCoversizeX / 2 + coversGap, songsHolder.transform.position.y), 0.4f);
                     currentElement.gameObject.GetComponent<CoverInfoSetter>().ShowPlayButton();
@@ -264,8 +265,8 @@ public class SongListController : MonoBehaviour, IDataPersistance{
                 currentElement.gameObject.GetComponent<RectTransform>().DOSizeDelta(new Vector2(coversizeX, coversizeX / 1.7777f), 0.4f);
                 currentElement.gameObject.GetComponent<CoverInfoSetter>().HidePlayButton();
             }
-            squareOnScreenName = songsHolder.transform.GetChild(1).GetComponent<CoverInfoSetter>().GetSongName();
-            squareOnScreen = songsHolder.transform.GetChild(1).GetComponent<CoverInfoSetter>().GetCoverId();
+            squareOnScreenName = songsHolder.transform.GetChild(selected).GetComponent<CoverInfoSetter>().GetSongName();
+            squareOnScreen = songsHolder.transform.GetChild(selected).GetComponent<CoverInfoSetter>().GetCoverId();
 			infoSong.GetComponent<BigCoverController>().FadeOutCover();
         }
 
@@ -491,7 +492,7 @@ public class SongListController : MonoBehaviour, IDataPersistance{
         }
         backgroundCatalog.SetActive(true);
         backgroundNormal.SetActive(false);
-        SelectSong(0);
+        if (existsSongs) SelectSong(0);
     }
 
     public void ChangeToHorizontalView() {
@@ -502,7 +503,7 @@ public class SongListController : MonoBehaviour, IDataPersistance{
         }
         backgroundNormal.SetActive(true);
         backgroundCatalog.SetActive(false);
-        UpdatePositions();
+        if (existsSongs) UpdatePositions();
     }
 
     [System.Serializable]
