@@ -280,6 +280,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCatalogsBigCoverShowsOnlyTheRankOfTheSongItShows()
+        {
+            Start("GameMenu");
+            DataPersistanceManager.instance.NewGame();
+            var stars = DataPersistanceManager.instance.GetCurrentGameData().justdance_songStars;
+            stars["alpha"] = 8;
+            stars["beta"] = 6;
+            var cover = Hidden<BigCoverCatalogController>();
+
+            cover.SetStars("alpha");
+            cover.SetStars("beta");
+
+            Assert.True(((GameObject)SceneBuilder.Get(cover, "labelSuperstar")).activeSelf);
+            Assert.False(((GameObject)SceneBuilder.Get(cover, "labelUltrastar")).activeSelf);
+        }
+
+        [Fact]
         public void AFavouriteIsSavedAndSurvivesARestart()
         {
             InstallSongs();

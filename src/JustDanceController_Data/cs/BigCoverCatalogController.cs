@@ -273,17 +273,23 @@ public class BigCoverCatalogController : MonoBehaviour
 			{
 				if (this.stars == 8)
 				{
+					this.labelSuperstar.SetActive(false);
+					this.labelMegastar.SetActive(false);
 					this.labelUltrastar.SetActive(true);
 				}
 			}
 			else
 			{
+				this.labelSuperstar.SetActive(false);
 				this.labelMegastar.SetActive(true);
+				this.labelUltrastar.SetActive(false);
 			}
 		}
 		else
 		{
 			this.labelSuperstar.SetActive(true);
+			this.labelMegastar.SetActive(false);
+			this.labelUltrastar.SetActive(false);
 		}
 		Sprite sprite = Resources.Load<Sprite>("Sprites/HUD/ui/stars/stars_0" + this.stars.ToString());
 		if (sprite != null)

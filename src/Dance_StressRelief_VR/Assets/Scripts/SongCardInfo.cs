@@ -124,11 +124,17 @@ public class SongCardInfo : MonoBehaviour
             {
                 case 6:
                     labelSuperstar.SetActive(true);
+                    labelMegastar.SetActive(false);
+                    labelUltrastar.SetActive(false);
                     break;
                 case 7:
+                    labelSuperstar.SetActive(false);
                     labelMegastar.SetActive(true);
+                    labelUltrastar.SetActive(false);
                     break;
                 case 8:
+                    labelSuperstar.SetActive(false);
+                    labelMegastar.SetActive(false);
                     labelUltrastar.SetActive(true);
                     break;
                 default:
