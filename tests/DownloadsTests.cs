@@ -97,6 +97,17 @@ namespace Tests
             Assert.Empty(UnityEngine.EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void ASongWithoutAMusicPreviewOnTheServerLeavesTheMenuMusicPlaying()
+        {
+            Server();
+            Menu("download");
+            var store = Object.FindObjectOfType<MenuSongDownloaderController>();
+            ClickTile("beta");
+            Assert.True(((AudioSource)SceneBuilder.Get(store, "musicMenu")).isPlaying);
+            Assert.False(((AudioSource)SceneBuilder.Get(store, "musicPreview")).isPlaying);
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("vip")]

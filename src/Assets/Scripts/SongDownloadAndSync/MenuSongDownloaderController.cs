@@ -318,7 +318,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 		request.SetRequestHeader("AUTHORIZATION", auth);
 		yield return request.SendWebRequest();
 
-		if (request.result == UnityWebRequest.Result.ConnectionError)
+		if (request.result != UnityWebRequest.Result.Success)
 		{
 			Debug.Log(request.error);
 		}
