@@ -179,6 +179,8 @@ public class MenuSongDownloaderController : MonoBehaviour
 		MenuEvents.current.onPlayPreviewDownload -= PlayMusicPreview;
 		MenuEvents.current.onSetInfoPreviewDownload -= SetInfoPreview;
 
+		MenuEvents.current.onSidebarButtonClick -= StopPreview;
+
 		MenuEvents.current.OnDirectDownload -= Download;
 	}
 
