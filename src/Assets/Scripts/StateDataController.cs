@@ -105,7 +105,8 @@ public static class StateDataController
     private static readonly string[] audioExtensions = { ".ogg", ".mp3", ".wav" };
     private static readonly string[] videoExtensions = { ".mp4", ".webm", ".mov" };
 
-    public static string CacheFolder => Path.Combine(Application.persistentDataPath, "Cache");
+    // Read once here: the zip extraction runs on the thread pool, where Unity refuses persistentDataPath.
+    public static string CacheFolder = Path.Combine(Application.persistentDataPath, "Cache");
 
     public static bool CheckForVipStatus()
     {
