@@ -189,7 +189,8 @@ public static class StateDataController
         ZipArchiveEntry entry = FindEntry(zip, assetName, imageExtensions);
         if (entry == null) return null;
         using MemoryStream data = new MemoryStream();
-        entry.Open().CopyTo(data);
+        using Stream entryStream = entry.Open();
+        entryStream.CopyTo(data);
         Texture2D texture = new Texture2D(2, 2);
         if (!texture.LoadImage(data.ToArray())) return null;
         Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
