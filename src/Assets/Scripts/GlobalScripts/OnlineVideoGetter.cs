@@ -9,11 +9,13 @@ public class OnlineVideoGetter : MonoBehaviour
 
     [SerializeField] VideoPlayer player;
 
+    AssetBundle bundle;
+
    void Start()
     {
         string mapBundlePath = Path.Combine(Application.streamingAssetsPath, bundleNam);
 
-        AssetBundle bundle = AssetBundle.LoadFromFile(mapBundlePath);
+        bundle = AssetBundle.LoadFromFile(mapBundlePath);
 
         if (bundle == null)
         {
@@ -23,7 +25,12 @@ public class OnlineVideoGetter : MonoBehaviour
 
         VideoClip asset = bundle.LoadAsset<VideoClip>(assetName);
         player.clip = asset;
+    }
 
-        bundle.Unload(unloadAllLoadedObjects: false);
+    // The clip streams from the bundle while it plays, so the bundle stays open until this player goes.
+    void OnDestroy()
+    {
+        if (bundle != null)
+            bundle.Unload(unloadAllLoadedObjects: false);
     }
 }
