@@ -286,7 +286,7 @@ namespace Host
 
             void OnDisable() => LeanLocalization.OnLocalizationChanged -= Refresh;
 
-            void Refresh() => GetComponent<TMP_Text>().text = LeanLocalization.GetTranslationText(translation);
+            void Refresh() => GetComponent<TMP_Text>().text = LeanLocalization.GetTranslationText(translation, translation);
         }
     }
 }
