@@ -117,10 +117,10 @@ public class BigCoverController : MonoBehaviour
 		if (isVertical)
 		{
 			this.smallCoverInfo.transform.DOMove(this.originalPosSmallCover, 0.4f, false).SetEase(Ease.InOutSine);
-			this.bigCoverInfo.transform.DOLocalMoveY(this.bigCoverInfo.transform.position.y - this.bigCoverInfo.GetComponent<RectTransform>().sizeDelta.y, 0.4f, false).SetEase(Ease.InOutSine);
+			this.bigCoverInfo.transform.DOLocalMoveY(this.bigCoverInfo.transform.localPosition.y - this.bigCoverInfo.GetComponent<RectTransform>().sizeDelta.y, 0.4f, false).SetEase(Ease.InOutSine);
 			return;
 		}
-		this.smallCoverInfo.transform.DOLocalMoveX(this.smallCoverInfo.transform.position.x - this.smallCoverInfo.GetComponent<RectTransform>().sizeDelta.x, 0.4f, false).SetEase(Ease.InOutSine);
+		this.smallCoverInfo.transform.DOLocalMoveX(this.smallCoverInfo.transform.localPosition.x - this.smallCoverInfo.GetComponent<RectTransform>().sizeDelta.x, 0.4f, false).SetEase(Ease.InOutSine);
 		this.bigCoverInfo.transform.DOMove(this.originalPosBigCover, 0.4f, false).SetEase(Ease.InOutSine);
 	}
 
