@@ -363,10 +363,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         }
 
         videoPreviewSource.Prepare();
-        videoPreviewSource.prepareCompleted += (VideoPlayer) =>
-        {
-            TryPlayPreview(videoPreviewSource);
-        };
+        videoPreviewSource.prepareCompleted += TryPlayPreview;
         if (!hasVideoPreview)
         {
             TryPlayPreview(videoPreviewSource);
