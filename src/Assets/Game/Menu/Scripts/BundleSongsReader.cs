@@ -276,7 +276,7 @@ public class BundleSongsReader : MonoBehaviour
                 catch
                 {
                     Debug.Log("Songdata JSON is not correct");
-                    return;
+                    throw;
                 }
             }
 
@@ -339,7 +339,7 @@ public class BundleSongsReader : MonoBehaviour
                                 catch
                                 {
                                     Debug.Log("Songdata JSON is not correct");
-                                    return;
+                                    throw;
                                 }
                             }
                             
