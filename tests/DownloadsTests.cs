@@ -97,6 +97,17 @@ namespace Tests
             Assert.Empty(UnityEngine.EngineLoop.Exceptions);
         }
 
+        [Fact]
+        public void ASongWithoutAMusicPreviewOnTheServerLeavesTheMenuMusicPlaying()
+        {
+            Server();
+            Menu("download");
+            var store = Object.FindObjectOfType<MenuSongDownloaderController>();
+            ClickTile("beta");
+            Assert.True(((AudioSource)SceneBuilder.Get(store, "musicMenu")).isPlaying);
+            Assert.False(((AudioSource)SceneBuilder.Get(store, "musicPreview")).isPlaying);
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("vip")]
@@ -115,6 +126,16 @@ namespace Tests
 
             Assert.Equal(role == null ? 2 : 0, screen.Split('\n').Count(l => l.Contains("This song is exclusive for VIP members")));
             Assert.Equal(role != null, File.Exists(Path.Combine(SongsFolder, "beta.bundle")));
+        }
+
+        [Fact]
+        public void TheSongListAskedForOfflineAnswersWithItsError()
+        {
+            Start("GameMenu");
+            string answer = null;
+            SongDataManager.instance.GetAllSongsAsync(songs => answer = "songs", error => answer = error);
+            Run("wait 2");
+            Assert.Equal("Songs not available", answer);
         }
 
         [Fact]
@@ -237,6 +258,21 @@ namespace Tests
             Assert.DoesNotContain("SongPackPopup/Songs/SongTile", empty);
             Assert.DoesNotContain("ButtonNext", empty);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnInstalledPackStaysListedWhenTheDataIsReloadedTwiceInARow()
+        {
+            string packs = Path.Combine(DataPath, "JDEXE Files", "SongPacks");
+            File.Move(SongFiles.Zip(packs, "mine", new Dictionary<string, byte[]>
+            {
+                ["songpackdata.json"] = SongFiles.Text("{\"songpackdata\":[{\"songPackCodeName\":\"mine\",\"songPackName\":\"My Pack\",\"songCodes\":[]}]}"),
+            }, ""), Path.Combine(packs, "mine.songpack"));
+            Bundle(SongsFolder, "alpha");
+            Menu("song-packs");
+
+            string screen = Run("click ButtonReloadData\nclick ButtonReloadData\nwait 2\nscreen");
+            Assert.Contains("InstalledPacks/SongPackTile(Clone)  [button]", screen);
         }
 
         [Fact]

@@ -105,7 +105,8 @@ public static class StateDataController
     private static readonly string[] audioExtensions = { ".ogg", ".mp3", ".wav" };
     private static readonly string[] videoExtensions = { ".mp4", ".webm", ".mov" };
 
-    public static string CacheFolder => Path.Combine(Application.persistentDataPath, "Cache");
+    // Read once here: the zip extraction runs on the thread pool, where Unity refuses persistentDataPath.
+    public static string CacheFolder = Path.Combine(Application.persistentDataPath, "Cache");
 
     public static bool CheckForVipStatus()
     {
@@ -188,7 +189,8 @@ public static class StateDataController
         ZipArchiveEntry entry = FindEntry(zip, assetName, imageExtensions);
         if (entry == null) return null;
         using MemoryStream data = new MemoryStream();
-        entry.Open().CopyTo(data);
+        using Stream entryStream = entry.Open();
+        entryStream.CopyTo(data);
         Texture2D texture = new Texture2D(2, 2);
         if (!texture.LoadImage(data.ToArray())) return null;
         Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));

@@ -179,6 +179,8 @@ public class MenuSongDownloaderController : MonoBehaviour
 		MenuEvents.current.onPlayPreviewDownload -= PlayMusicPreview;
 		MenuEvents.current.onSetInfoPreviewDownload -= SetInfoPreview;
 
+		MenuEvents.current.onSidebarButtonClick -= StopPreview;
+
 		MenuEvents.current.OnDirectDownload -= Download;
 	}
 
@@ -318,7 +320,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 		request.SetRequestHeader("AUTHORIZATION", auth);
 		yield return request.SendWebRequest();
 
-		if (request.result == UnityWebRequest.Result.ConnectionError)
+		if (request.result != UnityWebRequest.Result.Success)
 		{
 			Debug.Log(request.error);
 		}

@@ -103,7 +103,7 @@ public class SongCardInfo : MonoBehaviour
         {
             if(StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out AssetBundle bundle))
             {
-                var imageResource = bundle.LoadAsset<Sprite>(songName+ resource);
+                var imageResource = bundle != null ? bundle.LoadAsset<Sprite>(songName+ resource) : StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songName], songName + resource);
 
                 sprite = imageResource != null ? imageResource : Resources.Load<Sprite>("Maps/default/default"+ resource);
             }
@@ -124,11 +124,17 @@ public class SongCardInfo : MonoBehaviour
             {
                 case 6:
                     labelSuperstar.SetActive(true);
+                    labelMegastar.SetActive(false);
+                    labelUltrastar.SetActive(false);
                     break;
                 case 7:
+                    labelSuperstar.SetActive(false);
                     labelMegastar.SetActive(true);
+                    labelUltrastar.SetActive(false);
                     break;
                 case 8:
+                    labelSuperstar.SetActive(false);
+                    labelMegastar.SetActive(false);
                     labelUltrastar.SetActive(true);
                     break;
                 default:
