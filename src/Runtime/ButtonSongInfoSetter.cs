@@ -252,7 +252,7 @@ public class ButtonSongInfoSetter : MonoBehaviour
         {
             try
             {
-                SetCoverImageWeb();
+                await SetCoverImageWeb();
             }
             catch { 
                 Debug.Log("Image Cover Not Found");
@@ -261,7 +261,7 @@ public class ButtonSongInfoSetter : MonoBehaviour
         }
     }
 
-    public async void SetCoverImageWeb()
+    public async UniTask SetCoverImageWeb()
     {
         Sprite coverSprite = await GameUtilities.GetRemoteSprite(GameUtilities.GetSongUrlFile(songCodeName) + "_cover.jpg");
         if (coverSprite != null)

@@ -139,8 +139,8 @@ public class MenuHome : MonoBehaviour
         {
             EnableSections(false);
             menuTabs.SelectButton(5);
+            loadingAnimation.SetActive(false);
         }
-        loadingAnimation.SetActive(false);
         GetLocalSongs();
     }
 
@@ -330,7 +330,8 @@ public class MenuHome : MonoBehaviour
             ProcessData("top-songs");
             ProcessData("recommended-songs");
             ProcessData("legacy-songs");
-        }));
+            loadingAnimation.SetActive(false);
+        }, error => loadingAnimation.SetActive(false)));
     }
 
     private async void ProcessData(string section)

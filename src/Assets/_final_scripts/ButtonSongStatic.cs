@@ -93,7 +93,7 @@ public class ButtonSongStatic : MonoBehaviour
         {
             try
             {
-                SetCoverImageWeb();
+                await SetCoverImageWeb();
             }
             catch
             {
@@ -119,7 +119,7 @@ public class ButtonSongStatic : MonoBehaviour
         }
     }
 
-    public async void SetCoverImageWeb()
+    public async UniTask SetCoverImageWeb()
     {
         Sprite sprite = await GameUtilities.GetRemoteSprite(GameUtilities.GetSongUrlFile(songCodeName) + "_cover.jpg");
         if (sprite != null)

@@ -198,6 +198,7 @@ public class MenuUserWelcome : MonoBehaviour
         // Cleanup
         RenderTexture.active = null;
         renderTexture.Release();
+        Destroy(renderTexture);
 
         return resizedTexture;
     }
@@ -222,8 +223,11 @@ public class MenuUserWelcome : MonoBehaviour
             ShowErrorWindow("The image could not be read. \n Supported formats: .png and .jpg");
             yield break;
         }
+        var originalTexture = loadedTexture;
         loadedTexture = ResizeTexture(loadedTexture, 256, 256);
+        Destroy(originalTexture);
         var resizedTextureCopy = GetTextureCopy(loadedTexture);
+        Destroy(loadedTexture);
 
         switch (imageType)
         {
@@ -234,6 +238,7 @@ public class MenuUserWelcome : MonoBehaviour
                 bytes = resizedTextureCopy.EncodeToJPG();
                 break;
         }
+        Destroy(resizedTextureCopy);
 
         var extension = imageType.ToString().ToLower();
         form.AddBinaryData("image", bytes, DBManager.username + "." + extension, "image/" + extension);
@@ -266,6 +271,8 @@ public class MenuUserWelcome : MonoBehaviour
             dialogUpload.CloseWindow();
             ShowErrorWindow("Error uploading image: " + uwr.error);
         }
+        uwr.Dispose();
+        uwr = null;
     }
 
     private void ShowErrorWindow(string text)

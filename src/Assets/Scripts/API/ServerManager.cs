@@ -315,6 +315,13 @@ public class ServerManager : MonoBehaviour
 
                 if(clientIDtoPlayer.ContainsKey((int)e.Client.ID))
                 {
+                    string oldId = clientIDtoPlayer[(int)e.Client.ID].userId;
+                    if (oldId != null && oldId != userLogin.userId && playerIdToClient.TryGetValue(oldId, out IClient oldClient) && oldClient == e.Client)
+                    {
+                        playerIdToClient.Remove(oldId);
+                        StateDataController.activePlayers.Remove(oldId);
+                        GlobalCallbacks.Callback_OnLogout.Invoke(new MultiplayerGameModels.UserLogout { id = oldId });
+                    }
                     clientIDtoPlayer[(int)e.Client.ID].userId = userLogin.userId;
                 }
                 

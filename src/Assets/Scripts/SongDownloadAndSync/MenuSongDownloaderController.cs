@@ -315,7 +315,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 		string auth = GlobalFunctions.authenticate();
 
-		var request = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.OGGVORBIS);
+		using var request = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.OGGVORBIS);
 
 		request.SetRequestHeader("AUTHORIZATION", auth);
 		yield return request.SendWebRequest();
@@ -332,7 +332,6 @@ public class MenuSongDownloaderController : MonoBehaviour
 
 			PlayMusic();
 		}
-		request.Dispose();
 	}
 	private void GetSonglistData()
 	{

@@ -573,6 +573,7 @@ public class EditDanceCardController : MonoBehaviour, IDataPersistance
                             this.cardReference = card;
                             cardCreated = true;
                             DataPersistanceManager.instance.SaveGame();
+                            PlayerPrefs.SetString("lastMenuSong", musicSelected);
                 
                             isCardSaved = true;
                             break;
@@ -596,6 +597,7 @@ public class EditDanceCardController : MonoBehaviour, IDataPersistance
                             
                             DataPersistanceManager.instance.NewGame();
                             DataPersistanceManager.instance.SaveGame();
+                            PlayerPrefs.SetString("lastMenuSong", musicSelected);
                 
                             if (isFirstProfile)
                             {

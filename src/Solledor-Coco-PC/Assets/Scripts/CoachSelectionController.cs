@@ -451,7 +451,6 @@ public class CoachSelectionController : MonoBehaviour
         else
         {
             Debug.Log("Video is already prepared");
-            OnVideoPrepared();
         }
 
         AudioClip myClip = await StateDataController.FindSongAudioFile(selectedSongCodeName, $"{selectedSongCodeName}", "_music");

@@ -211,7 +211,8 @@ public class SongDataManager : MonoBehaviour
                 yield break;
             }
 
-            SongsListResponse response = JsonUtility.FromJson<SongsListResponse>(req.downloadHandler.text);
+            SongsListResponse response = null;
+            try { response = JsonUtility.FromJson<SongsListResponse>(req.downloadHandler.text); } catch (ArgumentException) { }
             if (response == null || !response.success)
             {
                 Debug.LogWarning($"[SongDataManager] FetchSongs error: {response?.message ?? "null response"}");
@@ -241,7 +242,8 @@ public class SongDataManager : MonoBehaviour
                 yield break;
             }
 
-            PacksListResponse response = JsonUtility.FromJson<PacksListResponse>(req.downloadHandler.text);
+            PacksListResponse response = null;
+            try { response = JsonUtility.FromJson<PacksListResponse>(req.downloadHandler.text); } catch (ArgumentException) { }
             if (response == null || !response.success)
             {
                 Debug.LogWarning($"[SongDataManager] FetchPacks error: {response?.message ?? "null response"}");

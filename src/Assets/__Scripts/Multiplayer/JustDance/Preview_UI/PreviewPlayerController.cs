@@ -267,10 +267,12 @@ public class PreviewPlayerController : MonoBehaviour, IPointerEnterHandler, IPoi
     private IEnumerator LoadAudioWithCallback()
     {
         // Cargar el audio de manera asíncrona
+        if (musicPreviewSource.clip == null) yield break;
         musicPreviewSource.clip.LoadAudioData();
         // Esperar hasta que el audio esté completamente cargado
         while (musicPreviewSource.clip.loadState != AudioDataLoadState.Loaded)
         {
+            if (musicPreviewSource.clip.loadState == AudioDataLoadState.Failed) yield break;
             yield return null;
         }
         audioPrepared = true;

@@ -259,9 +259,15 @@ public class ImportFilesMenu : MonoBehaviour
                 Texture2D originalTexture = DownloadHandlerTexture.GetContent(www);
                 Texture2D resizedTexture = ResizeTexture(originalTexture, newWidth, newHeight);
 
-                SaveTextureToFile(resizedTexture, System.IO.Path.Combine(outputPath, StateDataController.jdMakerSongCodename + fileName + fileFormat), fileFormat);
-                Destroy(originalTexture);
-                Destroy(resizedTexture);
+                try
+                {
+                    SaveTextureToFile(resizedTexture, System.IO.Path.Combine(outputPath, StateDataController.jdMakerSongCodename + fileName + fileFormat), fileFormat);
+                }
+                finally
+                {
+                    Destroy(originalTexture);
+                    Destroy(resizedTexture);
+                }
 
                 string message2 = "The image was imported and successfully formatted!";
                 PopupsHandler.current.ShowInfoWindow(message2, null, CloseWindow);

@@ -130,13 +130,19 @@ public class MenuUserRegister : MonoBehaviour
     private System.Collections.IEnumerator SignInCoroutine(string username, string password)
     {
         JDAuthManager.ChallengeResponse challenge = null;
+        bool signedIn = false;
         yield return StartCoroutine(JDAuthManager.GetChallengeCoroutine(cr => challenge = cr, err => { }));
         if (challenge != null)
         {
             int secret = JDAuthManager.ComputeSecret(JDAuthManager.EvaluateEquation(challenge.equation));
             yield return StartCoroutine(JDAuthManager.LoginCoroutine(username, password, challenge.challenge_id, secret,
-                lr => JDAuthManager.SaveTokens(lr.session_token, lr.refresh_token, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + lr.expires_in),
+                lr => { JDAuthManager.SaveTokens(lr.session_token, lr.refresh_token, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + lr.expires_in); signedIn = true; },
                 err => { }));
+        }
+        if (!signedIn)
+        {
+            textError.text = "Login failed. Please try again.";
+            yield break;
         }
         OnRegistration(username);
     }

@@ -12,11 +12,12 @@ public class ResizeHandle : MonoBehaviour, IDragHandler
         if (targetWindow == null) return;
 
         Vector2 newSize = targetWindow.sizeDelta;
-        newSize.x += eventData.delta.x;
-        newSize.y -= eventData.delta.y;
+        float scale = targetWindow.GetComponentInParent<Canvas>().scaleFactor;
+        newSize.x += eventData.delta.x / scale;
+        newSize.y -= eventData.delta.y / scale;
 
-        newSize.x = Mathf.Clamp(newSize.x, minSize.x, maxSize.x);
-        newSize.y = Mathf.Clamp(newSize.y, minSize.y, maxSize.y);
+        newSize.x = Mathf.Clamp(newSize.x, minSize.x, maxSize.x / scale);
+        newSize.y = Mathf.Clamp(newSize.y, minSize.y, maxSize.y / scale);
 
         targetWindow.sizeDelta = newSize;
     }
