@@ -426,11 +426,11 @@ public class MenuMashupCreator : MonoBehaviour
 
         if (currentMovement == 0) // If it's the first move in the sequence
         {
-            currentMovementTime = songOffset;
+            currentMovementTime = songOffset - currentTime;
         }
         else
         {
-            currentMovementTime = timePerMove;
+            currentMovementTime = songOffset + currentMovement * timePerMove - currentTime;
         }
 
     // Store the initial position & width
