@@ -6,20 +6,20 @@ public static class SaveDataJSON
 {
     public static bool SavePlayerData()
     {
-        string text = Application.persistentDataPath + SaveDataJSON.directory;
-        if (!Directory.Exists(text))
+        string folder = Application.persistentDataPath + SaveDataJSON.directory;
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
-        string text2 = JsonUtility.ToJson(new PlayerData(), true);
+        string json = JsonUtility.ToJson(new PlayerData(), true);
         if (SaveDataJSON.encryptData)
         {
-            text2 = SaveDataJSON.EncryptDecrypt(text2);
-            File.WriteAllText(text + SaveDataJSON.fileName, text2);
+            json = SaveDataJSON.EncryptDecrypt(json);
+            File.WriteAllText(folder + SaveDataJSON.fileName, json);
         }
         else
         {
-            File.WriteAllText(text + SaveDataJSON.fileName, text2);
+            File.WriteAllText(folder + SaveDataJSON.fileName, json);
         }
         Debug.Log("Saving Data");
         return true;
@@ -27,16 +27,16 @@ public static class SaveDataJSON
 
     public static PlayerData LoadPlayerData()
     {
-        string text = Application.persistentDataPath + SaveDataJSON.directory + SaveDataJSON.fileName;
+        string path = Application.persistentDataPath + SaveDataJSON.directory + SaveDataJSON.fileName;
         PlayerData playerData = new PlayerData();
-        if (File.Exists(text))
+        if (File.Exists(path))
         {
-            string text2 = File.ReadAllText(text);
+            string json = File.ReadAllText(path);
             if (SaveDataJSON.encryptData)
             {
-                text2 = SaveDataJSON.EncryptDecrypt(text2);
+                json = SaveDataJSON.EncryptDecrypt(json);
             }
-            playerData = JsonUtility.FromJson<PlayerData>(text2);
+            playerData = JsonUtility.FromJson<PlayerData>(json);
         }
         else
         {
@@ -47,21 +47,21 @@ public static class SaveDataJSON
 
     public static void DeleteSaveData()
     {
-        string text = Application.persistentDataPath + SaveDataJSON.directory + SaveDataJSON.fileName;
-        if (File.Exists(text))
+        string path = Application.persistentDataPath + SaveDataJSON.directory + SaveDataJSON.fileName;
+        if (File.Exists(path))
         {
-            File.Delete(text);
+            File.Delete(path);
         }
     }
 
     private static string EncryptDecrypt(string data)
     {
-        string text = "";
+        string result = "";
         for (int i = 0; i < data.Length; i++)
         {
-            text += Convert.ToChar((int)data[i] ^ (int)SaveDataJSON.keyWord[i % SaveDataJSON.keyWord.Length]).ToString();
+            result += Convert.ToChar((int)data[i] ^ (int)SaveDataJSON.keyWord[i % SaveDataJSON.keyWord.Length]).ToString();
         }
-        return text;
+        return result;
     }
 
     private static string directory = "/SaveData/";
