@@ -59,7 +59,7 @@ public static class SaveDataJSON
         string result = "";
         for (int i = 0; i < data.Length; i++)
         {
-            result += Convert.ToChar((int)data[i] ^ (int)SaveDataJSON.keyWord[i % SaveDataJSON.keyWord.Length]).ToString();
+            result += Convert.ToChar(data[i] ^ SaveDataJSON.keyWord[i % SaveDataJSON.keyWord.Length]).ToString();
         }
         return result;
     }
