@@ -89,8 +89,7 @@ public class UserDataHandler : MonoBehaviour
     private void ShowVipMessage(string type)
     {
         string text = "";
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.dialogWindowsVip, this.fullscreenPopupsPanel);
-        DialogWindowComponent dialog = gameObject.GetComponent<DialogWindowComponent>();
+        DialogWindowComponent dialog = UnityEngine.Object.Instantiate<GameObject>(this.dialogWindowsVip, this.fullscreenPopupsPanel).GetComponent<DialogWindowComponent>();
         switch (type)
         {
             case "song":
