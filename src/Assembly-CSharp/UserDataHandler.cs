@@ -88,42 +88,42 @@ public class UserDataHandler : MonoBehaviour
 
     private void ShowVipMessage(string type)
     {
-        string text = "";
+        string message = "";
         DialogWindowComponent dialog = UnityEngine.Object.Instantiate<GameObject>(this.dialogWindowsVip, this.fullscreenPopupsPanel).GetComponent<DialogWindowComponent>();
         switch (type)
         {
             case "song":
                 if (DBManager.LoggedIn)
                 {
-                    text = "This song is exclusive for VIP members of JDEXE, support the project to get VIP.";
+                    message = "This song is exclusive for VIP members of JDEXE, support the project to get VIP.";
                 }
                 else
                 {
-                    text = "This song is exclusive for VIP members of JDEXE, please login on a VIP account to be able to download.";
+                    message = "This song is exclusive for VIP members of JDEXE, please login on a VIP account to be able to download.";
                 }
                 break;
             case "menu":
                 if (DBManager.LoggedIn)
                 {
-                    text = "This menu is exclusive for VIP members of JDEXE, support the project to get VIP.";
+                    message = "This menu is exclusive for VIP members of JDEXE, support the project to get VIP.";
                 }
                 else
                 {
-                    text = "This menu is exclusive for VIP members of JDEXE, please login on a VIP account to be able to use it.";
+                    message = "This menu is exclusive for VIP members of JDEXE, please login on a VIP account to be able to use it.";
                 }
                 break;
             case "reward":
                 if (DBManager.LoggedIn)
                 {
-                    text = "This reward is exclusive for VIP members of JDEXE, support the project to get VIP.";
+                    message = "This reward is exclusive for VIP members of JDEXE, support the project to get VIP.";
                 }
                 else
                 {
-                    text = "This reward is exclusive for VIP members of JDEXE, please login on a VIP account to be able to use it.";
+                    message = "This reward is exclusive for VIP members of JDEXE, please login on a VIP account to be able to use it.";
                 }
                 break;
         }
-        dialog.textMessage.text = text;
+        dialog.textMessage.text = message;
         dialog.buttonConfirm.onClick.AddListener(delegate ()
         {
             this.ConfirmWindow(dialog);
