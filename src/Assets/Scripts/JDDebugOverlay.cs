@@ -132,10 +132,10 @@ public class JDDebugOverlay : MonoBehaviour
         // Scroll area
         float contentH = _labelStyle.lineHeight + 1f;
         int lineCount = 0;
-        string txt2 = _sb.ToString();
-        foreach (char c in txt2) if (c == '\n') lineCount++;
+        string logText = _sb.ToString();
+        foreach (char c in logText) if (c == '\n') lineCount++;
         // Entries wider than the label (the scroll area less its scrollbar) wrap onto more rows
-        _contentHeight = Mathf.Max(lineCount * contentH, _labelStyle.CalcHeight(new GUIContent(txt2), w - 36f)) + 10f;
+        _contentHeight = Mathf.Max(lineCount * contentH, _labelStyle.CalcHeight(new GUIContent(logText), w - 36f)) + 10f;
 
         var scrollArea = new Rect(15, 48, w - 20, h - 58);
         var viewRect   = new Rect(0, 0, scrollArea.width - 16, Mathf.Max(_contentHeight, scrollArea.height));
@@ -148,7 +148,7 @@ public class JDDebugOverlay : MonoBehaviour
         }
 
         _scroll = GUI.BeginScrollView(scrollArea, _scroll, viewRect);
-        GUI.Label(new Rect(0, 0, viewRect.width, viewRect.height), txt2, _labelStyle);
+        GUI.Label(new Rect(0, 0, viewRect.width, viewRect.height), logText, _labelStyle);
         GUI.EndScrollView();
     }
 
