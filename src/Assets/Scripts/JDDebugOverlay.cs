@@ -130,12 +130,12 @@ public class JDDebugOverlay : MonoBehaviour
         GUI.color = Color.white;
 
         // Scroll area
-        float contentH = _labelStyle.lineHeight + 1f;
+        float rowHeight = _labelStyle.lineHeight + 1f;
         int lineCount = 0;
         string logText = _sb.ToString();
         foreach (char c in logText) if (c == '\n') lineCount++;
         // Entries wider than the label (the scroll area less its scrollbar) wrap onto more rows
-        _contentHeight = Mathf.Max(lineCount * contentH, _labelStyle.CalcHeight(new GUIContent(logText), w - 36f)) + 10f;
+        _contentHeight = Mathf.Max(lineCount * rowHeight, _labelStyle.CalcHeight(new GUIContent(logText), w - 36f)) + 10f;
 
         var scrollArea = new Rect(15, 48, w - 20, h - 58);
         var viewRect   = new Rect(0, 0, scrollArea.width - 16, Mathf.Max(_contentHeight, scrollArea.height));
