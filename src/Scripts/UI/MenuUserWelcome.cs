@@ -135,9 +135,8 @@ public class MenuUserWelcome : MonoBehaviour
 
         if (path.Length > 0)
         {
-            var path2 = path[0];
             StopAllCoroutines();
-            StartCoroutine(StartUploading(path2));
+            StartCoroutine(StartUploading(path[0]));
         }
     }
 
