@@ -675,8 +675,8 @@ public class ObjectController : MonoBehaviour
         // - Create user
         //First: Find a empty holder position
         int userCountID = (userCount >= _chattersInScreen) ? _chattersInScreen : userCount;
-        GameObject temp = Instantiate(userPrefab, usersHolder.holders[userCountID].transform);
-        UserChat tempUserChat = temp.GetComponent<UserChat>();
+        GameObject userObject = Instantiate(userPrefab, usersHolder.holders[userCountID].transform);
+        UserChat tempUserChat = userObject.GetComponent<UserChat>();
 
         // - Check if it is a subscriber
         if (rawMessage.Contains("mod=1"))
@@ -712,7 +712,7 @@ public class ObjectController : MonoBehaviour
         tempUserChat.SetChatter(pChatter, pMessage);
 
         usernames.Add(pChatter);
-        users.Add(temp);
+        users.Add(userObject);
         userUsedYeah.Add(false);
         userUsedPerfect.Add(false);
         messageOrder.Add(messageCounter);
@@ -726,7 +726,7 @@ public class ObjectController : MonoBehaviour
     {
         mojoCoroutine = StartCoroutine(MojoTimer());
 
-        string temp = "";
+        string rewardedNames = "";
         for (int i = 0; i < usernames.Count; i++)
         {
             for (int j = 0; j < usersData.usersCount; j++)
@@ -734,12 +734,12 @@ public class ObjectController : MonoBehaviour
                 if (usernames[i] == usersData.GetUserName(j))
                 {
                     usersData.AddPointsToUser(j, points);
-                    temp += " " + usersData.GetUserName(j) + ",";
+                    rewardedNames += " " + usersData.GetUserName(j) + ",";
                     users[usernames.IndexOf(usernames[i])].GetComponent<UserChat>().GetMojoText().GetComponent<NumberCounter>().Value = usersData.GetUserPoints(j);
                 }
             }
         }
-        Debug.Log(points + " of mojos was added to:" + temp);
+        Debug.Log(points + " of mojos was added to:" + rewardedNames);
     }
     private IEnumerator MojoTimer()
     {
