@@ -34,10 +34,10 @@ public class DancerCardMovement : MonoBehaviour, IPointerEnterHandler, IEventSys
 
     private Vector3 CalculateAngle()
     {
-        float y = Input.mousePosition.x - base.transform.position.x;
-        float num = Input.mousePosition.y - base.transform.position.y;
-        float num2 = ExtensionMethods.Remap(y, -this.rectTransform.sizeDelta.x / 2f, this.rectTransform.sizeDelta.x / 2f, this.speedX, -this.speedX);
-        return new Vector3(ExtensionMethods.Remap(num, this.rectTransform.sizeDelta.y / 2f, -this.rectTransform.sizeDelta.y / 2f, this.speedY, -this.speedY), num2, 0f);
+        float offsetX = Input.mousePosition.x - base.transform.position.x;
+        float offsetY = Input.mousePosition.y - base.transform.position.y;
+        float angleY = ExtensionMethods.Remap(offsetX, -this.rectTransform.sizeDelta.x / 2f, this.rectTransform.sizeDelta.x / 2f, this.speedX, -this.speedX);
+        return new Vector3(ExtensionMethods.Remap(offsetY, this.rectTransform.sizeDelta.y / 2f, -this.rectTransform.sizeDelta.y / 2f, this.speedY, -this.speedY), angleY, 0f);
     }
 
     private void Update()
