@@ -57,8 +57,8 @@ public class ButtonPlayerCard : MonoBehaviour
 
     public void SetCardInfo(GameData data, string playerKey) {
         textPlayerName.text = data.playerName;
-        MenuUnlockable r_uol = Resources.Load<MenuUnlockable>($"GameData/Aliases/{data.alias}");
-        string title_str = (r_uol != null) ? r_uol.title : "";
+        MenuUnlockable alias = Resources.Load<MenuUnlockable>($"GameData/Aliases/{data.alias}");
+        string title_str = (alias != null) ? alias.title : "";
         textTitlePlayer.text = title_str;
         profileId = playerKey;
 

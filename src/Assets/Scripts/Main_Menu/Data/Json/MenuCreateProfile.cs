@@ -116,9 +116,9 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
 
         textPlayerName.text = "";
         string currentAlias = "alias_000";
-        MenuUnlockable mdunl = Resources.Load<MenuUnlockable>("GameData/Aliases/" + currentAlias);
+        MenuUnlockable unlockable = Resources.Load<MenuUnlockable>("GameData/Aliases/" + currentAlias);
 
-        currentAlias = mdunl != null ? mdunl.title : "";
+        currentAlias = unlockable != null ? unlockable.title : "";
         textAlias.text = currentAlias;
 
     }
@@ -474,36 +474,36 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
 
     private void CreateButtons()
     {
-        foreach (MenuUnlockable mdunl in customizationData.GetColors())
+        foreach (MenuUnlockable unlockable in customizationData.GetColors())
         {
-            if (mdunl.unlocked)
+            if (unlockable.unlocked)
             {
                 GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, colorPanel.transform);
-                ButtonMenuUnlockable btnClasses = currentButton.GetComponent<ButtonMenuUnlockable>();
-                btnClasses.SetRewardData("color", mdunl.codeName, mdunl.title, mdunl.description, mdunl.price, mdunl.unlocked, mdunl.image);
+                ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
+                unlockableButton.SetRewardData("color", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
         }
 
 
-        foreach (MenuUnlockable mdunl in customizationData.GetAvatars())
+        foreach (MenuUnlockable unlockable in customizationData.GetAvatars())
         {
-            if (mdunl.unlocked)
+            if (unlockable.unlocked)
             {
                 GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, avatarPanel.transform);
-                ButtonMenuUnlockable btnClasses = currentButton.GetComponent<ButtonMenuUnlockable>();
-                btnClasses.SetRewardData("avatar", mdunl.codeName, mdunl.title, mdunl.description, mdunl.price, mdunl.unlocked, mdunl.image);
+                ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
+                unlockableButton.SetRewardData("avatar", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
         }
 
         //set background
 
-        foreach (MenuUnlockable mdunl in customizationData.GetBackgrounds())
+        foreach (MenuUnlockable unlockable in customizationData.GetBackgrounds())
         {
-            if (mdunl.unlocked)
+            if (unlockable.unlocked)
             {
                 GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, backgroundPanel.transform);
-                ButtonMenuUnlockable btnClasses = currentButton.GetComponent<ButtonMenuUnlockable>();
-                btnClasses.SetRewardData("background", mdunl.codeName, mdunl.title, mdunl.description, mdunl.price, mdunl.unlocked, mdunl.image);
+                ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
+                unlockableButton.SetRewardData("background", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
         }
 
