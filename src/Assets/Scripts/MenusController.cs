@@ -172,14 +172,14 @@ public class MenusController : MonoBehaviour
                 currentMenu.GetComponent<MenuPanelAnimations>().DoAnimation("in", direction, 1f);
             }
 
-            GameObject menuActivate = lastMenu;
+            GameObject menuDeactivate = lastMenu;
 
             lastMenuId = currentMenuId;
             lastMenu = currentMenu;
             
             DOTween.Sequence().AppendCallback(() =>
             {
-                menuActivate.GetComponent<MenuPanelAnimations>().DoAnimation("out", direction, 1f);
+                menuDeactivate.GetComponent<MenuPanelAnimations>().DoAnimation("out", direction, 1f);
             });
         }
     }

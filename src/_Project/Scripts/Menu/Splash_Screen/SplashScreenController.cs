@@ -215,9 +215,9 @@ public class SplashScreenController : MonoBehaviour
 
     private void GoToMenu()
     {
-        int t = DataPersistanceManager.instance.GetAllProfilesGameData().Count;
+        int profileCount = DataPersistanceManager.instance.GetAllProfilesGameData().Count;
 
-        if (t == 0)
+        if (profileCount == 0)
         {
             MenuEvents.current.DoGoMenu("welcome", "");
         }
