@@ -80,7 +80,7 @@ public class MenuOptionsAudioLanguage : MonoBehaviour
         dropdownLanguage.ClearOptions();
         dropdownLanguage.AddOptions(languageOptions);
 
-        dropdownLanguage.value = dropdownLanguage.options.FindIndex(languageOptions => languageOptions.text == LeanLocalization.GetFirstCurrentLanguage());
+        dropdownLanguage.value = dropdownLanguage.options.FindIndex(option => option.text == LeanLocalization.GetFirstCurrentLanguage());
     }
 
     private void ChangeLanguage(int id)

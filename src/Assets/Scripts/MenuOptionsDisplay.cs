@@ -221,12 +221,12 @@ public class MenuOptionsDisplay : MonoBehaviour
         var refreshRateStrings = new List<string>();
         var counter = 0;
 
-        foreach (double filteredRefRates in filteredRefRate)
+        foreach (double refreshRate in filteredRefRate)
         {
-            var refreshStringData = filteredRefRates.ToString() + " Hz";
+            var refreshStringData = refreshRate.ToString() + " Hz";
             refreshRateStrings.Add(refreshStringData);
 
-            if (filteredRefRates == Screen.currentResolution.refreshRateRatio.value)
+            if (refreshRate == Screen.currentResolution.refreshRateRatio.value)
             {
                 currentRefreshRateIndex = counter;
             }
