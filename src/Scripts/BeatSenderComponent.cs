@@ -7,13 +7,13 @@ public class BeatSenderComponent : MonoBehaviour
 	private void Start()
 	{
 		this.menuMusic = base.gameObject.GetComponent<AudioSource>();
-		this.period = 60f / (float)this.bpm;
+		this.period = 60f / this.bpm;
 	}
 
 	public void SetBpm(int value)
 	{
 		this.bpm = value;
-		this.period = 60f / (float)this.bpm;
+		this.period = 60f / this.bpm;
 	}
 
 	private void Update()

@@ -203,7 +203,7 @@ public class MenuHandler : MonoBehaviour
 
     private void SetColor()
     {
-        string currentColor = (string)DataPersistanceManager.instance.GetCurrentGameData().color;
+        string currentColor = DataPersistanceManager.instance.GetCurrentGameData().color;
 
         switch (currentColor)
         {

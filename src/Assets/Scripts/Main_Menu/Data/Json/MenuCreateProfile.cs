@@ -478,7 +478,7 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
         {
             if (unlockable.unlocked)
             {
-                GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, colorPanel.transform);
+                GameObject currentButton = Instantiate(unlockableButtonPrefab, colorPanel.transform);
                 ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
                 unlockableButton.SetRewardData("color", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
@@ -489,7 +489,7 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
         {
             if (unlockable.unlocked)
             {
-                GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, avatarPanel.transform);
+                GameObject currentButton = Instantiate(unlockableButtonPrefab, avatarPanel.transform);
                 ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
                 unlockableButton.SetRewardData("avatar", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
@@ -501,7 +501,7 @@ public class MenuCreateProfile : MonoBehaviour, IDataPersistance
         {
             if (unlockable.unlocked)
             {
-                GameObject currentButton = (GameObject)Instantiate(unlockableButtonPrefab, backgroundPanel.transform);
+                GameObject currentButton = Instantiate(unlockableButtonPrefab, backgroundPanel.transform);
                 ButtonMenuUnlockable unlockableButton = currentButton.GetComponent<ButtonMenuUnlockable>();
                 unlockableButton.SetRewardData("background", unlockable.codeName, unlockable.title, unlockable.description, unlockable.price, unlockable.unlocked, unlockable.image);
             }
