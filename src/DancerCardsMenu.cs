@@ -315,13 +315,11 @@ public class DancerCardsMenu : MonoBehaviour
         GameObject selectedAvatarObject = Resources.Load<GameObject>("Sprites/Avatars/Prefabs/" + avatarName);
         if (selectedAvatarObject != null)
         {
-            GameObject cardNew;
-            cardNew = Instantiate(selectedAvatarObject, avatarHolder.transform);
+            Instantiate(selectedAvatarObject, avatarHolder.transform);
         }
         else
         {
-            GameObject cardNew;
-            cardNew = Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs/manedwulf"), avatarHolder.transform);
+            Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs/manedwulf"), avatarHolder.transform);
         }
 
         Sprite selectedStaticAvatar = Resources.Load<Sprite>("Sprites/Avatars Static/" + avatarName);

@@ -9,10 +9,9 @@ public class GrowAndShrinkEnableDisable : MonoBehaviour
         base.transform.localScale = new Vector2(0f, 0f);
         this.inSequence = DOTween.Sequence();
         this.inSequence.AppendInterval(this.delayTime);
-        DataType dataType = this.animationType;
-        if (dataType != DataType.bounce)
+        if (this.animationType != DataType.bounce)
         {
-            if (dataType != DataType.smooth)
+            if (this.animationType != DataType.smooth)
             {
                 this.inSequence.Append(base.transform.DOScale(1f, this.animationTime));
             }
@@ -34,10 +33,9 @@ public class GrowAndShrinkEnableDisable : MonoBehaviour
 
     public void Disable(float time)
     {
-        DataType dataType = this.animationType;
-        if (dataType != DataType.bounce)
+        if (this.animationType != DataType.bounce)
         {
-            if (dataType != DataType.smooth)
+            if (this.animationType != DataType.smooth)
             {
                 base.transform.DOScale(0f, time);
                 return;

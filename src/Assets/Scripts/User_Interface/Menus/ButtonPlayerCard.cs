@@ -58,8 +58,7 @@ public class ButtonPlayerCard : MonoBehaviour
     public void SetCardInfo(GameData data, string playerKey) {
         textPlayerName.text = data.playerName;
         MenuUnlockable alias = Resources.Load<MenuUnlockable>($"GameData/Aliases/{data.alias}");
-        string title_str = (alias != null) ? alias.title : "";
-        textTitlePlayer.text = title_str;
+        textTitlePlayer.text = (alias != null) ? alias.title : "";
         profileId = playerKey;
 
         //Load card images
