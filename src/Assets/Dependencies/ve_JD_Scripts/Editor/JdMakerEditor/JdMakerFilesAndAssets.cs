@@ -8,8 +8,6 @@ using UnityEngine.Networking;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using UnityEngine.Serialization;
-using UnityEngine.Serialization;
 using Object = System.Object;
 
 public class JdMakerFilesAndAssets : MonoBehaviour
