@@ -275,8 +275,7 @@ public class JdMakerFilesAndAssets : MonoBehaviour
             }
             
             Texture2D texture = DownloadHandlerTexture.GetContent(imageReq);
-            Sprite generatedSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-            return generatedSprite;
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
         catch (UnityWebRequestException) { return null; }
         finally
