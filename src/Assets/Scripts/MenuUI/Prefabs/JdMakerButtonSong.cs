@@ -57,31 +57,27 @@ public class JdMakerButtonSong : MonoBehaviour
             LoadImage("cover_blur"),
             LoadImage("covercoach")
         );
-        Sprite sprite1 = songTitleSprite;
-        Sprite sprite2 = coverSprite;
-        Sprite sprite3 = coverBlurSprite;
-        Sprite sprite4 = coachImageSprite;
 
         // set cover
-        if (sprite2 != null)
+        if (coverSprite != null)
         {
-            coverImage.sprite = sprite2;
+            coverImage.sprite = coverSprite;
         }
         else
         {
             coverImage.sprite = Resources.Load<Sprite>("Maps/default/default_cover");
         }
-        if (sprite3 != null)
+        if (coverBlurSprite != null)
         {
-            blurImage.sprite = sprite3;
+            blurImage.sprite = coverBlurSprite;
         }
         else
         {
             blurImage.sprite = Resources.Load<Sprite>("Maps/default/default_cover_blur");
         }
-        if (sprite4 != null)
+        if (coachImageSprite != null)
         {
-            coachImage.sprite = sprite4;
+            coachImage.sprite = coachImageSprite;
         }
         else
         {
@@ -91,7 +87,7 @@ public class JdMakerButtonSong : MonoBehaviour
         await UniTask.WaitUntil(() => songDataLoaded);
         if (songDataFile.songdata != null && songDataFile.songdata.Length > 0)
         {
-            SetSongTitle(sprite1);
+            SetSongTitle(songTitleSprite);
             SetSongColor();
         }
         MenuEvents.current.DoLoadNextSong();
