@@ -101,9 +101,7 @@ public class MovementClipHandler : MonoBehaviour, IBeginDragHandler, IDragHandle
     }
 
     private void SetTimeText() {
-		float startTimeInput = data.startTime;
-
-        textTime.text = $"<b>{FormatTimeInput(startTimeInput)}</b>\n{data.duration.ToString("F2")} s";
+        textTime.text = $"<b>{FormatTimeInput(data.startTime)}</b>\n{data.duration.ToString("F2")} s";
     }
 
     public void SetMotionText() {

@@ -128,9 +128,7 @@ public class MovementClipResizeHandler : MonoBehaviour, IBeginDragHandler, IDrag
     }
 
     private void SetTimeText() {
-		float startTimeInput = data.startTime;
-
-        textTime.text = $"<b>{FormatTimeInput(startTimeInput)}</b>\n{data.duration.ToString("F2")} s";
+        textTime.text = $"<b>{FormatTimeInput(data.startTime)}</b>\n{data.duration.ToString("F2")} s";
     }
 
     private string FormatTimeInput(float totalSeconds)
