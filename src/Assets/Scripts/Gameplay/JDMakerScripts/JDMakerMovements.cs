@@ -965,11 +965,10 @@ public class JDMakerMovements : MonoBehaviour
 
         Debug.Log("RECEIVED: " + motion);
 
-        float thisInput = motion;
-        totalInput += thisInput;
-        if (thisInput > biggestInput)
+        totalInput += motion;
+        if (motion > biggestInput)
         {
-            biggestInput = thisInput;
+            biggestInput = motion;
 
             biggestInputTime = Time.time - movementStartTime;
         }
