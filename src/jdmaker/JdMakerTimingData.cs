@@ -236,8 +236,8 @@ public class JdMakerTimingData : MonoBehaviour
             SaveToJson(null);
             return;
         }
-        string m = "This will replace your file data. \n Are you sure you want to continue?";
-        PopupsHandler.current.ShowConfirmWindow(m, "Save Data", "Cancel", SaveToJson, CloseWindow);
+        string message = "This will replace your file data. \n Are you sure you want to continue?";
+        PopupsHandler.current.ShowConfirmWindow(message, "Save Data", "Cancel", SaveToJson, CloseWindow);
     }
 
 
@@ -299,17 +299,17 @@ public class JdMakerTimingData : MonoBehaviour
                 newJson = StateDataController.EncryptDecryptJson(newJson);
                 File.WriteAllText(Path.Combine(encryptedFolderPath, StateDataController.jdMakerSongCodename + "_data.json"), newJson);
             }
-            string m = "Data file exported successfully!";
+            string message = "Data file exported successfully!";
 
-            PopupsHandler.current.ShowInfoWindow(m, null, CloseWindow);
+            PopupsHandler.current.ShowInfoWindow(message, null, CloseWindow);
 
             return;
         }
 
         Debug.Log("Error saving _data file.");
-        string m2 = "Error saving _data file.";
+        string errorMessage = "Error saving _data file.";
    
-        PopupsHandler.current.ShowErrorWindow(m2, null, CloseWindow);
+        PopupsHandler.current.ShowErrorWindow(errorMessage, null, CloseWindow);
 
 
     }
