@@ -863,21 +863,21 @@ public class JdMakerTimingData : MonoBehaviour
     {   
         pictoTextList = new Texture2D[pictoFiles.Length];
         int count = 0;
-        foreach (string tstring in pictoFiles)
+        foreach (string pictoFile in pictoFiles)
         {   
 
-            string path = pathPreFix + tstring;
+            string path = pathPreFix + pictoFile;
             WWW www = new WWW (path);
             yield return www;
 
-            Texture2D texTmp = new Texture2D (256, 256, TextureFormat.RGBA32, false);
-            www.LoadImageIntoTexture (texTmp);
-            pictoTextList[count] = texTmp;
+            Texture2D texture = new Texture2D (256, 256, TextureFormat.RGBA32, false);
+            www.LoadImageIntoTexture (texture);
+            pictoTextList[count] = texture;
 
             // add picto buttons to grid
             GameObject pictoButton = Instantiate(prefabPictogram, pictoGrid.transform);
-            pictoButton.GetComponent<ButtonPictogram>().SetPictogramName(Path.GetFileNameWithoutExtension(tstring));
-            Sprite pictoSprite = Sprite.Create(texTmp, new Rect(0.0f, 0.0f, texTmp.width, texTmp.height), new Vector2(texTmp.width / 2, texTmp.height / 2));
+            pictoButton.GetComponent<ButtonPictogram>().SetPictogramName(Path.GetFileNameWithoutExtension(pictoFile));
+            Sprite pictoSprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
             pictoButton.GetComponent<ButtonPictogram>().SetPictogramImage(pictoSprite);
 
             count++;
