@@ -138,7 +138,7 @@ public class JdMakerTimingData : MonoBehaviour
     string pathPreFix = "file://";
     private bool useEncryption = false;
     private string[] pictoFiles;
-    private Texture2D[] pictoTextList;
+    private Texture2D[] pictoTextures;
 
 
     // Methods
@@ -861,7 +861,7 @@ public class JdMakerTimingData : MonoBehaviour
     
     private IEnumerator LoadImages()
     {   
-        pictoTextList = new Texture2D[pictoFiles.Length];
+        pictoTextures = new Texture2D[pictoFiles.Length];
         int count = 0;
         foreach (string pictoFile in pictoFiles)
         {   
@@ -872,7 +872,7 @@ public class JdMakerTimingData : MonoBehaviour
 
             Texture2D texture = new Texture2D (256, 256, TextureFormat.RGBA32, false);
             www.LoadImageIntoTexture (texture);
-            pictoTextList[count] = texture;
+            pictoTextures[count] = texture;
 
             // add picto buttons to grid
             GameObject pictoButton = Instantiate(prefabPictogram, pictoGrid.transform);
