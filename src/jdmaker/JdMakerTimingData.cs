@@ -510,7 +510,7 @@ public class JdMakerTimingData : MonoBehaviour
             tickRect.anchoredPosition = new Vector2(xPosition, 0);
 
             // Time label for longer ticks
-            TMP_Text label = (TMP_Text)tickMark.GetComponentInChildren<TextMeshProUGUI>();
+            TMP_Text label = tickMark.GetComponentInChildren<TextMeshProUGUI>();
             label.SetText(FormatTimeSeconds(timeStamp));
 
             if(i % 10 == 0)
