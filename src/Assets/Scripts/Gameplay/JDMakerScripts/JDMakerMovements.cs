@@ -845,7 +845,7 @@ public class JDMakerMovements : MonoBehaviour
         selectedPreviewPlayer.animationFeedbackRecorded.SetActive(true);
 
         Color messageColor = Color.green;
-        string message2 = "RECORDED!";
+        string message = "RECORDED!";
 
         switch (bufferMovement.moveType)
         {
@@ -869,10 +869,10 @@ public class JDMakerMovements : MonoBehaviour
         if(!status)
         {
             messageColor = Color.red;
-            message2 = "X";
+            message = "X";
         }
 
-        selectedPreviewPlayer.textFeedbackRecordedLabel.text = message2;
+        selectedPreviewPlayer.textFeedbackRecordedLabel.text = message;
         selectedPreviewPlayer.imageLabelRecordedBackground.color = messageColor;
     }
 
