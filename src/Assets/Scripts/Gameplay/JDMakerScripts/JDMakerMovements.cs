@@ -768,9 +768,9 @@ public class JDMakerMovements : MonoBehaviour
                     if (currentTime + 3.5f > currentPicto.time)
                     {
                         string pictoName = currentPicto.pictogramName;
-                        string randomImgPath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
+                        string imagePath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
 
-                        StartCoroutine(LoadPictoImage(randomImgPath, "right"));
+                        StartCoroutine(LoadPictoImage(imagePath, "right"));
                         pictosIterator++;
                     }
                 }
@@ -782,9 +782,9 @@ public class JDMakerMovements : MonoBehaviour
                     if (currentTime + 3.5f > currentPicto.time)
                     {
                         string pictoName = currentPicto.pictogramName;
-                        string randomImgPath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
+                        string imagePath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
 
-                        StartCoroutine(LoadPictoImage(randomImgPath, "left"));
+                        StartCoroutine(LoadPictoImage(imagePath, "left"));
                         pictosIteratorLeft++;
                     }
                 }
