@@ -203,12 +203,12 @@ public class MenuMashupCreator : MonoBehaviour
         // Now you have a list of all Movement ScriptableObjects
         foreach (MashupMove move in allMoves)
         {
-            GameObject m_MashupMoveObj = Instantiate(mashupMovePrefab, containerMovesLibrary);
+            GameObject moveButton = Instantiate(mashupMovePrefab, containerMovesLibrary);
             Sprite moveImage = Resources.Load<Sprite>("MashupsData/Data/" + move.codeName + "/" + move.codeName + "_image");
 
-            if (m_MashupMoveObj.GetComponent<ButtonMashupMove>())
+            if (moveButton.GetComponent<ButtonMashupMove>())
             {
-                m_MashupMoveObj.GetComponent<ButtonMashupMove>().SetMoveData(move.codeName, move.title, move.difficulty, moveImage);
+                moveButton.GetComponent<ButtonMashupMove>().SetMoveData(move.codeName, move.title, move.difficulty, moveImage);
             }
         }
 
@@ -291,8 +291,8 @@ public class MenuMashupCreator : MonoBehaviour
         textSongCurrentTime.text = currentTimeText;
 
         // Check for movement change
-        string m_MoveText = "";
-        int m_MoveDifficulty = 0;
+        string moveText = "";
+        int moveDifficulty = 0;
         currentMovement = Mathf.CeilToInt((currentTime - songOffset) / timePerMove);
         if (currentMovement != previousMovement)
         {
@@ -302,12 +302,12 @@ public class MenuMashupCreator : MonoBehaviour
 
                 VideoClip selectedVideo = null;
 
-                var m_Move = Resources.Load<MashupMove>("MashupsData/Moves/" + selectedMoves[currentMovement]);
-                if (m_Move != null)
+                var move = Resources.Load<MashupMove>("MashupsData/Moves/" + selectedMoves[currentMovement]);
+                if (move != null)
                 {
                     selectedVideo = Resources.Load<VideoClip>("MashupsData/Data/" + selectedMoves[currentMovement] + "/" + selectedMoves[currentMovement] + "_clip");
-                    m_MoveText = m_Move.title;
-                    m_MoveDifficulty = m_Move.difficulty + 1;
+                    moveText = move.title;
+                    moveDifficulty = move.difficulty + 1;
                 }
                 else
                 {
@@ -316,7 +316,7 @@ public class MenuMashupCreator : MonoBehaviour
 
                 videoPlayer.clip = selectedVideo;
 
-                float playbackSpeed = m_Move != null ? (float)songBpm / (float)m_Move.bpm : 1f;
+                float playbackSpeed = move != null ? (float)songBpm / (float)move.bpm : 1f;
                 videoPlayer.playbackSpeed = playbackSpeed;
                 videoPlayer.Play();
             }
@@ -326,8 +326,8 @@ public class MenuMashupCreator : MonoBehaviour
                 RestartVideoImage();
             }
 
-            textMoveName.text = m_MoveText;
-            textMoveDifficulty.text = "Difficulty: " + m_MoveDifficulty + "/7";
+            textMoveName.text = moveText;
+            textMoveDifficulty.text = "Difficulty: " + moveDifficulty + "/7";
 
             UpdateMarkerPosition();
 
@@ -352,20 +352,20 @@ public class MenuMashupCreator : MonoBehaviour
 
             buttonSelectMove.SetActive(true);
 
-            var m_Move = Resources.Load<MashupMove>("MashupsData/Moves/" + clipCode);
+            var move = Resources.Load<MashupMove>("MashupsData/Moves/" + clipCode);
 
-            if (m_Move != null)
+            if (move != null)
             {
                 selectedVideo = Resources.Load<VideoClip>("MashupsData/Data/" + clipCode + "/" + clipCode + "_clip");
 
-                textMoveName.text = "(PREVIEW) " + m_Move.title;
-                int m_MoveDifficulty = m_Move.difficulty + 1;
-                textMoveDifficulty.text = "Difficulty: " + m_MoveDifficulty + "/7";
+                textMoveName.text = "(PREVIEW) " + move.title;
+                int moveDifficulty = move.difficulty + 1;
+                textMoveDifficulty.text = "Difficulty: " + moveDifficulty + "/7";
             }
 
             videoPlayer.clip = selectedVideo;
 
-            float playbackSpeed = m_Move != null ? (float)songBpm / (float)m_Move.bpm : 1f;
+            float playbackSpeed = move != null ? (float)songBpm / (float)move.bpm : 1f;
             videoPlayer.playbackSpeed = playbackSpeed;
             videoPlayer.Play();
             videoPlayer.time = 0;
