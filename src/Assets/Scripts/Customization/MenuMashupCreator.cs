@@ -316,7 +316,7 @@ public class MenuMashupCreator : MonoBehaviour
 
                 videoPlayer.clip = selectedVideo;
 
-                float playbackSpeed = move != null ? (float)songBpm / (float)move.bpm : 1f;
+                float playbackSpeed = move != null ? (float)songBpm / move.bpm : 1f;
                 videoPlayer.playbackSpeed = playbackSpeed;
                 videoPlayer.Play();
             }
@@ -365,7 +365,7 @@ public class MenuMashupCreator : MonoBehaviour
 
             videoPlayer.clip = selectedVideo;
 
-            float playbackSpeed = move != null ? (float)songBpm / (float)move.bpm : 1f;
+            float playbackSpeed = move != null ? (float)songBpm / move.bpm : 1f;
             videoPlayer.playbackSpeed = playbackSpeed;
             videoPlayer.Play();
             videoPlayer.time = 0;
