@@ -190,8 +190,8 @@ public class ImportFilesMenu : MonoBehaviour
                 // Close the wait window
                 CloseWindow(dialogWait);
 
-                string message1 = "The file was successfully imported!";
-                PopupsHandler.current.ShowInfoWindow(message1, null, CloseWindow);
+                string successMessage = "The file was successfully imported!";
+                PopupsHandler.current.ShowInfoWindow(successMessage, null, CloseWindow);
             }
             else
             {
@@ -269,8 +269,8 @@ public class ImportFilesMenu : MonoBehaviour
                     Destroy(resizedTexture);
                 }
 
-                string message2 = "The image was imported and successfully formatted!";
-                PopupsHandler.current.ShowInfoWindow(message2, null, CloseWindow);
+                string message = "The image was imported and successfully formatted!";
+                PopupsHandler.current.ShowInfoWindow(message, null, CloseWindow);
             }
         }
     }
