@@ -366,7 +366,7 @@ public class MenuJDMaker : MonoBehaviour
     public void SetBPM(int value)
     {
         bpm = value;
-        var secondsPerBeat = 60f / (float)bpm;
+        var secondsPerBeat = 60f / bpm;
         textTimeBeat.text = secondsPerBeat.ToString() + " seconds";
     }
 
