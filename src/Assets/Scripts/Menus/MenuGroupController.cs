@@ -9,11 +9,11 @@ public class MenuGroupController : MonoBehaviour
     {
         if (group == null) return;
 
-        foreach (var x in group)
+        foreach (var member in group)
         {
-            if (x != null)
+            if (member != null)
             {
-                x.SetActive(state);
+                member.SetActive(state);
             }
         }
     }
