@@ -315,11 +315,11 @@ public class JdMakerFilesAndAssets : MonoBehaviour
     
     private bool CheckJsonFile(string assetName, string fileName, TextMeshProUGUI textObject)
     {
-        string songdataPath = Path.Combine(projectPath, songCodeName + fileName);
-        if (File.Exists(songdataPath))
+        string jsonPath = Path.Combine(projectPath, songCodeName + fileName);
+        if (File.Exists(jsonPath))
         {
             textObject.text = songCodeName + fileName + ": <color=green>OK</color>";
-            filePaths.Add(assetName, songdataPath);
+            filePaths.Add(assetName, jsonPath);
             return true;
         }
         else
