@@ -139,11 +139,11 @@ public class MenuJDMaker : MonoBehaviour
         }
     }
 
-    private void EnableDirectoryNextButton(string arg)
+    private void EnableDirectoryNextButton(string directoryText)
     {
         textDirectoryError.text = "";
         
-        if (arg.Length > 0)
+        if (directoryText.Length > 0)
         {
             buttonDirectoryNext.interactable = true;
         }
