@@ -138,7 +138,7 @@ public class JdMakerTimingData : MonoBehaviour
     string pathPreFix = "file://";
     private bool useEncryption = false;
     private string[] pictoFiles;
-    private Texture2D[] pictoTextList;
+    private Texture2D[] pictoTextures;
 
 
     // Methods
@@ -236,8 +236,8 @@ public class JdMakerTimingData : MonoBehaviour
             SaveToJson(null);
             return;
         }
-        string m = "This will replace your file data. \n Are you sure you want to continue?";
-        PopupsHandler.current.ShowConfirmWindow(m, "Save Data", "Cancel", SaveToJson, CloseWindow);
+        string message = "This will replace your file data. \n Are you sure you want to continue?";
+        PopupsHandler.current.ShowConfirmWindow(message, "Save Data", "Cancel", SaveToJson, CloseWindow);
     }
 
 
@@ -299,17 +299,17 @@ public class JdMakerTimingData : MonoBehaviour
                 newJson = StateDataController.EncryptDecryptJson(newJson);
                 File.WriteAllText(Path.Combine(encryptedFolderPath, StateDataController.jdMakerSongCodename + "_data.json"), newJson);
             }
-            string m = "Data file exported successfully!";
+            string message = "Data file exported successfully!";
 
-            PopupsHandler.current.ShowInfoWindow(m, null, CloseWindow);
+            PopupsHandler.current.ShowInfoWindow(message, null, CloseWindow);
 
             return;
         }
 
         Debug.Log("Error saving _data file.");
-        string m2 = "Error saving _data file.";
+        string errorMessage = "Error saving _data file.";
    
-        PopupsHandler.current.ShowErrorWindow(m2, null, CloseWindow);
+        PopupsHandler.current.ShowErrorWindow(errorMessage, null, CloseWindow);
 
 
     }
@@ -510,7 +510,7 @@ public class JdMakerTimingData : MonoBehaviour
             tickRect.anchoredPosition = new Vector2(xPosition, 0);
 
             // Time label for longer ticks
-            TMP_Text label = (TMP_Text)tickMark.GetComponentInChildren<TextMeshProUGUI>();
+            TMP_Text label = tickMark.GetComponentInChildren<TextMeshProUGUI>();
             label.SetText(FormatTimeSeconds(timeStamp));
 
             if(i % 10 == 0)
@@ -861,23 +861,23 @@ public class JdMakerTimingData : MonoBehaviour
     
     private IEnumerator LoadImages()
     {   
-        pictoTextList = new Texture2D[pictoFiles.Length];
+        pictoTextures = new Texture2D[pictoFiles.Length];
         int count = 0;
-        foreach (string tstring in pictoFiles)
+        foreach (string pictoFile in pictoFiles)
         {   
 
-            string path = pathPreFix + tstring;
+            string path = pathPreFix + pictoFile;
             WWW www = new WWW (path);
             yield return www;
 
-            Texture2D texTmp = new Texture2D (256, 256, TextureFormat.RGBA32, false);
-            www.LoadImageIntoTexture (texTmp);
-            pictoTextList[count] = texTmp;
+            Texture2D texture = new Texture2D (256, 256, TextureFormat.RGBA32, false);
+            www.LoadImageIntoTexture (texture);
+            pictoTextures[count] = texture;
 
             // add picto buttons to grid
             GameObject pictoButton = Instantiate(prefabPictogram, pictoGrid.transform);
-            pictoButton.GetComponent<ButtonPictogram>().SetPictogramName(Path.GetFileNameWithoutExtension(tstring));
-            Sprite pictoSprite = Sprite.Create(texTmp, new Rect(0.0f, 0.0f, texTmp.width, texTmp.height), new Vector2(texTmp.width / 2, texTmp.height / 2));
+            pictoButton.GetComponent<ButtonPictogram>().SetPictogramName(Path.GetFileNameWithoutExtension(pictoFile));
+            Sprite pictoSprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
             pictoButton.GetComponent<ButtonPictogram>().SetPictogramImage(pictoSprite);
 
             count++;

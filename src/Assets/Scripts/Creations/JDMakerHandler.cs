@@ -139,11 +139,11 @@ public class MenuJDMaker : MonoBehaviour
         }
     }
 
-    private void EnableDirectoryNextButton(string arg)
+    private void EnableDirectoryNextButton(string directoryText)
     {
         textDirectoryError.text = "";
         
-        if (arg.Length > 0)
+        if (directoryText.Length > 0)
         {
             buttonDirectoryNext.interactable = true;
         }
@@ -366,7 +366,7 @@ public class MenuJDMaker : MonoBehaviour
     public void SetBPM(int value)
     {
         bpm = value;
-        var secondsPerBeat = 60f / (float)bpm;
+        var secondsPerBeat = 60f / bpm;
         textTimeBeat.text = secondsPerBeat.ToString() + " seconds";
     }
 

@@ -768,9 +768,9 @@ public class JDMakerMovements : MonoBehaviour
                     if (currentTime + 3.5f > currentPicto.time)
                     {
                         string pictoName = currentPicto.pictogramName;
-                        string randomImgPath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
+                        string imagePath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
 
-                        StartCoroutine(LoadPictoImage(randomImgPath, "right"));
+                        StartCoroutine(LoadPictoImage(imagePath, "right"));
                         pictosIterator++;
                     }
                 }
@@ -782,9 +782,9 @@ public class JDMakerMovements : MonoBehaviour
                     if (currentTime + 3.5f > currentPicto.time)
                     {
                         string pictoName = currentPicto.pictogramName;
-                        string randomImgPath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
+                        string imagePath = System.IO.Path.Combine(StateDataController.jdMakerSongPath, "pictograms", pictoName + ".png");
 
-                        StartCoroutine(LoadPictoImage(randomImgPath, "left"));
+                        StartCoroutine(LoadPictoImage(imagePath, "left"));
                         pictosIteratorLeft++;
                     }
                 }
@@ -845,7 +845,7 @@ public class JDMakerMovements : MonoBehaviour
         selectedPreviewPlayer.animationFeedbackRecorded.SetActive(true);
 
         Color messageColor = Color.green;
-        string message2 = "RECORDED!";
+        string message = "RECORDED!";
 
         switch (bufferMovement.moveType)
         {
@@ -869,10 +869,10 @@ public class JDMakerMovements : MonoBehaviour
         if(!status)
         {
             messageColor = Color.red;
-            message2 = "X";
+            message = "X";
         }
 
-        selectedPreviewPlayer.textFeedbackRecordedLabel.text = message2;
+        selectedPreviewPlayer.textFeedbackRecordedLabel.text = message;
         selectedPreviewPlayer.imageLabelRecordedBackground.color = messageColor;
     }
 
@@ -965,11 +965,10 @@ public class JDMakerMovements : MonoBehaviour
 
         Debug.Log("RECEIVED: " + motion);
 
-        float thisInput = motion;
-        totalInput += thisInput;
-        if (thisInput > biggestInput)
+        totalInput += motion;
+        if (motion > biggestInput)
         {
-            biggestInput = thisInput;
+            biggestInput = motion;
 
             biggestInputTime = Time.time - movementStartTime;
         }

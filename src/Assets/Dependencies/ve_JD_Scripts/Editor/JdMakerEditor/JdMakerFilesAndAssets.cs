@@ -8,8 +8,6 @@ using UnityEngine.Networking;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using UnityEngine.Serialization;
-using UnityEngine.Serialization;
 using Object = System.Object;
 
 public class JdMakerFilesAndAssets : MonoBehaviour
@@ -277,8 +275,7 @@ public class JdMakerFilesAndAssets : MonoBehaviour
             }
             
             Texture2D texture = DownloadHandlerTexture.GetContent(imageReq);
-            Sprite generatedSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-            return generatedSprite;
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
         catch (UnityWebRequestException) { return null; }
         finally
@@ -318,11 +315,11 @@ public class JdMakerFilesAndAssets : MonoBehaviour
     
     private bool CheckJsonFile(string assetName, string fileName, TextMeshProUGUI textObject)
     {
-        string songdataPath = Path.Combine(projectPath, songCodeName + fileName);
-        if (File.Exists(songdataPath))
+        string jsonPath = Path.Combine(projectPath, songCodeName + fileName);
+        if (File.Exists(jsonPath))
         {
             textObject.text = songCodeName + fileName + ": <color=green>OK</color>";
-            filePaths.Add(assetName, songdataPath);
+            filePaths.Add(assetName, jsonPath);
             return true;
         }
         else
