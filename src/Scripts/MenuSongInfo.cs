@@ -245,9 +245,9 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         GameDataManager.instance.GetHighscores(songCodeName,
         entries =>
         {
-            int scorePosition = 0;
+            int myScore = 0;
             bool isPlayerOnWorldLeaderboard = false;
-            int aux = 0;
+            int rank = 0;
             bool hasScores = entries.Count > 0;
             int previousScore = 0;
             foreach (var entry in entries)
@@ -258,24 +258,24 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
                 GameObject topPlayerPrefabInstance = Instantiate(topPlayerPrefab, topPlayerHolder.transform);
 
                 if (previousScore != playerScore)
-                    aux++;
+                    rank++;
 
-                topPlayerPrefabInstance.GetComponent<MenuTopPlayer>().SetScoreData(playerName, playerScore, aux.ToString());
+                topPlayerPrefabInstance.GetComponent<MenuTopPlayer>().SetScoreData(playerName, playerScore, rank.ToString());
 
                 previousScore = playerScore;
 
                 if (playerName == DBManager.username)
                 {
-                    scorePosition = playerScore;
+                    myScore = playerScore;
 
-                    if (aux == 1)
+                    if (rank == 1)
                         isPlayerOnWorldLeaderboard = true;
                 }
             }
             RefreshLayoutGroupsImmediateAndRecursive(worldLeaderBoard);
 
             if (DBManager.shareScores)
-                StateDataController.myHighScore = scorePosition;
+                StateDataController.myHighScore = myScore;
 
             if (hasScores)
             {
@@ -438,11 +438,11 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         if (!StateDataController.songCodeNameToAssetBundle.ContainsKey(songName))
             return null;
 
-        var req = await StateDataController.songCodeNameToAssetBundle[songName].LoadAssetAsync<VideoClip>(songName + resourceTypeName);
-        if (req != null)
+        var videoClip = await StateDataController.songCodeNameToAssetBundle[songName].LoadAssetAsync<VideoClip>(songName + resourceTypeName);
+        if (videoClip != null)
         {
             hasVideoPreview = true;
-            return req as VideoClip;
+            return videoClip as VideoClip;
         }
         else
         {
@@ -543,9 +543,9 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
                 {
                     if (goldMoves[i] != null)
                     {
-                        GameObject g = Instantiate(goldMovePrefab, goldMovesHolder.transform);
+                        GameObject goldMoveObject = Instantiate(goldMovePrefab, goldMovesHolder.transform);
                         bool goldMoveBool = goldMoves[i] == "1";
-                        g.GetComponent<GoldMoveComponent>().SetGoldMove(goldMoveBool);
+                        goldMoveObject.GetComponent<GoldMoveComponent>().SetGoldMove(goldMoveBool);
                     }
                 }
             }
@@ -578,15 +578,15 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
 
     public void SetSongColor(string color)
     {
-        Color aux = Color.red;
+        Color particleColor = Color.red;
         if (ColorUtility.TryParseHtmlString("#" + color, out Color parsed))
         {
-            aux = parsed;
+            particleColor = parsed;
         }
-        aux = new Color(aux.r, aux.g, aux.b, 0.64f);
+        particleColor = new Color(particleColor.r, particleColor.g, particleColor.b, 0.64f);
 
         var ps = particlesLight.main;
-        ps.startColor = aux;
+        ps.startColor = particleColor;
     }
     void SetTags(string songName)
     {
@@ -820,9 +820,9 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
     public void SetCoverDifficulty(int difficulty)
     {
         float diff = (float)difficulty;
-        float f =  0.142857150f * (diff + 1);
+        float percentage =  0.142857150f * (diff + 1);
         
-        difficultyBar.fillAmount = f;
+        difficultyBar.fillAmount = percentage;
         string tokenString = "";
         tokenString = "difficulty-" + difficulty.ToString();
         tokenSkill.SetValue(LeanLocalization.GetTranslationText(tokenString));
