@@ -311,10 +311,10 @@ public class ButtonSongInfoSetter : MonoBehaviour
 
         if (starsCount != stars)
         {
-            Sprite despSprite = Resources.Load<Sprite>($"Sprites/HUD/ui/stars/stars_0" + starsCount);
-            if (despSprite != null)
+            Sprite starsSprite = Resources.Load<Sprite>($"Sprites/HUD/ui/stars/stars_0" + starsCount);
+            if (starsSprite != null)
             {
-                imageStars.sprite = despSprite;
+                imageStars.sprite = starsSprite;
             }
             else
             {
@@ -337,17 +337,17 @@ public class ButtonSongInfoSetter : MonoBehaviour
         string songCodeName = GetComponent<ButtonSongInfoSetter>().GetSongCodeName();
         if (StateDataController.songs.ContainsKey(songCodeName))
         {
-            bool isStar = false;
+            bool isSearchPreview = false;
             if (isFastCover)
             {
-                isStar = true;
+                isSearchPreview = true;
             }
 
             if (isVipSong)
             {
                 if (StateDataController.CheckForVipStatus())
                 {
-                    MenuEvents.current.PreviewPlay(isStar, songCodeName, transform.position);
+                    MenuEvents.current.PreviewPlay(isSearchPreview, songCodeName, transform.position);
                 }
                 else
                 {
@@ -356,7 +356,7 @@ public class ButtonSongInfoSetter : MonoBehaviour
             }
             else
             {
-                MenuEvents.current.PreviewPlay(isStar, songCodeName, transform.position);
+                MenuEvents.current.PreviewPlay(isSearchPreview, songCodeName, transform.position);
             }
 
 

@@ -153,9 +153,9 @@ public class BigCoverCatalogController : MonoBehaviour
 			StateDataController.songs.TryGetValue(songName, out song);
 			this.songNameText.text = song.name;
 			this.songArtistText.text = song.artist;
-			int num = 0;
-			DataPersistanceManager.instance.GetCurrentGameData().justdance_songScores.TryGetValue(songName, out num);
-			this.scoreText.text = num.ToString();
+			int score = 0;
+			DataPersistanceManager.instance.GetCurrentGameData().justdance_songScores.TryGetValue(songName, out score);
+			this.scoreText.text = score.ToString();
 			this.SetStars(songName);
 			this.SetCoverDifficulty(song.difficulty);
 		}
@@ -221,10 +221,10 @@ public class BigCoverCatalogController : MonoBehaviour
 		AssetBundle assetBundle;
 		if (StateDataController.songCodeNameToAssetBundle.ContainsKey(songName) && StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out assetBundle))
 		{
-			Sprite sprite2 = assetBundle.LoadAsset<Sprite>(songName + resource);
-			if (sprite2 != null)
+			Sprite loadedSprite = assetBundle.LoadAsset<Sprite>(songName + resource);
+			if (loadedSprite != null)
 			{
-				sprite = sprite2;
+				sprite = loadedSprite;
 			}
 			else
 			{

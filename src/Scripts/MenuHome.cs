@@ -457,13 +457,13 @@ public class MenuHome : MonoBehaviour
             if (counter >= covers.Count)
                 break;
 
-            bool isStaff = false;
+            bool isVipSong = false;
             if (result.type == "vip")
             {
-                isStaff = true;
+                isVipSong = true;
             }
 
-            covers[counter].GetComponent<ButtonSongInfoSetter>().SetSongInfo(result.songCodeName, result.songName, result.season, isStaff);
+            covers[counter].GetComponent<ButtonSongInfoSetter>().SetSongInfo(result.songCodeName, result.songName, result.season, isVipSong);
             counter++;
             yield return null; // Yield each iteration to allow the method to pause
         }

@@ -82,15 +82,15 @@ public class SongCardInfo : MonoBehaviour
         // Get song title, artist and score from the loaded data.
         if (StateDataController.songs != null)
         {
-            Song actual;
-            StateDataController.songs.TryGetValue(songName, out actual);
-            textTitle.text = actual.name;
-            textArtist.text = actual.artist;
+            Song song;
+            StateDataController.songs.TryGetValue(songName, out song);
+            textTitle.text = song.name;
+            textArtist.text = song.artist;
 
             int score = 0;
             DataPersistanceManager.instance.GetCurrentGameData().justdance_songScores.TryGetValue(songName, out score);
             textScore.text = score.ToString();
-            SetCoverDifficulty(actual.difficulty);
+            SetCoverDifficulty(song.difficulty);
         }
     }
 

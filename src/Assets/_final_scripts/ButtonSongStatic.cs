@@ -173,11 +173,11 @@ public class ButtonSongStatic : MonoBehaviour
         if (StateDataController.songs.ContainsKey(songCodeName))
         {
             imageStars.gameObject.SetActive(true);
-            int getStars = 0;
-            StateDataController.justDanceStars.TryGetValue(songCodeName, out getStars);
-            if (getStars != stars)
+            int starsCount = 0;
+            StateDataController.justDanceStars.TryGetValue(songCodeName, out starsCount);
+            if (starsCount != stars)
             {
-                Sprite newSprite = Resources.Load<Sprite>("Sprites/HUD/ui/stars/stars_0" + getStars.ToString());
+                Sprite newSprite = Resources.Load<Sprite>("Sprites/HUD/ui/stars/stars_0" + starsCount.ToString());
                 if (newSprite != null)
                 {
                     imageStars.sprite = newSprite;
@@ -186,7 +186,7 @@ public class ButtonSongStatic : MonoBehaviour
                 {
                     imageStars.sprite = Resources.Load<Sprite>("Sprites/HUD/ui/stars/stars_00");
                 }
-                stars = getStars;
+                stars = starsCount;
             }
         }
         else
