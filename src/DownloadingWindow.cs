@@ -88,13 +88,13 @@ public class DownloadingWindow : MonoBehaviour
         string saveFile = Path.Combine(StateDataController.dataPath, "Songs");
         saveFile = Path.Combine(saveFile, songCodeName + ".bundle");
 
-        string response = GlobalFunctions.authenticate();
+        string auth = GlobalFunctions.authenticate();
 
         try
         {
             using (WebClient webClient = new WebClient())
             {
-                webClient.Headers.Add("Authorization", response);
+                webClient.Headers.Add("Authorization", auth);
                 webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
                 webClient.DownloadFileCompleted += DownloadFileCompleted;
 

@@ -32,11 +32,11 @@ public class ButtonSongPackInfoSetter : MonoBehaviour, IPointerEnterHandler, IPo
 
     public void LoadSongPackData()
     {
-        async UniTask Function()
+        async UniTask LoadAsync()
         {
             SetData().Forget();
         }
-        Function();
+        LoadAsync();
     }
 
     void OnEnable()

@@ -140,7 +140,7 @@ public class MenuSongPackPopup : MonoBehaviour
                         status = s.status,
                         type = s.type,
                         agetype = s.agetype,
-                        order = int.TryParse(s.order, out var o) ? o : 0,
+                        order = int.TryParse(s.order, out var parsedOrder) ? parsedOrder : 0,
                     };
                     songList.Add(data);
                 }

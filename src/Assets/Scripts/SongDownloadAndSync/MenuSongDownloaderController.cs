@@ -427,7 +427,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 					songTags = new List<string> { },
 					agetype = s.agetype,
 					season = string.IsNullOrEmpty(s.season_codename) ? "" : s.season_codename,
-					order = int.TryParse(s.order, out var oi) ? oi : 0
+					order = int.TryParse(s.order, out var parsedOrder) ? parsedOrder : 0
 				};
 				songList.Add(song);
 			}

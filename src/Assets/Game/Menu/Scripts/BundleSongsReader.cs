@@ -146,17 +146,17 @@ public class BundleSongsReader : MonoBehaviour
         return resultSearch;
     }
 
-    private void OnComplete(AsyncOperation a)
+    private void OnComplete(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
-        coverObjects = ((AsyncInstantiateOperation<GameObject>)a).Result;
+        coverObjects = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetParents());
     }
 
-    private void OnCompleteSearch(AsyncOperation a)
+    private void OnCompleteSearch(AsyncOperation op)
     {
         Debug.Log("All objects Instantiated! ");
-        StateDataController.searchSongs = ((AsyncInstantiateOperation<GameObject>)a).Result;
+        StateDataController.searchSongs = ((AsyncInstantiateOperation<GameObject>)op).Result;
         StartCoroutine(SetDataSearch());
     }
 
@@ -270,8 +270,8 @@ public class BundleSongsReader : MonoBehaviour
             {
                 try
                 {
-                    string tmp = StateDataController.EncryptDecryptJson(songListJSON.text);
-                    jdSongList = JsonUtility.FromJson<SongList>(tmp);
+                    string decryptedJson = StateDataController.EncryptDecryptJson(songListJSON.text);
+                    jdSongList = JsonUtility.FromJson<SongList>(decryptedJson);
                 }
                 catch
                 {

@@ -114,8 +114,8 @@ public class SongListController : MonoBehaviour, IDataPersistance{
 		}
     }
 
-    private void processJsonData(string _url) {
-        jdSongList = JsonUtility.FromJson<SongList>(_url);
+    private void processJsonData(string json) {
+        jdSongList = JsonUtility.FromJson<SongList>(json);
         int total = jdSongList.songdata.Length * _nPositions;
         float target = 0;
         if (total != 0) {
@@ -193,8 +193,8 @@ public class SongListController : MonoBehaviour, IDataPersistance{
 		if (!existsSongs) return;
 
 
-		var _value = playerInput.actions["Scroll"].ReadValue<float>();
-        if (_value < 0){
+		var scroll = playerInput.actions["Scroll"].ReadValue<float>();
+        if (scroll < 0){
             if (verticalView){
                 int limit = Mathf.CeilToInt((songsHolderCatalog.transform.childCount - 9) / 3f);
                 if (offset < limit){
@@ -206,7 +206,7 @@ public class SongListController : MonoBehaviour, IDataPersistance{
                 LeftPressed();
             }
         }
-        if (_value > 0){
+        if (scroll > 0){
             if (verticalView){
                 if (offset > 0){
                     offset -= 1;
