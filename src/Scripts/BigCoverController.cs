@@ -52,7 +52,7 @@ public class BigCoverController : MonoBehaviour
 	private void OnVideoPrepared()
 	{
 		this.videoPreviewSource.Play();
-		this.videoPreviewSource.time = (double)this.musicPreviewSource.time;
+		this.videoPreviewSource.time = this.musicPreviewSource.time;
 		if (this.hasVideoPreview)
 		{
 			Sequence sequence = DOTween.Sequence();

@@ -71,13 +71,13 @@ public class MenuHome : MonoBehaviour
     private void OnDisable()
     {
         MenuEvents.current.onReloadSongs -= GetSonglistData;
-        MenuEvents.current.OnCoverHover -= new Action<string>(ShowBackground);
+        MenuEvents.current.OnCoverHover -= ShowBackground;
     }
 
     private void OnEnable()
     {
         MenuEvents.current.onReloadSongs += GetSonglistData;
-        MenuEvents.current.OnCoverHover += new Action<string>(ShowBackground);
+        MenuEvents.current.OnCoverHover += ShowBackground;
     }
 
     private void ShowBackground(string songCodeName)

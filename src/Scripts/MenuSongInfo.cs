@@ -819,7 +819,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
     }
     public void SetCoverDifficulty(int difficulty)
     {
-        float diff = (float)difficulty;
+        float diff = difficulty;
         float percentage =  0.142857150f * (diff + 1);
         
         difficultyBar.fillAmount = percentage;

@@ -92,7 +92,7 @@ public class ButtonSongPackInfoSetter : MonoBehaviour, IPointerEnterHandler, IPo
         {
             if (StateDataController.songs.ContainsKey(songCode)) { count++; }
         }
-        songPackText.text = ((int)count).ToString() + " Songs";
+        songPackText.text = count.ToString() + " Songs";
     }
 
     public void SetSongPackColor()

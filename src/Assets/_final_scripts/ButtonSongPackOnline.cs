@@ -70,7 +70,7 @@ public class ButtonSongPackOnline : MonoBehaviour, IPointerEnterHandler, IPointe
     public void SetSongsCount()
     {
         int count = StateDataController.onlineSongPacks[songPackCodeName].songCodes.Count;
-        songPackText.text = ((int)count).ToString() + " Songs";
+        songPackText.text = count.ToString() + " Songs";
     }
 
     public void SetSongPackColor()

@@ -130,7 +130,7 @@ public class MenuSongsController : MonoBehaviour
             previewPlayer.SetActive(false);
             Vector3 newPosition = previewPosition;
             previewPlayer.transform.position = previewPosition;
-            float realScale = (float)Screen.height / (float)canvas.referenceResolution.y;
+            float realScale = Screen.height / canvas.referenceResolution.y;
             float width = (previewPlayerRect.sizeDelta.x / 2 * realScale);
             float height = (previewPlayerRect.sizeDelta.y / 2 * realScale);
 

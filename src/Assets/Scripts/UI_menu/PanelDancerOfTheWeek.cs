@@ -22,7 +22,7 @@ public class PanelDancerOfTheWeek : MonoBehaviour
 
 	public void SetScoreData(string playerName, int score, string stars)
 	{
-		imageStars.sprite = FindResource(stars.ToString(), "Sprites/HUD/ui/stars/stars_0");
+		imageStars.sprite = FindResource(stars, "Sprites/HUD/ui/stars/stars_0");
 		textPlayerName.text = playerName;
 		textScore.text = score.ToString();
 
