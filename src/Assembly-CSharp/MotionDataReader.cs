@@ -73,13 +73,11 @@ public class MotionDataReader : MonoBehaviour {
 
     public MovementData GetMoveDataByIteration(int i) {
         if (i < jdMotionData.movementsData.Length) {
-            var movementData = new MovementData() {
+            return new MovementData() {
                 motionAverage = jdMotionData.movementsData[i].motionAverage,
                 movementTime = jdMotionData.movementsData[i].movementTime,
                 punchTime = jdMotionData.movementsData[i].punchTime
             };
-
-            return movementData;
         }
         return null;
     }
@@ -121,12 +119,10 @@ public class MotionDataReader : MonoBehaviour {
         BeatTimes data = jdMotionData.beatTimes[i];
 
         // Return the structured data
-        var movement = new Movement() {
+        return new Movement() {
             beatTime = data.beatTime,
             duration = data.duration,
             movementType = data.movementType
         };
-
-        return movement;
     }
 }

@@ -823,8 +823,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         float percentage =  0.142857150f * (diff + 1);
         
         difficultyBar.fillAmount = percentage;
-        string tokenString = "";
-        tokenString = "difficulty-" + difficulty.ToString();
+        string tokenString = "difficulty-" + difficulty.ToString();
         tokenSkill.SetValue(LeanLocalization.GetTranslationText(tokenString));
         LeanLocalization.UpdateTranslations();
     }

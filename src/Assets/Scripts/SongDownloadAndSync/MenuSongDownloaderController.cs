@@ -327,8 +327,7 @@ public class MenuSongDownloaderController : MonoBehaviour
 		else
 		{
 			audioPrepared = true;
-			AudioClip myClip = DownloadHandlerAudioClip.GetContent(request);
-			musicPreview.clip = myClip;
+			musicPreview.clip = DownloadHandlerAudioClip.GetContent(request);
 
 			PlayMusic();
 		}

@@ -181,8 +181,7 @@ public class BundleSongPacksReader : MonoBehaviour
         }
         else
         {
-            bool success = StateDataController.dataPathToCodenameSongPack.TryGetValue(dataPath, out string codename);
-            if (success)
+            if (StateDataController.dataPathToCodenameSongPack.TryGetValue(dataPath, out string codename))
                 StateDataController.songPackCodeNameToAssetBundle.TryGetValue(codename, out bundle);
         }
 

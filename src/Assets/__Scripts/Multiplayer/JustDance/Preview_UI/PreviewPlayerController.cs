@@ -416,8 +416,7 @@ public class PreviewPlayerController : MonoBehaviour, IPointerEnterHandler, IPoi
 
         difficultyBar.fillAmount = percentage;
 
-        string difficult = "";
-        difficult = "difficulty-" + difficulty;
+        string difficult = "difficulty-" + difficulty;
 
         tokenSkill.SetValue(LeanLocalization.GetTranslationText(difficult));
         LeanLocalization.UpdateTranslations();
