@@ -465,14 +465,14 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         int score = 0;
         StateDataController.currentGameData.justdance_songScores.TryGetValue(songCodeName, out score);
         textScore.text = score.ToString();
-        if (score < 11000)
+        if (score < PlayerCardController._superstarScore)
         {
             imageSpecialStar.gameObject.SetActive(false);
             imageBannerGradientSpecialStar.gameObject.SetActive(false);
             imageScoreGradient.color = colorNormal;
             imageScoreOutline.color = colorNormal;
         }
-        else if (score >= 11000 && score < 12000)
+        else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelSuperstar;
@@ -481,7 +481,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
             imageScoreGradient.color = colorSuperstar;
             imageScoreOutline.color = colorSuperstar;
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelMegastar;
@@ -490,7 +490,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
             imageScoreGradient.color = colorMegastar;
             imageScoreOutline.color = colorMegastar;
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelUltrastar;

@@ -68,22 +68,22 @@ public class MenuTopPlayer : MonoBehaviour
 
     void SetScoreColor(int score)
     {
-        if (score < 11000)
+        if (score < PlayerCardController._superstarScore)
         {
             imageScore.color = colorNormal;
             imageScoreOutline.color = colorNormal;
         }
-        else if (score >= 11000 && score < 12000)
+        else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             imageScore.color = colorSuperstar;
             imageScoreOutline.color = colorSuperstar;
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             imageScore.color = colorMegastar;
             imageScoreOutline.color = colorMegastar;
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             imageScore.color = colorUltrastar;
             imageScoreOutline.color = colorUltrastar;
