@@ -146,8 +146,8 @@ public class ButtonSongInfoSetter : MonoBehaviour
         Color backgroundColor = Color.gray;
         if (StateDataController.songs.ContainsKey(songCodeName))
         {
-            string colorConverted = StateDataController.songs[songCodeName].color;
-            if (ColorUtility.TryParseHtmlString("#" + colorConverted, out Color newColor))
+            string songColor = StateDataController.songs[songCodeName].color;
+            if (ColorUtility.TryParseHtmlString("#" + songColor, out Color newColor))
             {
                 backgroundColor = newColor;
             }
