@@ -71,13 +71,13 @@ public class MenuHome : MonoBehaviour
     private void OnDisable()
     {
         MenuEvents.current.onReloadSongs -= GetSonglistData;
-        MenuEvents.current.OnCoverHover -= new Action<string>(ShowBackground);
+        MenuEvents.current.OnCoverHover -= ShowBackground;
     }
 
     private void OnEnable()
     {
         MenuEvents.current.onReloadSongs += GetSonglistData;
-        MenuEvents.current.OnCoverHover += new Action<string>(ShowBackground);
+        MenuEvents.current.OnCoverHover += ShowBackground;
     }
 
     private void ShowBackground(string songCodeName)
@@ -457,13 +457,13 @@ public class MenuHome : MonoBehaviour
             if (counter >= covers.Count)
                 break;
 
-            bool isStaff = false;
+            bool isVipSong = false;
             if (result.type == "vip")
             {
-                isStaff = true;
+                isVipSong = true;
             }
 
-            covers[counter].GetComponent<ButtonSongInfoSetter>().SetSongInfo(result.songCodeName, result.songName, result.season, isStaff);
+            covers[counter].GetComponent<ButtonSongInfoSetter>().SetSongInfo(result.songCodeName, result.songName, result.season, isVipSong);
             counter++;
             yield return null; // Yield each iteration to allow the method to pause
         }

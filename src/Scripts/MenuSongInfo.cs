@@ -245,9 +245,9 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         GameDataManager.instance.GetHighscores(songCodeName,
         entries =>
         {
-            int scorePosition = 0;
+            int myScore = 0;
             bool isPlayerOnWorldLeaderboard = false;
-            int aux = 0;
+            int rank = 0;
             bool hasScores = entries.Count > 0;
             int previousScore = 0;
             foreach (var entry in entries)
@@ -258,24 +258,24 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
                 GameObject topPlayerPrefabInstance = Instantiate(topPlayerPrefab, topPlayerHolder.transform);
 
                 if (previousScore != playerScore)
-                    aux++;
+                    rank++;
 
-                topPlayerPrefabInstance.GetComponent<MenuTopPlayer>().SetScoreData(playerName, playerScore, aux.ToString());
+                topPlayerPrefabInstance.GetComponent<MenuTopPlayer>().SetScoreData(playerName, playerScore, rank.ToString());
 
                 previousScore = playerScore;
 
                 if (playerName == DBManager.username)
                 {
-                    scorePosition = playerScore;
+                    myScore = playerScore;
 
-                    if (aux == 1)
+                    if (rank == 1)
                         isPlayerOnWorldLeaderboard = true;
                 }
             }
             RefreshLayoutGroupsImmediateAndRecursive(worldLeaderBoard);
 
             if (DBManager.shareScores)
-                StateDataController.myHighScore = scorePosition;
+                StateDataController.myHighScore = myScore;
 
             if (hasScores)
             {
@@ -438,11 +438,11 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         if (!StateDataController.songCodeNameToAssetBundle.ContainsKey(songName))
             return null;
 
-        var req = await StateDataController.songCodeNameToAssetBundle[songName].LoadAssetAsync<VideoClip>(songName + resourceTypeName);
-        if (req != null)
+        var videoClip = await StateDataController.songCodeNameToAssetBundle[songName].LoadAssetAsync<VideoClip>(songName + resourceTypeName);
+        if (videoClip != null)
         {
             hasVideoPreview = true;
-            return req as VideoClip;
+            return videoClip as VideoClip;
         }
         else
         {
@@ -465,14 +465,14 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
         int score = 0;
         StateDataController.currentGameData.justdance_songScores.TryGetValue(songCodeName, out score);
         textScore.text = score.ToString();
-        if (score < 11000)
+        if (score < PlayerCardController._superstarScore)
         {
             imageSpecialStar.gameObject.SetActive(false);
             imageBannerGradientSpecialStar.gameObject.SetActive(false);
             imageScoreGradient.color = colorNormal;
             imageScoreOutline.color = colorNormal;
         }
-        else if (score >= 11000 && score < 12000)
+        else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelSuperstar;
@@ -481,7 +481,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
             imageScoreGradient.color = colorSuperstar;
             imageScoreOutline.color = colorSuperstar;
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelMegastar;
@@ -490,7 +490,7 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
             imageScoreGradient.color = colorMegastar;
             imageScoreOutline.color = colorMegastar;
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             imageSpecialStar.gameObject.SetActive(true);
             imageSpecialStar.sprite = labelUltrastar;
@@ -543,9 +543,9 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
                 {
                     if (goldMoves[i] != null)
                     {
-                        GameObject g = Instantiate(goldMovePrefab, goldMovesHolder.transform);
+                        GameObject goldMoveObject = Instantiate(goldMovePrefab, goldMovesHolder.transform);
                         bool goldMoveBool = goldMoves[i] == "1";
-                        g.GetComponent<GoldMoveComponent>().SetGoldMove(goldMoveBool);
+                        goldMoveObject.GetComponent<GoldMoveComponent>().SetGoldMove(goldMoveBool);
                     }
                 }
             }
@@ -578,15 +578,15 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
 
     public void SetSongColor(string color)
     {
-        Color aux = Color.red;
+        Color particleColor = Color.red;
         if (ColorUtility.TryParseHtmlString("#" + color, out Color parsed))
         {
-            aux = parsed;
+            particleColor = parsed;
         }
-        aux = new Color(aux.r, aux.g, aux.b, 0.64f);
+        particleColor = new Color(particleColor.r, particleColor.g, particleColor.b, 0.64f);
 
         var ps = particlesLight.main;
-        ps.startColor = aux;
+        ps.startColor = particleColor;
     }
     void SetTags(string songName)
     {
@@ -819,12 +819,11 @@ public class MenuSongInfo : MonoBehaviour, IDataPersistance
     }
     public void SetCoverDifficulty(int difficulty)
     {
-        float diff = (float)difficulty;
-        float f =  0.142857150f * (diff + 1);
+        float diff = difficulty;
+        float percentage =  0.142857150f * (diff + 1);
         
-        difficultyBar.fillAmount = f;
-        string tokenString = "";
-        tokenString = "difficulty-" + difficulty.ToString();
+        difficultyBar.fillAmount = percentage;
+        string tokenString = "difficulty-" + difficulty.ToString();
         tokenSkill.SetValue(LeanLocalization.GetTranslationText(tokenString));
         LeanLocalization.UpdateTranslations();
     }

@@ -32,11 +32,11 @@ public class ButtonSongPackInfoSetter : MonoBehaviour, IPointerEnterHandler, IPo
 
     public void LoadSongPackData()
     {
-        async UniTask Function()
+        async UniTask LoadAsync()
         {
             SetData().Forget();
         }
-        Function();
+        LoadAsync();
     }
 
     void OnEnable()
@@ -92,7 +92,7 @@ public class ButtonSongPackInfoSetter : MonoBehaviour, IPointerEnterHandler, IPo
         {
             if (StateDataController.songs.ContainsKey(songCode)) { count++; }
         }
-        songPackText.text = ((int)count).ToString() + " Songs";
+        songPackText.text = count.ToString() + " Songs";
     }
 
     public void SetSongPackColor()
