@@ -139,8 +139,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         }
 
         //DESTROY OLD AVATARS
-        int acc = avatarHolder.transform.childCount;
-        for (int i = 0; i < acc; i++)
+        int avatarCount = avatarHolder.transform.childCount;
+        for (int i = 0; i < avatarCount; i++)
         {
             Destroy(avatarHolder.transform.GetChild(i).gameObject);
         }
@@ -491,10 +491,10 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             //INSTANTIATE STAR PREFABS
             for (int i = 0; i < starsCount; i++)
             {
-                int acc = i + 1;
-                if (acc <= 5)
+                int starNumber = i + 1;
+                if (starNumber <= 5)
                 {
-                    switch (acc)
+                    switch (starNumber)
                     {
                         //1 star
                         case 1:
@@ -681,8 +681,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
 
     IEnumerator RunTimer()
     {
-        int acc = 5;
-        for (int i = acc; i > 0; i--)
+        int countdownSeconds = 5;
+        for (int i = countdownSeconds; i > 0; i--)
         {
             if (textStartTimer != null)
             {
