@@ -27,9 +27,9 @@ public class scorebarController : MonoBehaviour {
         Debug.Log("RESTARTING STARBAR");
 
         string selectedStarStyleName = DataPersistanceManager.instance.GetCurrentGameData().starStyle;
-        StarStyle temp = Resources.Load<StarStyle>("Customization/StarStyles/" + selectedStarStyleName);
-        if (temp != null) {
-            currentStarStyle = temp;
+        StarStyle selectedStarStyle = Resources.Load<StarStyle>("Customization/StarStyles/" + selectedStarStyleName);
+        if (selectedStarStyle != null) {
+            currentStarStyle = selectedStarStyle;
         }
         else {
             currentStarStyle = Resources.Load<StarStyle>("Customization/StarStyles/jdnext");
@@ -44,8 +44,8 @@ public class scorebarController : MonoBehaviour {
                 Destroy(starPos.transform.GetChild(0).gameObject);
             }
         }
-        GameObject g = Instantiate(currentStarStyle.empty, starPosition[0].transform);
-        g.transform.SetParent(starPosition[0].transform, false);
+        GameObject emptyStar = Instantiate(currentStarStyle.empty, starPosition[0].transform);
+        emptyStar.transform.SetParent(starPosition[0].transform, false);
     }
     void ScorePoints(string playerId,int playerScore) {        
         int maxScore = StateDataController.maxCurrentSongScore;
@@ -60,11 +60,11 @@ public class scorebarController : MonoBehaviour {
         if (hasStar < 5) {
             if (playerScore >= starScore[hasStar]) {
                 Destroy(starPosition[hasStar].transform.GetChild(0).gameObject);
-                GameObject y = Instantiate(currentStarStyle.star, starPosition[hasStar].transform);
-                y.transform.SetParent(starPosition[hasStar].transform, false);
+                GameObject star = Instantiate(currentStarStyle.star, starPosition[hasStar].transform);
+                star.transform.SetParent(starPosition[hasStar].transform, false);
                 if(hasStar < 4) {
-                    GameObject g = Instantiate(currentStarStyle.empty, starPosition[hasStar+1].transform);
-                    g.transform.SetParent(starPosition[hasStar+1].transform, false);                    
+                    GameObject emptyStar = Instantiate(currentStarStyle.empty, starPosition[hasStar+1].transform);
+                    emptyStar.transform.SetParent(starPosition[hasStar+1].transform, false);                    
                 }
                 hasStar++;
             }
@@ -74,8 +74,8 @@ public class scorebarController : MonoBehaviour {
                 if (playerScore >= 11000) {
                     for (int i = 0; i < 5; i++) {
                         Destroy(starPosition[i].transform.GetChild(0).gameObject);
-                        GameObject y = Instantiate(currentStarStyle.superstar, starPosition[i].transform);
-                        y.transform.SetParent(starPosition[i].transform, false);                        
+                        GameObject superstar = Instantiate(currentStarStyle.superstar, starPosition[i].transform);
+                        superstar.transform.SetParent(starPosition[i].transform, false);                        
                     }                    
                     hasStar = 6;
                 }
@@ -85,8 +85,8 @@ public class scorebarController : MonoBehaviour {
                     if (playerScore >= 12000) {
                         for (int i = 0; i < 5; i++) {
                             Destroy(starPosition[i].transform.GetChild(0).gameObject);
-                            GameObject y = Instantiate(currentStarStyle.megastar, starPosition[i].transform);
-                            y.transform.SetParent(starPosition[i].transform, false);
+                            GameObject megastar = Instantiate(currentStarStyle.megastar, starPosition[i].transform);
+                            megastar.transform.SetParent(starPosition[i].transform, false);
                         }
                         hasStar = 7;
                     }
@@ -96,8 +96,8 @@ public class scorebarController : MonoBehaviour {
                         if (playerScore >= 13000) {
                             for (int i = 0; i < 5; i++) {
                                 Destroy(starPosition[i].transform.GetChild(0).gameObject);
-                                GameObject y = Instantiate(currentStarStyle.ultrastar, starPosition[i].transform);
-                                y.transform.SetParent(starPosition[i].transform, false);
+                                GameObject ultrastar = Instantiate(currentStarStyle.ultrastar, starPosition[i].transform);
+                                ultrastar.transform.SetParent(starPosition[i].transform, false);
                             }
                             hasStar = 8;
                         }
