@@ -83,11 +83,11 @@ public class ButtonCoach : MonoBehaviour
 
     private Sprite CheckResource(string songName, string resource){
         Sprite returnSprite = null;
-        AssetBundle vassalBundle;
+        AssetBundle assetBundle;
         if(StateDataController.songCodeNameToAssetBundle.ContainsKey(songName)){
-            if (StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out vassalBundle))
+            if (StateDataController.songCodeNameToAssetBundle.TryGetValue(songName, out assetBundle))
             {
-                returnSprite = vassalBundle == null? StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songName], songName + resource) : vassalBundle.LoadAsset<Sprite>(songName + resource);
+                returnSprite = assetBundle == null? StateDataController.LoadSpriteFromZip(StateDataController.songCodeNameToZipPath[songName], songName + resource) : assetBundle.LoadAsset<Sprite>(songName + resource);
                 if(returnSprite == null){
                     returnSprite = Resources.Load<Sprite>("Maps/default/default" + resource);
                 }
