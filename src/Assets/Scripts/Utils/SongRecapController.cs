@@ -749,7 +749,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         GameObject notificationComponent = Instantiate(notificationCheerPrefab, notificationPanel.transform);
         NotificationDownloadComponent notificationInfo = notificationComponent.GetComponent<NotificationDownloadComponent>();
         notificationInfo.SetNotificationText("You are now the Dancer of the Week!");
-        notificationInfo.SetNotificationType(2);
+        notificationInfo.SetNotificationType(NotificationDownloadComponent.NotificationType.Cheer);
     }
 
     void MakeScoreSound(int step)
