@@ -149,8 +149,8 @@ public class LyricsDataReader : MonoBehaviour
 
         // Return the structured data
         var word = new LyricsWord() {
-            time = ((float)data.time) / 1000.0f,
-            duration = ((float)data.duration / 1000.0f),
+            time = data.time / 1000.0f,
+            duration = data.duration / 1000.0f,
             text = data.text,
             isLineEnding = data.isLineEnding
         };

@@ -244,7 +244,7 @@ public class PlayerCardController : MonoBehaviour
         goldMoves = GetComponent<MotionDataReader>().GetTotalGoldMoves();
         finishMoves = GetComponent<MotionDataReader>().GetTotalFinishMoves();
         shakeMoves = GetComponent<MotionDataReader>().GetTotalShakeMoves();
-         pointsPerMove = (float)_maxScore/((float)totalMoves-(float)goldMoves-(float)finishMoves-(float)shakeMoves+(float)goldMoves*5+(float)finishMoves*5+(float)shakeMoves*2);
+         pointsPerMove = (float)_maxScore/(totalMoves-goldMoves-finishMoves-shakeMoves+goldMoves*5+finishMoves*5+shakeMoves*2);
     }
 
     public string GetPlayerName(){
@@ -259,34 +259,34 @@ public class PlayerCardController : MonoBehaviour
         switch (starNumber)
         {
             case 1:
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(17, (float).5);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(17, .5f);
                 audioSource.clip=currentStarStyle.star1;
                 audioSource.Play();
                 break;
             case 2:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-17, .5f);
                 audioSource.clip=currentStarStyle.star2;
                 audioSource.Play();
                 break;
             case 3:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-35, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(35, (float).5);
-                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-35, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(35, .5f);
+                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(17, .5f);
                 audioSource.clip=currentStarStyle.star3;
                 audioSource.Play();
                 break;
             case 4:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-53, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(53, (float).5);
-                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-53, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(53, .5f);
+                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-17, .5f);
                 audioSource.clip=currentStarStyle.star4;
                 audioSource.Play();
                 break;
                 case 5:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-71, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(71, (float).5);
-                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-35, (float).5);
-                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(35, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-71, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(71, .5f);
+                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-35, .5f);
+                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(35, .5f);
                 audioSource.clip=currentStarStyle.star5;
                 audioSource.Play();
                 break;
