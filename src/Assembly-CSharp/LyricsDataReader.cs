@@ -148,14 +148,12 @@ public class LyricsDataReader : MonoBehaviour
         Lyrics data = jdLyricsData.lyrics[i];
 
         // Return the structured data
-        var word = new LyricsWord() {
+        return new LyricsWord() {
             time = data.time / 1000.0f,
             duration = data.duration / 1000.0f,
             text = data.text,
             isLineEnding = data.isLineEnding
         };
-
-        return word;
     }
 
     private void CreateLyrics()

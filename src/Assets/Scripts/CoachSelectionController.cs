@@ -431,15 +431,12 @@ public class CoachSelectionController : MonoBehaviour
             if (assetBundle == null)
             {
                 videoPlayer.GetComponent<VideoPlayer>().source = VideoSource.Url;
-                var videoPlayerComponent = videoPlayer.GetComponent<VideoPlayer>();
-
-                videoPlayerComponent.url = await StateDataController.GetVideoFromZip(StateDataController.songCodeNameToZipPath[selectedSongCodeName], selectedSongCodeName + "_video");
+                videoPlayer.GetComponent<VideoPlayer>().url = await StateDataController.GetVideoFromZip(StateDataController.songCodeNameToZipPath[selectedSongCodeName], selectedSongCodeName + "_video");
             }
             else
             {
                 videoPlayer.source = VideoSource.VideoClip;
-                var videoPlayerComponent = videoPlayer;
-                videoPlayerComponent.clip = await assetBundle.LoadAssetAsync<VideoClip>(selectedSongCodeName + "_video") as VideoClip;
+                videoPlayer.clip = await assetBundle.LoadAssetAsync<VideoClip>(selectedSongCodeName + "_video") as VideoClip;
             }
 
         }

@@ -943,8 +943,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
 
 
                 //SET PERFORMANCE
-                string performanceSave = "";
-                performanceSave = playerCardObject.GetComponent<PlayerCardController>().GetScore("x") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("ok") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("good") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("super") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("perfect") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("great");
+                string performanceSave = playerCardObject.GetComponent<PlayerCardController>().GetScore("x") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("ok") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("good") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("super") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("perfect") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("great");
 
                 if (data.justdance_songPerformance.ContainsKey(songNameSave))
                 {
