@@ -260,11 +260,11 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             GameObject avatarCreated = Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + avatarName);
             if (avatarCreated != null)
             {
-                GameObject instance = Instantiate(avatarCreated, avatarHolder);
+                Instantiate(avatarCreated, avatarHolder);
             }
             else
             {
-                GameObject instance = Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
+                Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
             }
 
             bool[] goldMoves = playerWinnerCardObject.GetComponent<PlayerCardController>().GetGoldMoves();
@@ -274,19 +274,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
                 if (goldMoves[i] == true)
                 {
                     //INSTANTIATE GOLDEN STEP
-                    GameObject goldMoveObject = Instantiate(goldMovePrefab, goldMovesHolder.transform);
+                    Instantiate(goldMovePrefab, goldMovesHolder.transform);
                 }
                 else
                 {
                     //INSTANTIATE FAILED GOLDEN STEP
-                    GameObject goldMoveObject = Instantiate(goldMoveFailedPrefab, goldMovesHolder.transform);
+                    Instantiate(goldMoveFailedPrefab, goldMovesHolder.transform);
                 }
             }
 
             //INSTANTIATE GOLDEN STEP
             if (finishMove == 1)
             {
-                GameObject goldMoveObject = Instantiate(finishMovePrefab, goldMovesHolder.transform);
+                Instantiate(finishMovePrefab, goldMovesHolder.transform);
             }
 
             int score = playerWinnerCardObject.GetComponent<PlayerCardController>().GetScore("score");
@@ -336,11 +336,11 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
 
             if (avatarCreated != null)
             {
-                GameObject instance = Instantiate(avatarCreated, avatarHolder);
+                Instantiate(avatarCreated, avatarHolder);
             }
             else
             {
-                GameObject instance = Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
+                Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
             }
         }
     }

@@ -538,28 +538,28 @@ public class PlayerCardController : MonoBehaviour
                     switch(scoreType)
                     {
                     case 0:
-                        GameObject xObject = Instantiate(currentScoringStyle.x, scorePosition.transform);
+                        Instantiate(currentScoringStyle.x, scorePosition.transform);
                     break;
                     case 1:
-                        GameObject okObject = Instantiate(currentScoringStyle.ok, scorePosition.transform);
+                        Instantiate(currentScoringStyle.ok, scorePosition.transform);
                     break;
                     case 2:
-                        GameObject goodObject = Instantiate(currentScoringStyle.good, scorePosition.transform);
+                        Instantiate(currentScoringStyle.good, scorePosition.transform);
                     break;
                     case 3:
-                        GameObject superObject = Instantiate(currentScoringStyle.super, scorePosition.transform);
+                        Instantiate(currentScoringStyle.super, scorePosition.transform);
                     break;
                     case 4:
-                        GameObject perfectObject = Instantiate(currentScoringStyle.perfect, scorePosition.transform);
+                        Instantiate(currentScoringStyle.perfect, scorePosition.transform);
                     break;
                     case 5:
-                        GameObject yeahObject = Instantiate(currentScoringStyle.yeah, scorePosition.transform);
+                        Instantiate(currentScoringStyle.yeah, scorePosition.transform);
                     break;
                     case 6:
-                    GameObject goldenXObject = Instantiate(currentScoringStyle.goldenX, scorePosition.transform);
+                    Instantiate(currentScoringStyle.goldenX, scorePosition.transform);
                     break;
                     case 14:
-                        GameObject finishObject = Instantiate(finishPerfectLabelPrefab, scorePosition.transform);
+                        Instantiate(finishPerfectLabelPrefab, scorePosition.transform);
                         break;
                     case 7: case 8: case 9:
                         GameEvents.current.DoScoreSend(scoreType, playerId);
