@@ -52,10 +52,10 @@ public class GameWorkoutPlayer : MonoBehaviour
     private void StartAnimation()
     {
         // Show each player panel one by one
-        var sc = DOTween.Sequence();
+        var sequence = DOTween.Sequence();
 
-        sc.AppendInterval(transform.GetSiblingIndex() * showTimeDelay);
-        sc.Append(transform.DOScale(1, 0.25f).SetEase(Ease.OutBack));
+        sequence.AppendInterval(transform.GetSiblingIndex() * showTimeDelay);
+        sequence.Append(transform.DOScale(1, 0.25f).SetEase(Ease.OutBack));
     }
 
     public void SetPlayerData(string id)
@@ -86,14 +86,14 @@ public class GameWorkoutPlayer : MonoBehaviour
         if (id == playerId)
         {
             // Animate
-            float p = motion.Remap(0f, 30f, 0f, 1f);
-            imageColor.DOFillAmount(p, 0.1f);
+            float normalizedMotion = motion.Remap(0f, 30f, 0f, 1f);
+            imageColor.DOFillAmount(normalizedMotion, 0.1f);
 
             // Update calories
             if (lastTime != 0)
             {
                 double diff = Time.time - lastTime;
-                caloriesCounter += (float)(diff * 0.16666f * p);
+                caloriesCounter += (float)(diff * 0.16666f * normalizedMotion);
                 Debug.Log("DIFFERENCE=" + diff);
                 textCalories.text = caloriesCounter.ToString("F1") + " kCal";
             }
