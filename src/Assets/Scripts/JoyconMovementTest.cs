@@ -42,8 +42,8 @@ public class JoyconMovementTest : MonoBehaviour
     {
         if (joycons != null && joycons.Count > 0)
         {
-            Joycon j = joycons[0];
-            accel = j.GetAccel().sqrMagnitude;
+            Joycon joycon = joycons[0];
+            accel = joycon.GetAccel().sqrMagnitude;
             textSensorAmount.text = (accel).ToString();
             fillImage.fillAmount = 0.05f * accel;
             if (!hasSounded && accel > 16f)
