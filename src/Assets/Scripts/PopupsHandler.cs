@@ -46,8 +46,8 @@ public class PopupsHandler : MonoBehaviour
 
     public DialogWindowComponent ShowWaitWindow(string windowText)
     {
-        GameObject dialogWindowInfo = Instantiate(this.dialogWindowsWait, popupsHolder);
-        var dialog = dialogWindowInfo.GetComponent<DialogWindowComponent>();
+        GameObject dialogWindowWait = Instantiate(this.dialogWindowsWait, popupsHolder);
+        var dialog = dialogWindowWait.GetComponent<DialogWindowComponent>();
         dialog.textMessage.text = windowText;
         return dialog;
     }
@@ -70,8 +70,8 @@ public class PopupsHandler : MonoBehaviour
 
     public void ShowErrorWindow(string windowText, string okButtonText, Action<DialogWindowComponent> OnAccept)
     {
-        GameObject dialogWindowInfo = Instantiate(this.dialogWindowsError, popupsHolder);
-        var dialog = dialogWindowInfo.GetComponent<DialogWindowComponent>();
+        GameObject dialogWindowError = Instantiate(this.dialogWindowsError, popupsHolder);
+        var dialog = dialogWindowError.GetComponent<DialogWindowComponent>();
         dialog.textMessage.text = windowText;
         if (!string.IsNullOrEmpty(okButtonText))
         {
