@@ -354,15 +354,15 @@ public class CoachSelectionController : MonoBehaviour
             {
                 backgroundSong.sprite = Resources.Load<Sprite>("Maps/default/default_background");
             }
-            Color lerpedColor = Color.gray;
+            Color songColor = Color.gray;
 
             string colorHex = StateDataController.songs[songName].color;
-            if (ColorUtility.TryParseHtmlString($"#{colorHex}", out Color cuColor))
+            if (ColorUtility.TryParseHtmlString($"#{colorHex}", out Color parsedColor))
             {
-                lerpedColor = cuColor;
+                songColor = parsedColor;
             }
 
-            StateDataController.SeparateAndAssignColors(lerpedColor, colorMaterialBackground);
+            StateDataController.SeparateAndAssignColors(songColor, colorMaterialBackground);
 
 
         }
