@@ -88,13 +88,13 @@ public class MenuModeChallengeForTheTop : MonoBehaviour
                     }
                 }
                 // Add local player at the end
-                LeaderboardData leaderBoardData = new LeaderboardData();
-                leaderBoardData.userName = DBManager.username;
-                leaderBoardData.score = 0;
-                leaderBoardData.position = 0;
+                LeaderboardData localPlayerData = new LeaderboardData();
+                localPlayerData.userName = DBManager.username;
+                localPlayerData.score = 0;
+                localPlayerData.position = 0;
                 if (DBManager.username != null)
                 {
-                    StateDataController.leaderBoardTop[DBManager.username] = leaderBoardData;
+                    StateDataController.leaderBoardTop[DBManager.username] = localPlayerData;
                 }
             },
             error =>
