@@ -98,7 +98,7 @@ public class PlayerCardRecapController : MonoBehaviour
     {
         PlayerCardController cardController = playerCard.GetComponent<PlayerCardController>();
 
-        int score = cardController.GetScore("score"); ;
+        int score = cardController.GetScore("score");
 
         textPlayerName.text = cardController.GetPlayerName();
         textPlayerScore.text = score.ToString();

@@ -331,7 +331,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         else
         {
             playername_text.text = StateDataController.currentGameData.playerName;
-            string avatarName = StateDataController.currentGameData.avatarName; ;
+            string avatarName = StateDataController.currentGameData.avatarName;
             GameObject avatarCreated = Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + avatarName);
 
             if (avatarCreated != null)
