@@ -186,21 +186,21 @@ public class PlayerCardRecapController : MonoBehaviour
         }
 
         // Special Stars
-        if (score >= 11000 && score < 12000)
+        if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             foreach (GameObject star in stars)
             {
                 star.GetComponent<Image>().sprite = superstarSprite;
             }
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             foreach (GameObject star in stars)
             {
                 star.GetComponent<Image>().sprite = megastarSprite;
             }
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             foreach (GameObject star in stars)
             {

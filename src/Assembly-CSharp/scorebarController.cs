@@ -71,7 +71,7 @@ public class scorebarController : MonoBehaviour {
         }
         else {
             if (hasStar == 5) {
-                if (playerScore >= 11000) {
+                if (playerScore >= PlayerCardController._superstarScore) {
                     for (int i = 0; i < 5; i++) {
                         Destroy(starPosition[i].transform.GetChild(0).gameObject);
                         GameObject superstar = Instantiate(currentStarStyle.superstar, starPosition[i].transform);
@@ -82,7 +82,7 @@ public class scorebarController : MonoBehaviour {
             }
             else {
                 if (hasStar == 6) {
-                    if (playerScore >= 12000) {
+                    if (playerScore >= PlayerCardController._megastarScore) {
                         for (int i = 0; i < 5; i++) {
                             Destroy(starPosition[i].transform.GetChild(0).gameObject);
                             GameObject megastar = Instantiate(currentStarStyle.megastar, starPosition[i].transform);
@@ -93,7 +93,7 @@ public class scorebarController : MonoBehaviour {
                 }
                 else {
                     if (hasStar == 7) {
-                        if (playerScore >= 13000) {
+                        if (playerScore >= PlayerCardController._ultrastarScore) {
                             for (int i = 0; i < 5; i++) {
                                 Destroy(starPosition[i].transform.GetChild(0).gameObject);
                                 GameObject ultrastar = Instantiate(currentStarStyle.ultrastar, starPosition[i].transform);

@@ -311,19 +311,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             {
                 starsCount = 4;
             }
-            else if (score >= 10000 && score < 11000)
+            else if (score >= 10000 && score < PlayerCardController._superstarScore)
             {
                 starsCount = 5;
             }
-            else if (score >= 11000 && score < 12000)
+            else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
             {
                 starsCount = 6;
             }
-            else if (score >= 12000 && score < 13000)
+            else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
             {
                 starsCount = 7;
             }
-            else if (score >= 13000)
+            else if (score >= PlayerCardController._ultrastarScore)
             {
                 starsCount = 8;
             }
@@ -724,19 +724,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         {
             starsCount = 4;
         }
-        else if (score >= 10000 && score < 11000)
+        else if (score >= 10000 && score < PlayerCardController._superstarScore)
         {
             starsCount = 5;
         }
-        else if (score >= 11000 && score < 12000)
+        else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             starsCount = 6;
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             starsCount = 7;
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             starsCount = 8;
         }
@@ -907,19 +907,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             {
                 stars = 4;
             }
-            else if (score >= 10000 && score < 11000)
+            else if (score >= 10000 && score < PlayerCardController._superstarScore)
             {
                 stars = 5;
             }
-            else if (score >= 11000 && score < 12000)
+            else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
             {
                 stars = 6;
             }
-            else if (score >= 12000 && score < 13000)
+            else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
             {
                 stars = 7;
             }
-            else if (score >= 13000)
+            else if (score >= PlayerCardController._ultrastarScore)
             {
                 stars = 8;
             }

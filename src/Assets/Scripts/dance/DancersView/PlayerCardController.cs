@@ -26,7 +26,7 @@ public class PlayerCardController : MonoBehaviour
     [SerializeField] private GameObject crownObject;
     [SerializeField] private float score;
     [SerializeField] private float pointsPerMove;
-    private int[] starScore = {0, 2000, 4000, 6000, 8000, 10000, 11000, 12000, 13000};
+    private int[] starScore = {0, 2000, 4000, 6000, 8000, 10000, _superstarScore, _megastarScore, _ultrastarScore};
     public GameObject superstarLabelPrefab;
     public GameObject megastarLabelPrefab;
     public GameObject ultrastarLabelPrefab;
