@@ -59,9 +59,7 @@ public class CoachHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 
     void SelectCoach(string coachIdString, string playerId, string controllerType)
     {
-        bool success = int.TryParse(coachIdString, out int coachId);
-
-        if (success) { 
+        if (int.TryParse(coachIdString, out int coachId)) { 
             if (coachId == coachHolder.GetCoachId())
             {
                 SelectSongCoach(playerId, controllerType);
