@@ -7,7 +7,7 @@ public class scorebarController : MonoBehaviour {
 
     string playerIdLeaderScore = "";
 
-    private int hasStar = 0;
+    private int starNumber = 0;
 
     [SerializeField] private StarStyle currentStarStyle;
 
@@ -21,7 +21,7 @@ public class scorebarController : MonoBehaviour {
     }
 
     public int GetStar() {
-        return hasStar;
+        return starNumber;
     }
     public void RestartStars() {
         Debug.Log("RESTARTING STARBAR");
@@ -38,7 +38,7 @@ public class scorebarController : MonoBehaviour {
         StateDataController.maxCurrentSongScore = 0;
         playerIdLeaderScore = "";
 
-        hasStar = 0;
+        starNumber = 0;
         foreach (GameObject starPos in starPosition) {
             if (starPos.transform.childCount > 0) {
                 Destroy(starPos.transform.GetChild(0).gameObject);
@@ -57,49 +57,49 @@ public class scorebarController : MonoBehaviour {
             }
         }
 
-        if (hasStar < 5) {
-            if (playerScore >= starScore[hasStar]) {
-                Destroy(starPosition[hasStar].transform.GetChild(0).gameObject);
-                GameObject star = Instantiate(currentStarStyle.star, starPosition[hasStar].transform);
-                star.transform.SetParent(starPosition[hasStar].transform, false);
-                if(hasStar < 4) {
-                    GameObject emptyStar = Instantiate(currentStarStyle.empty, starPosition[hasStar+1].transform);
-                    emptyStar.transform.SetParent(starPosition[hasStar+1].transform, false);                    
+        if (starNumber < 5) {
+            if (playerScore >= starScore[starNumber]) {
+                Destroy(starPosition[starNumber].transform.GetChild(0).gameObject);
+                GameObject star = Instantiate(currentStarStyle.star, starPosition[starNumber].transform);
+                star.transform.SetParent(starPosition[starNumber].transform, false);
+                if(starNumber < 4) {
+                    GameObject emptyStar = Instantiate(currentStarStyle.empty, starPosition[starNumber+1].transform);
+                    emptyStar.transform.SetParent(starPosition[starNumber+1].transform, false);                    
                 }
-                hasStar++;
+                starNumber++;
             }
         }
         else {
-            if (hasStar == 5) {
+            if (starNumber == 5) {
                 if (playerScore >= PlayerCardController._superstarScore) {
                     for (int i = 0; i < 5; i++) {
                         Destroy(starPosition[i].transform.GetChild(0).gameObject);
                         GameObject superstar = Instantiate(currentStarStyle.superstar, starPosition[i].transform);
                         superstar.transform.SetParent(starPosition[i].transform, false);                        
                     }                    
-                    hasStar = 6;
+                    starNumber = 6;
                 }
             }
             else {
-                if (hasStar == 6) {
+                if (starNumber == 6) {
                     if (playerScore >= PlayerCardController._megastarScore) {
                         for (int i = 0; i < 5; i++) {
                             Destroy(starPosition[i].transform.GetChild(0).gameObject);
                             GameObject megastar = Instantiate(currentStarStyle.megastar, starPosition[i].transform);
                             megastar.transform.SetParent(starPosition[i].transform, false);
                         }
-                        hasStar = 7;
+                        starNumber = 7;
                     }
                 }
                 else {
-                    if (hasStar == 7) {
+                    if (starNumber == 7) {
                         if (playerScore >= PlayerCardController._ultrastarScore) {
                             for (int i = 0; i < 5; i++) {
                                 Destroy(starPosition[i].transform.GetChild(0).gameObject);
                                 GameObject ultrastar = Instantiate(currentStarStyle.ultrastar, starPosition[i].transform);
                                 ultrastar.transform.SetParent(starPosition[i].transform, false);
                             }
-                            hasStar = 8;
+                            starNumber = 8;
                         }
                     }
                 }
