@@ -85,9 +85,9 @@ public class CoachHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
     {
         MenuEvents.current.DoSelectCoach(coachHolder.GetCoachId());
         CoachSelectionController menuController = GameObject.Find("MenuCoachSelection").GetComponent<CoachSelectionController>();
-        GameObject go = Instantiate(iconPlayerPrefab, playerIconHolder);
-        menuController.GetPlayerHolders()[0] = go;
-        go.GetComponent<IconController>().SetIcon(playerId);
+        GameObject playerIcon = Instantiate(iconPlayerPrefab, playerIconHolder);
+        menuController.GetPlayerHolders()[0] = playerIcon;
+        playerIcon.GetComponent<IconController>().SetIcon(playerId);
         PlayerCardData playerSelectionData = new PlayerCardData()
         {
             coachId = coachHolder.GetCoachId(),
