@@ -139,8 +139,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         }
 
         //DESTROY OLD AVATARS
-        int acc = avatarHolder.transform.childCount;
-        for (int i = 0; i < acc; i++)
+        int avatarCount = avatarHolder.transform.childCount;
+        for (int i = 0; i < avatarCount; i++)
         {
             Destroy(avatarHolder.transform.GetChild(i).gameObject);
         }
@@ -260,11 +260,11 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             GameObject avatarCreated = Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + avatarName);
             if (avatarCreated != null)
             {
-                GameObject instance = Instantiate(avatarCreated, avatarHolder);
+                Instantiate(avatarCreated, avatarHolder);
             }
             else
             {
-                GameObject instance = Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
+                Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
             }
 
             bool[] goldMoves = playerWinnerCardObject.GetComponent<PlayerCardController>().GetGoldMoves();
@@ -274,19 +274,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
                 if (goldMoves[i] == true)
                 {
                     //INSTANTIATE GOLDEN STEP
-                    GameObject goldMoveObject = Instantiate(goldMovePrefab, goldMovesHolder.transform);
+                    Instantiate(goldMovePrefab, goldMovesHolder.transform);
                 }
                 else
                 {
                     //INSTANTIATE FAILED GOLDEN STEP
-                    GameObject goldMoveObject = Instantiate(goldMoveFailedPrefab, goldMovesHolder.transform);
+                    Instantiate(goldMoveFailedPrefab, goldMovesHolder.transform);
                 }
             }
 
             //INSTANTIATE GOLDEN STEP
             if (finishMove == 1)
             {
-                GameObject goldMoveObject = Instantiate(finishMovePrefab, goldMovesHolder.transform);
+                Instantiate(finishMovePrefab, goldMovesHolder.transform);
             }
 
             int score = playerWinnerCardObject.GetComponent<PlayerCardController>().GetScore("score");
@@ -311,19 +311,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             {
                 starsCount = 4;
             }
-            else if (score >= 10000 && score < 11000)
+            else if (score >= 10000 && score < PlayerCardController._superstarScore)
             {
                 starsCount = 5;
             }
-            else if (score >= 11000 && score < 12000)
+            else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
             {
                 starsCount = 6;
             }
-            else if (score >= 12000 && score < 13000)
+            else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
             {
                 starsCount = 7;
             }
-            else if (score >= 13000)
+            else if (score >= PlayerCardController._ultrastarScore)
             {
                 starsCount = 8;
             }
@@ -331,16 +331,16 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         else
         {
             playername_text.text = StateDataController.currentGameData.playerName;
-            string avatarName = StateDataController.currentGameData.avatarName; ;
+            string avatarName = StateDataController.currentGameData.avatarName;
             GameObject avatarCreated = Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + avatarName);
 
             if (avatarCreated != null)
             {
-                GameObject instance = Instantiate(avatarCreated, avatarHolder);
+                Instantiate(avatarCreated, avatarHolder);
             }
             else
             {
-                GameObject instance = Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
+                Instantiate(Resources.Load<GameObject>("Sprites/Avatars/Prefabs" + "/" + "manedwulf"), avatarHolder);
             }
         }
     }
@@ -491,10 +491,10 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             //INSTANTIATE STAR PREFABS
             for (int i = 0; i < starsCount; i++)
             {
-                int acc = i + 1;
-                if (acc <= 5)
+                int starNumber = i + 1;
+                if (starNumber <= 5)
                 {
-                    switch (acc)
+                    switch (starNumber)
                     {
                         //1 star
                         case 1:
@@ -681,8 +681,8 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
 
     IEnumerator RunTimer()
     {
-        int acc = 5;
-        for (int i = acc; i > 0; i--)
+        int countdownSeconds = 5;
+        for (int i = countdownSeconds; i > 0; i--)
         {
             if (textStartTimer != null)
             {
@@ -724,19 +724,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         {
             starsCount = 4;
         }
-        else if (score >= 10000 && score < 11000)
+        else if (score >= 10000 && score < PlayerCardController._superstarScore)
         {
             starsCount = 5;
         }
-        else if (score >= 11000 && score < 12000)
+        else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
         {
             starsCount = 6;
         }
-        else if (score >= 12000 && score < 13000)
+        else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
         {
             starsCount = 7;
         }
-        else if (score >= 13000)
+        else if (score >= PlayerCardController._ultrastarScore)
         {
             starsCount = 8;
         }
@@ -749,7 +749,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
         GameObject notificationComponent = Instantiate(notificationCheerPrefab, notificationPanel.transform);
         NotificationDownloadComponent notificationInfo = notificationComponent.GetComponent<NotificationDownloadComponent>();
         notificationInfo.SetNotificationText("You are now the Dancer of the Week!");
-        notificationInfo.SetNotificationType(2);
+        notificationInfo.SetNotificationType(NotificationDownloadComponent.NotificationType.Cheer);
     }
 
     void MakeScoreSound(int step)
@@ -907,19 +907,19 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
             {
                 stars = 4;
             }
-            else if (score >= 10000 && score < 11000)
+            else if (score >= 10000 && score < PlayerCardController._superstarScore)
             {
                 stars = 5;
             }
-            else if (score >= 11000 && score < 12000)
+            else if (score >= PlayerCardController._superstarScore && score < PlayerCardController._megastarScore)
             {
                 stars = 6;
             }
-            else if (score >= 12000 && score < 13000)
+            else if (score >= PlayerCardController._megastarScore && score < PlayerCardController._ultrastarScore)
             {
                 stars = 7;
             }
-            else if (score >= 13000)
+            else if (score >= PlayerCardController._ultrastarScore)
             {
                 stars = 8;
             }
@@ -943,8 +943,7 @@ public class SongRecapController : MonoBehaviour, IDataPersistance
 
 
                 //SET PERFORMANCE
-                string performanceSave = "";
-                performanceSave = playerCardObject.GetComponent<PlayerCardController>().GetScore("x") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("ok") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("good") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("super") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("perfect") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("great");
+                string performanceSave = playerCardObject.GetComponent<PlayerCardController>().GetScore("x") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("ok") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("good") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("super") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("perfect") + "." + playerCardObject.GetComponent<PlayerCardController>().GetScore("great");
 
                 if (data.justdance_songPerformance.ContainsKey(songNameSave))
                 {

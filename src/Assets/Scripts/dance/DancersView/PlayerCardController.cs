@@ -26,7 +26,7 @@ public class PlayerCardController : MonoBehaviour
     [SerializeField] private GameObject crownObject;
     [SerializeField] private float score;
     [SerializeField] private float pointsPerMove;
-    private int[] starScore = {0, 2000, 4000, 6000, 8000, 10000, 11000, 12000, 13000};
+    private int[] starScore = {0, 2000, 4000, 6000, 8000, 10000, _superstarScore, _megastarScore, _ultrastarScore};
     public GameObject superstarLabelPrefab;
     public GameObject megastarLabelPrefab;
     public GameObject ultrastarLabelPrefab;
@@ -244,7 +244,7 @@ public class PlayerCardController : MonoBehaviour
         goldMoves = GetComponent<MotionDataReader>().GetTotalGoldMoves();
         finishMoves = GetComponent<MotionDataReader>().GetTotalFinishMoves();
         shakeMoves = GetComponent<MotionDataReader>().GetTotalShakeMoves();
-         pointsPerMove = (float)_maxScore/((float)totalMoves-(float)goldMoves-(float)finishMoves-(float)shakeMoves+(float)goldMoves*5+(float)finishMoves*5+(float)shakeMoves*2);
+         pointsPerMove = (float)_maxScore/(totalMoves-goldMoves-finishMoves-shakeMoves+goldMoves*5+finishMoves*5+shakeMoves*2);
     }
 
     public string GetPlayerName(){
@@ -259,34 +259,34 @@ public class PlayerCardController : MonoBehaviour
         switch (starNumber)
         {
             case 1:
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(17, (float).5);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(17, .5f);
                 audioSource.clip=currentStarStyle.star1;
                 audioSource.Play();
                 break;
             case 2:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-17, .5f);
                 audioSource.clip=currentStarStyle.star2;
                 audioSource.Play();
                 break;
             case 3:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-35, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(35, (float).5);
-                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-35, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(35, .5f);
+                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(17, .5f);
                 audioSource.clip=currentStarStyle.star3;
                 audioSource.Play();
                 break;
             case 4:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-53, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(53, (float).5);
-                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-17, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-53, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(53, .5f);
+                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-17, .5f);
                 audioSource.clip=currentStarStyle.star4;
                 audioSource.Play();
                 break;
                 case 5:
-                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-71, (float).5);
-                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(71, (float).5);
-                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-35, (float).5);
-                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(35, (float).5);
+                starPosition[0].GetComponent<RectTransform>().DOAnchorPosX(-71, .5f);
+                starPosition[1].GetComponent<RectTransform>().DOAnchorPosX(71, .5f);
+                starPosition[2].GetComponent<RectTransform>().DOAnchorPosX(-35, .5f);
+                starPosition[3].GetComponent<RectTransform>().DOAnchorPosX(35, .5f);
                 audioSource.clip=currentStarStyle.star5;
                 audioSource.Play();
                 break;
@@ -538,28 +538,28 @@ public class PlayerCardController : MonoBehaviour
                     switch(scoreType)
                     {
                     case 0:
-                        GameObject xObject = Instantiate(currentScoringStyle.x, scorePosition.transform);
+                        Instantiate(currentScoringStyle.x, scorePosition.transform);
                     break;
                     case 1:
-                        GameObject okObject = Instantiate(currentScoringStyle.ok, scorePosition.transform);
+                        Instantiate(currentScoringStyle.ok, scorePosition.transform);
                     break;
                     case 2:
-                        GameObject goodObject = Instantiate(currentScoringStyle.good, scorePosition.transform);
+                        Instantiate(currentScoringStyle.good, scorePosition.transform);
                     break;
                     case 3:
-                        GameObject superObject = Instantiate(currentScoringStyle.super, scorePosition.transform);
+                        Instantiate(currentScoringStyle.super, scorePosition.transform);
                     break;
                     case 4:
-                        GameObject perfectObject = Instantiate(currentScoringStyle.perfect, scorePosition.transform);
+                        Instantiate(currentScoringStyle.perfect, scorePosition.transform);
                     break;
                     case 5:
-                        GameObject yeahObject = Instantiate(currentScoringStyle.yeah, scorePosition.transform);
+                        Instantiate(currentScoringStyle.yeah, scorePosition.transform);
                     break;
                     case 6:
-                    GameObject goldenXObject = Instantiate(currentScoringStyle.goldenX, scorePosition.transform);
+                    Instantiate(currentScoringStyle.goldenX, scorePosition.transform);
                     break;
                     case 14:
-                        GameObject finishObject = Instantiate(finishPerfectLabelPrefab, scorePosition.transform);
+                        Instantiate(finishPerfectLabelPrefab, scorePosition.transform);
                         break;
                     case 7: case 8: case 9:
                         GameEvents.current.DoScoreSend(scoreType, playerId);
