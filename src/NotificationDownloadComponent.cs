@@ -24,11 +24,6 @@ public class NotificationDownloadComponent : MonoBehaviour
         textNotification.text = text;
     }
 
-    public void SetNotificationType(int type)
-    {
-        SetNotificationType((NotificationType)type);
-    }
-
     public void SetNotificationType(NotificationType type)
     {
         for (int i = 0; i < typeIcons.Length; i++)
